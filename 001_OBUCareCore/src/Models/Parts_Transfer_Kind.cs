@@ -1,0 +1,23 @@
+namespace OBUCare.Core.Models
+{
+    /// <summary>
+    /// 操作种类
+    /// </summary>
+    public enum Parts_Transfer_Kind
+    {
+        /// <summary>
+        /// Codes start at 1; zero is not a valid transfer kind.
+        /// </summary>
+        [ValueName("转入")]
+        Transfer = 1,
+
+        [ValueName("替换")]
+        Change = 2,
+
+        [ValueName("返还")]
+        Return = 3,
+
+        [ValueName("转换")]
+        Reversal = 4
+    }
+}

@@ -102,6 +102,10 @@ namespace OBUCare.Core.BL
         /// 批量维修登记配件索引
         /// </summary>
         public const int PartBaseID = 17;
+        /// <summary>
+        /// 一口价维修: PRICE is the customer's fee, SUPPLIER_PRICE the supplier's
+        /// </summary>
+        public const int PartOneRepairID = 18;
         public const string Parts_Supplier = "Supplier";
         public const string Parts_SpecName = "SpecName";
         public const string Parts_RecordDate = "RecordDate";

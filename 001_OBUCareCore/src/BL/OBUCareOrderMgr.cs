@@ -56,7 +56,17 @@ namespace OBUCare.Core.BL
         #region 新建维修单
         public bool NewRepariOrder(REPAIR_ORDERS repair_orders, IList<REPAIR_ORDER_FAULT> faults, OPERATOR u, string AgentNo, string ip)
         {
+            return NewRepariOrder(repair_orders, faults, u, AgentNo, ip, true, null, null);
+        }
+
+        /// <summary>
+        /// isNeedRepair false is the one-price repair (一口价维修): the order is settled at once,
+        /// the customer's fee is logged and the supplier's fee is kept as the log's remark.
+        /// </summary>
+        public bool NewRepariOrder(REPAIR_ORDERS repair_orders, IList<REPAIR_ORDER_FAULT> faults, OPERATOR u, string AgentNo, string ip, bool isNeedRepair, decimal? oneRepairPay, decimal? oneRepairPaySup)
+        {
             bool result = false;
+            RepairOrderStatus status = isNeedRepair ? RepairOrderStatus.ReadyForReturnToRepairGroup : RepairOrderStatus.OneRepair;
             using (TransactionScope ts = new TransactionScope())
             {
                 try
@@ -79,9 +89,9 @@ namespace OBUCare.Core.BL
                     repair_orders.AGENT_NO = AgentNo;
                     repair_orders.CURRENT_HANDLER = u.OPERATOR_NO;
                     repair_orders.REPAIR_ORDER_NO = GetRepairOrderNO(repair_orders.AGENT_NO);
-                    repair_orders.STATUS = Utility.ToInt(RepairOrderStatus.ReadyForReturnToRepairGroup).Value;
+                    repair_orders.STATUS = Utility.ToInt(status).Value;
                     repair_orders.DISPOSE_TYPE = Utility.ToInt(DisposeType.Repair).Value;
-                    repair_orders.CONFIRM_REPAIRED = Utility.ToInt(ConfirmRepairedStatus.WaitingForConfirm).Value;
+                    repair_orders.CONFIRM_REPAIRED = Utility.ToInt(isNeedRepair ? ConfirmRepairedStatus.WaitingForConfirm : ConfirmRepairedStatus.Repair).Value;
                     obuDB.REPAIR_ORDERS.Add(repair_orders);
                     obuDB.SaveChanges();
                     Utility.Each<REPAIR_ORDER_FAULT>(faults, f =>
@@ -95,7 +105,9 @@ namespace OBUCare.Core.BL
                         string remark = "收取备用标签押金:" + Utility.ToText(repair_orders.SPARE_OBU_PRICE);
                         log = LogtransactionLog(u, TransactionType.CollectsDeposit, repair_orders.ID, repair_orders.OBU_NO, repair_orders.SPARE_OBU_PRICE, repair_orders.USER_NO, remark);
                     }
-                    changRepariOrderStatus(repair_orders.ID, RepairOrderStatus.ReadyForReturnToRepairGroup, u);
+                    if (!isNeedRepair)
+                        log = LogtransactionLog(u, TransactionType.OneRepair, repair_orders.ID, repair_orders.OBU_NO, oneRepairPay, repair_orders.USER_NO, Utility.ToText(oneRepairPaySup));
+                    changRepariOrderStatus(repair_orders.ID, status, u);
                     obuDB.SaveChanges();
                     ts.Complete();
                     result = true;
@@ -1197,6 +1209,20 @@ namespace OBUCare.Core.BL
                 throw ex;
             }
         }
+        /// <summary>
+        /// 一口价维修: what the customer pays and what the supplier gets, kept on the PARTS_TYPE row
+        /// ConfigMgr.PartOneRepairID.
+        /// </summary>
+        public decimal GetOneRepairPay()
+        {
+            return obuDB.PARTS_TYPE.Find(ConfigMgr.PartOneRepairID).PRICE;
+        }
+
+        public decimal GetOneRepairPaySup()
+        {
+            return obuDB.PARTS_TYPE.Find(ConfigMgr.PartOneRepairID).SUPPLIER_PRICE;
+        }
+
         public REPAIR_TYPE getRepairTypeValueBy(int typeID)
         {
             try
@@ -1978,7 +2004,7 @@ namespace OBUCare.Core.BL
             return obuDB.Database.SqlQuery<string>(strWhere, para).FirstOrDefault();
         }
 
-        public bool DeleteRepair(int repairOrderId, string remark, string operatorNo, string agentNo, out string msg)
+        public bool DeleteRepair(int repairOrderId, string remark, string operatorNo, string agentNo, ref string msg)
         {
             string proc = @"PROC_DELETEREPAIR";
             DatabaseHelper dh = new DatabaseHelper();
@@ -2025,7 +2051,7 @@ WHERE C.OPERATION_KIND=3004 AND C.STATUS=1 AND C.OPERATION_ID<>@ID";
             return "";
         }
 
-        public bool DeleteParts(int id, string remark, string operatorNo, string agentNo, out string msg)
+        public bool DeleteParts(int id, string remark, string operatorNo, string agentNo, ref string msg)
         {
             string proc = @"PROC_DELETEPARTS";
             DatabaseHelper dh = new DatabaseHelper();

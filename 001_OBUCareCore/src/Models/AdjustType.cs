@@ -15,6 +15,14 @@ namespace OBUCare.Core.Models
         AdjustServiceFee = 2,
 
         [ValueName("生成服务费")]
-        GenerateServiceFee = 3
+        GenerateServiceFee = 3,
+
+        [ValueName("调整维修费")]
+        RepairPrice = AdjustRepairFee,
+        /// <summary>
+        /// The service-fee adjustment is stored as GenerateServiceFee when the tag is picked up.
+        /// </summary>
+        [ValueName("生成服务费")]
+        ServicePrice = GenerateServiceFee
     }
 }

@@ -12,6 +12,13 @@ namespace OBUCare.Core.Models
         Repair = 1,
 
         [ValueName("未修复")]
-        NotRepair = 2
+        NotRepair = 2,
+
+        [ValueName("未确认")]
+        NotConfirm = WaitingForConfirm,
+        [ValueName("修复")]
+        Y = Repair,
+        [ValueName("未修复")]
+        N = NotRepair
     }
 }

@@ -12,6 +12,19 @@ namespace OBUCare.Core.Models
         Deleted = -1,
 
         [ValueName("正常")]
-        Normal = 0
+        Normal = 0,
+
+        [ValueName("删除")]
+        DELETED = Deleted,
+        [ValueName("删除")]
+        Cancel = Deleted,
+        [ValueName("已作废")]
+        Canceled = NotUsed,
+        [ValueName("正常")]
+        Available = Normal,
+        [ValueName("正常")]
+        Enable = Normal,
+        [ValueName("正常")]
+        正常 = Normal
     }
 }

@@ -18,6 +18,13 @@ namespace OBUCare.Core.Models
         Return = 3,
 
         [ValueName("转换")]
-        Reversal = 4
+        Reversal = 4,
+
+        [ValueName("划拨")]
+        划拨物 = Transfer,
+        [ValueName("调库")]
+        Switch = Change,
+        [ValueName("冲正")]
+        Correct = Reversal
     }
 }

@@ -58,6 +58,46 @@ namespace OBUCare.Core.Models
         ConnectionWithoutCustomers = 15,
 
         [ValueName("未取件")]
-        InformedWithoutCustomer=16
+        InformedWithoutCustomer=16,
+
+        /// <summary>
+        /// 一口价维修: set when the order is registered, with the fee paid at once.
+        /// </summary>
+        [ValueName("一口价维修")]
+        OneRepair = 17,
+
+        /// <summary>
+        /// Names the web part uses for the states above (same numbers, no rows of their own).
+        /// </summary>
+        [ValueName("已退回维修中心")]
+        ConfirmWhetherToRepair = ReturnedToRepairGroup,
+        [ValueName("营业厅确认检测")]
+        营业厅确认检测 = ReturnedToRepairGroup,
+        [ValueName("营业厅确认接收")]
+        营业厅确认接收 = ReadyForReturnToSupplier,
+        [ValueName("已移交维修组")]
+        已移交维修组 = ReturnedToSupplier,
+        [ValueName("供应商已返修价")]
+        Conifrm = SupplierReturnedRepariPrice,
+        [ValueName("客户已确认维修")]
+        UnRepaired = ConfirmedWithRepairByCustomer,
+        [ValueName("供应商已维修完毕并返回")]
+        NewCarRepaired = RepairedAndReturnedToRepariGroup,
+        [ValueName("维修组确认接收")]
+        维修组确认接收 = RepairedAndReturnedToRepariGroup,
+        [ValueName("已移交营业厅")]
+        已移交营业厅 = RepairedAndReturnedToAgent,
+        [ValueName("速通报价等待营业厅确认")]
+        速通报价等待营业厅确认 = ReadyForInformCustomer,
+        [ValueName("已通知客户")]
+        InformeCustomerToGetBack = InformedCustomer,
+        [ValueName("无人取件关闭")]
+        Closed = ClosedWithoutCustomerPickedBack,
+        [ValueName("有人取件关闭")]
+        HaveBackTheTransaction = ClosedWithCustomerPickedBack,
+        [ValueName("无连系入户")]
+        ReportToAwait = ConnectionWithoutCustomers,
+        [ValueName("未取件")]
+        InformeWithoutCustomerToGetBack = InformedWithoutCustomer
     }
 }

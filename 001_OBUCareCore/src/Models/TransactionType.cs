@@ -17,5 +17,7 @@ namespace OBUCare.Core.Models
         RepairServiceFee = 3005,
         [ValueName("清退押金")]
         ReturnDeposit = 3006,
+        [ValueName("一口价维修")]
+        OneRepair = 3007,
     }
 }

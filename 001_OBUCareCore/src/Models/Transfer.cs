@@ -18,7 +18,18 @@ namespace OBUCare.Core.Models
         Confirmed = 1,
 
         [ValueName("取消的")]
-        Obsolete = -1
+        Obsolete = -1,
+
+        [ValueName("营业厅已提交交接单")]
+        营业厅已提交交接单 = Normal,
+        [ValueName("维修组已提交交接单")]
+        维修组已提交交接单 = Normal,
+        [ValueName("维修组已确认接收")]
+        维修组已确认接收 = Confirmed,
+        [ValueName("营业厅已确认接收")]
+        营业厅已确认接收 = Confirmed,
+        [ValueName("作废")]
+        作废 = Obsolete
     }
 
 
@@ -40,6 +51,15 @@ namespace OBUCare.Core.Models
         SupplierToRepairCenter = 3,
 
         [ValueName("维修中心->代理人")]
-        RepairCenterToAgent = 4
+        RepairCenterToAgent = 4,
+
+        [ValueName("营业厅给维修组")]
+        营业厅给维修组 = AgentToRepairCenter,
+        [ValueName("维修组给厂商")]
+        维修组给厂商 = RepairCenterToSupplier,
+        [ValueName("厂商给维修组")]
+        厂商给维修组 = SupplierToRepairCenter,
+        [ValueName("维修组给营业厅")]
+        维修组给营业厅 = RepairCenterToAgent
     }
 }

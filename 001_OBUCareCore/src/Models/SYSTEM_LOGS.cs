@@ -1,0 +1,7 @@
+namespace OBUCare.Core.Models
+{
+    public class SYSTEM_LOGS
+    {
+        public long ID { get; set; }
+    }
+}

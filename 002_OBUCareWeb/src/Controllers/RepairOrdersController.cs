@@ -153,7 +153,7 @@ namespace OBUCare.Web.Controllers
         {
             if (ModelState.IsValid)
             {
-                db.Entry(repair_orders).State = System.Data.EntityState.Modified;
+                db.Entry(repair_orders).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
                 return RedirectToAction("Index");
             }

@@ -371,10 +371,6 @@ namespace OBUCare.Web.Controllers
    
                 var tmpResult = obuMgr.GetRepairOrders(tmpStr).ToList();
 
-                Mapper.CreateMap<View_RepariOrders, TransferBillDetailViewModel>()
-                    .ForMember(t => t.TRANSAFER_BILL_ID, o => o.Ignore())
-                    .ForMember(t => t.REMARK, o => o.Ignore());
-
                 tmpResult.Each(i =>
                 {
                     var tmp = Mapper.Map<View_RepariOrders, TransferBillDetailViewModel>(i);

@@ -1,0 +1,58 @@
+using System.Linq;
+using System.Web.Mvc;
+using OBUCare.Core.BL;
+using OBUCare.Core.Common;
+using OBUCare.Core.DataAccess;
+using OBUCare.Core.Models;
+using OBUCare.Web.Infrastructure;
+using OBUCare.Web.Models;
+
+namespace OBUCare.Web.Controllers
+{
+    /// <summary>
+    /// Hands a repaired OBU back to its customer (model UserReceiveObuInfo).
+    /// </summary>
+    public class UserReceiveObuController : Controller
+    {
+        /// <summary>
+        /// The order (by id, or by its order number) with its repair type, quoted fees and adjustments.
+        /// </summary>
+        public ActionResult Index(long? id, string orderNo)
+        {
+            using (var mgr = new OBUCareOrderMgr())
+            using (var db = new OBU_CAREContext())
+            {
+                if (!id.HasValue && !Utility.IsNullOrEmpty(orderNo))
+                {
+                    var order = mgr.getRepairOrderBy("", orderNo);
+                    if (order != null) id = order.ID;
+                }
+                var repairOrder = id.HasValue ? db.View_RepariOrders.Find(id.Value) : null;
+                if (repairOrder == null)
+                    return View();
+                var parts = db.PARTS_TYPE.ToList();
+                return View(new UserReceiveObuInfo
+                {
+                    RepairOrder = repairOrder,
+                    RepairType = mgr.getRepairTypeValueBy(repairOrder.REPAIR_TYPE),
+                    RepairFeeModel = mgr.getRepairFee(id.Value).ToList().Select(p => new RepairFeeModel { RepairPrice = p, PartsType = parts.FirstOrDefault(t => t.ID == p.FAULT_PARTS) }).ToList(),
+                    RepairFeeAdjust = mgr.getRepairFeeAdjust(id.Value, AdjustType.RepairPrice).ToList(),
+                    ServiceFeeAdjust = mgr.getRepairFeeAdjust(id.Value, AdjustType.ServicePrice).ToList()
+                });
+            }
+        }
+
+        /// <summary>
+        /// Closes the order as picked up, logs its fees and the deposit return, then goes to the customer's serial page.
+        /// </summary>
+        [HttpPost]
+        public ActionResult GetObuBack(long id, bool returnSpareObu, string spareObuRemark, decimal? repairFee, decimal serviceFee, decimal serviceFeeAjust, string serviceFeeRemark)
+        {
+            using (var mgr = new OBUCareOrderMgr())
+            {
+                mgr.GetObuBack(id, returnSpareObu, spareObuRemark, repairFee, serviceFee, serviceFeeAjust, serviceFeeRemark, UIUtility.GetCurrentUser());
+                return Redirect("/Transaction/Index/?orderUserNo=" + Url.Encode(mgr.GetRepairOrder(id).USER_NO.Trim()));
+            }
+        }
+    }
+}

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="OBUCare.Web.MvcApplication" Language="C#" %>

@@ -129,7 +129,8 @@ left join v_dict st on st.type_code = 'RepairOrderStatus' and st.dict_code = r.s
 left join v_dict cr on cr.type_code = 'ConfirmRepaired' and cr.dict_code = r.confirm_repaired::varchar
 left join v_dict dt on dt.type_code = 'DisposeType' and dt.dict_code = r.dispose_type::varchar
 left join issue_rpt.operators c on c.operator_no = r.created_by
-left join issue_rpt.operators m on m.operator_no = r.modify_by;
+left join issue_rpt.operators m on m.operator_no = r.modify_by
+where r.status <> -1; -- deleted orders (PROC_DELETEREPAIR) leave the lists
 
 -- the issued OBUs with owner, vehicle and (by the contracts' number ranges) supplier and model
 create view view_obu_info as

@@ -73,12 +73,12 @@ insert into s_module_function (id, module_name, parent_id, module_index, module_
 select 12600 + row_number() over (order by m.id, r.code), r.name, m.id, r.idx, 2, r.code
 from s_module_function m, (values ('0', '超级管理员', 1), ('3', '内部员工', 2), ('6', '营业厅', 3)) r(code, name, idx)
 where m.module_level = 1;
--- role 3 administrator: everything, right '0'; role 2 repair centre: modules 1-4, right '3';
+-- role 3 administrator: everything, right '0'; role 2 repair centre: modules 1-4, right '0' (it sees every outlet's orders);
 -- role 1 outlet clerk: the outlet's pages, right '6'
 insert into s_role_module select 3, id from s_module_function where module_level < 2 or module_uri = '0';
 insert into s_role_module select 2, id from s_module_function
 where coalesce(parent_id, id) between 12001 and 12004 and module_level < 2
-   or module_uri = '3' and parent_id between 12101 and 12499;
+   or module_uri = '0' and parent_id between 12101 and 12499;
 insert into s_role_module select 1, id from s_module_function
 where id in (12001, 12002, 12003, 12004, 12101, 12102, 12103, 12105, 12201, 12305, 12306, 12308, 12401, 12402, 12403, 12407, 12410, 12413)
    or module_uri = '6' and parent_id in (12101, 12102, 12103, 12105, 12201, 12305, 12306, 12308, 12401, 12402, 12403, 12407, 12410, 12413);

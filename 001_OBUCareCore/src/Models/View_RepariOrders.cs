@@ -20,6 +20,12 @@ namespace OBUCare.Core.Models
         public DateTime REGISTER_DATE { get; set; }
         public DateTime REPORT_DATE { get; set; }
         public string MOBILE_TEL_NO { get; set; }
+        public string REPORTER { get; set; }
+        public string TEL_NO { get; set; }
+        public decimal? MAX_PRICE { get; set; }
+        public decimal? SPARE_OBU_PRICE { get; set; }
+        public string REPAIR_TYPE_Title { get; set; }
+        public string REPAIRED_COMMENT { get; set; }
         public string AGENT_NO { get; set; }
         public string AGENT_NAME { get; set; }
         public int REPAIR_TYPE { get; set; }

@@ -910,7 +910,7 @@ namespace OBUCare.Web.Controllers
 
         private IEnumerable<ExtendedSelectListItem<REPAIR_TYPE>> getRepairType()
         {
-            var stutus = db.REPAIR_TYPE.ToList();
+            var stutus = db.REPAIR_TYPE.ToList().Where(s => s.STATUS != Utility.ToInt(DictTypeStatus.DELETED).Value);
             var viewModels = stutus.Select(s => new ExtendedSelectListItem<REPAIR_TYPE>()
             {
                 Value = Utility.ToText(s.ID),

@@ -14,6 +14,12 @@ namespace OBUCare.Web.Models
             AGENT_NO = order.AGENT_NO;
             REPAIR_TYPE = order.REPAIR_TYPE;
             STATUS = order.STATUS;
+            REPAIR_ORDER_NO = order.REPAIR_ORDER_NO;
+            REPORTER = order.REPORTER;
+            MOBILE_TEL_NO = order.MOBILE_TEL_NO;
+            REPORT_DATE = order.REPORT_DATE;
+            SPARE_OBU_NO = order.SPARE_OBU_NO;
+            SPARE_OBU_PRICE = order.SPARE_OBU_PRICE;
         }
 
         public long ID { get; set; }
@@ -24,6 +30,12 @@ namespace OBUCare.Web.Models
         public string REPAIR_TYPE_Text { get; set; }
         public int STATUS { get; set; }
         public string STATUS_Text { get; set; }
+        public string REPAIR_ORDER_NO { get; set; }
+        public string REPORTER { get; set; }
+        public string MOBILE_TEL_NO { get; set; }
+        public System.DateTime REPORT_DATE { get; set; }
+        public string SPARE_OBU_NO { get; set; }
+        public decimal? SPARE_OBU_PRICE { get; set; }
     }
 
     /// <summary>

@@ -525,6 +525,7 @@ namespace OBUCare.Core.BL
                     pLog.REMARK = "";
                     pLog.SERIAL_NO = GetSerialOrderNO(u.AgentNo, (TransactionType)Utility.ToInt(log.OPERATION_KIND).Value, log.ID);
                     pLog.USER_NO = USER_NO;
+                    pLog.STATUS = 1;
                     obuDB.PRINT_LOG.Add(pLog);
                     obuDB.SaveChanges();
 

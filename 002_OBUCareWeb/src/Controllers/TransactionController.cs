@@ -15,7 +15,7 @@ namespace OBUCare.Web.Controllers
     public class TransactionController : Controller
     {
         /// <summary>
-        /// The customer's business logs that are on no live serial (deposits, fees, part sales), and the customer's serials.
+        /// The customer's live business logs that are on no live serial (deposits, fees, part sales), and the customer's serials.
         /// </summary>
         public ActionResult Index(string orderUserNo)
         {
@@ -26,7 +26,8 @@ namespace OBUCare.Web.Controllers
             using (var db = new OBU_CAREContext())
             {
                 ViewBag.Serials = db.PRINT_LOG.Where(p => p.USER_NO == orderUserNo && p.STATUS == 1).OrderByDescending(p => p.ID).ToList();
-                var logs = mgr.GetOperationLogs(null, null).AsQueryable().Where(l => l.USER_NO == orderUserNo).OrderBy(l => l.ID).ToList();
+                var live = db.Database.SqlQuery<long>("SELECT ID FROM OPERATION_CARE_LOGS WHERE USER_NO = @p0 AND STATUS = 1", orderUserNo).ToList();
+                var logs = mgr.GetOperationLogs(null, null).AsQueryable().Where(l => live.Contains(l.ID)).OrderBy(l => l.ID).ToList();
                 return View(logs.Where(l => mgr.IsAlreadySerial(l.ID) == null).ToList());
             }
         }
@@ -78,7 +79,7 @@ namespace OBUCare.Web.Controllers
         }
 
         /// <summary>
-        /// The business logs with their outlet's POS info (alias postInfo) and the serial they are on (alias prints,
+        /// The live business logs with their outlet's POS info (alias postInfo) and the serial they are on (alias prints,
         /// null when on none); where is appended to the WHERE clause (" AND ...").
         /// </summary>
         [NonAction]
@@ -89,7 +90,7 @@ namespace OBUCare.Web.Controllers
   LEFT JOIN ISSUE_RPT.dbo.TABLE_POSINFO postInfo ON postInfo.ID = l.POS_ID
   LEFT JOIN PRINT_DETAIL pd ON pd.LOG_ID = l.ID
   LEFT JOIN PRINT_LOG prints ON prints.ID = pd.SERIAL_ID
- WHERE 1=1 " + where;
+ WHERE l.STATUS = 1 " + where;
             using (var db = new OBU_CAREContext())
             {
                 return db.Database.SqlQuery<OPERATION_CARE_LOGS>(sql).ToList();

@@ -13,5 +13,7 @@ namespace OBUCare.Core.Models
         public string SUPPLIER_NAME { get; set; }
         public int PARTS_SPEC_ID { get; set; }
         public string SPEC_NAME { get; set; }
+        public string PARTS_NAME { get; set; }
+        public int PARTS_COUNT { get; set; }
     }
 }

@@ -225,6 +225,8 @@ namespace OBUCare.Web.Controllers
                     PARTS_TRANSFER pTransFer = getPartsTransferInfo(Request.Form, i, Agent);
                     if (pTransFer != null)
                     {
+                        if (db.View_PartsStock.Where(p => p.Owner == pTransFer.OWNER && p.PARTS_ID == pTransFer.PARTS_ID && p.PARTS_SPEC_ID == pTransFer.PARTS_SPEC_ID && p.SUPPLIER_ID == pTransFer.SUPPLIER_ID).Select(p => p.PARTS_COUNT).FirstOrDefault() < pTransFer.PARTS_COUNT)
+                            return Json(new { success = false, message = "此型号的元器件库存不足！" });
                         pTransFer.Remark = txtComments;
                         tranSferList.Add(pTransFer);
                     }
@@ -393,7 +395,7 @@ namespace OBUCare.Web.Controllers
             try
             {
                 string resql = obuMgr.GetSearhReversalSql(FromCreatedDate, ToCreatedDate, UIUtility.ChangAllTextToNull(Supplier), UIUtility.ChangAllTextToNull(SpecName),
-                                                                                      UIUtility.ChangAllTextToNull(AgentType), UIUtility.ChangAllTextToNull(sAgent), UIUtility.ChangAllTextToNull(sAgentType),
+                                                                                      UIUtility.ChangAllTextToNull(sAgentType), UIUtility.ChangAllTextToNull(sAgent), UIUtility.ChangAllTextToNull(AgentType),
                                                                                       UIUtility.ChangAllTextToNull(Agent), UIUtility.ChangAllTextToNull(PartType), UIUtility.ChangAllTextToNull(TransferKind));
 
                 return Json(new { retdata = resql, success = true, message = "" });
@@ -425,7 +427,7 @@ namespace OBUCare.Web.Controllers
             }
             else
             {
-                int? stocknum = Utility.ToInt(Utility.GetValue(getStockNumBy(partType, spec.ToString()).Data, "StockCount"));
+                int? stocknum = Utility.ToInt(Utility.GetValue(getStockNumBy(partType, spec.ToString()).Data, "StockNum"));
                 if (!(stocknum >= count))
                 {
                     hasNum = "此型号的元器件库存不足！";
@@ -449,7 +451,7 @@ namespace OBUCare.Web.Controllers
                 JsonResult checkResult = null;
                 Utility.Each(data, d =>
                 {
-                    string hasNum = CheckSpecAndCount(d.PartTypeID, d.SupplierID, d.SpecID, data.Count);
+                    string hasNum = CheckSpecAndCount(d.PartTypeID, d.SupplierID, d.SpecID, data.Count(x => x.SpecID == d.SpecID));
                     if (!(hasNum == "true"))
                     {
                         checkResult = Json(new { success = false, message = hasNum, retdata = "" });
@@ -515,7 +517,7 @@ namespace OBUCare.Web.Controllers
                     var _specInfo = db.PARTS_SPECS.ToList().Where(i => i.ID == specInfo.PARTS_SPEC_ID).FirstOrDefault();
                     SupplierID = _specInfo.SUPPLIER_ID.ToString();
                     PartTypeID = _specInfo.PARTS_ID.ToString();
-                    Stock = Utility.ToInt(Utility.GetValue(getStockNumBy(_specInfo.PARTS_ID, SpecID.ToString()).Data, "StockCount"));
+                    Stock = Utility.ToInt(Utility.GetValue(getStockNumBy(_specInfo.PARTS_ID, SpecID.ToString()).Data, "StockNum"));
                     specList = getSpecs(Convert.ToInt32(SupplierID), _specInfo.PARTS_ID);
                 }
                 dataObj = new { ObuNo = id, RecordDate = obuInfo.REGISTE_DATE == null ? DateTime.Now.ToShortDateString() : Convert.ToDateTime(obuInfo.REGISTE_DATE).ToShortDateString(), SpecList = specList, StockNum = Stock, SupplierID = SupplierID, SpecID = SpecID, partTypeID = PartTypeID, success = true, message = "" };

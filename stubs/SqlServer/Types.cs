@@ -138,7 +138,7 @@ static class Types
         w.U32(0);
     }
 
-    static DateTime ToDateTime(object v) => v is DateTimeOffset o ? o.LocalDateTime
+    static DateTime ToDateTime(object v) => v is DateTimeOffset o ? o.LocalDateTime : v is DateOnly od ? od.ToDateTime(TimeOnly.MinValue)
         : v is DateTime d ? (d.Kind == DateTimeKind.Utc ? d.ToLocalTime() : d) : Convert.ToDateTime(v, Inv);
 
     static BigInteger Unscaled(decimal d, int scale)

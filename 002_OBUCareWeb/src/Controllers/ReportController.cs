@@ -893,7 +893,7 @@ namespace OBUCare.Web.Controllers
 	d.AGENT_NAME,C.SHORTNAME,B.SPEC_NAME,B.OBU_NO,B.ID,
 	sum( CONVERT(DECIMAL,BB.REMARK) ) PRICE  
 FROM REPAIR_ORDERS as b
-inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID 
+inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_KIND = 3007 
 	INNER JOIN SUPPLIERS AS C ON B.SUPPLIER_ID=C.ID  
 	INNER JOIN (
 			SELECT AGENT_NO,AGENT_NAME,AGENT_TYPE_NO FROM ISSUE_RPT.DBO.ISSUER_AGENTS  
@@ -1149,7 +1149,7 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID
                 if (FromCreatedDate.HasValue && ToCreatedDate.HasValue)
                     searchSql = " CREATED_DATE>='" + FromCreatedDate.Value + "' AND CREATED_DATE<'" + ToCreatedDate.Value.AddDays(1) + "' ";
                 if (Status != "全部")
-                    searchSql = searchSql + " AND REPAIR_ORDER_STATUS=" + Status;
+                    searchSql = searchSql + (searchSql == "" ? "" : " AND ") + " REPAIR_ORDER_STATUS=" + Status;
                 return Json(new { sql = searchSql, success = true, msg = "" });
             }
             catch (Exception e)
@@ -1188,7 +1188,7 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID
                 if (FromCreatedDate.HasValue && ToCreatedDate.HasValue)
                     str = " CREATED_DATE >='" + FromCreatedDate.Value + "' AND CREATED_DATE<'" + ToCreatedDate.Value.AddDays(1) + "'";
                 if (Status != "全部")
-                    str = str + " AND REPAIR_ORDER_STATUS=" + Status;
+                    str = str + (str == "" ? "" : " AND ") + " REPAIR_ORDER_STATUS=" + Status;
 
                 if (Supplier != "全部")
                     str2 = str2 + " AND B.SUPPLIER_ID='" + Supplier + "'";
@@ -1664,7 +1664,7 @@ FROM (SELECT LAST_OBU_NO,COUNT(1) CHANGE_COUNT FROM ISSUE_RPT.DBO.OBU_ISSUE WHER
     FROM REPAIR_ORDERS AS A
     LEFT JOIN (SELECT ISSUER_NO,ISSUER_NAME FROM ISSUE_RPT.DBO.ISSUERS UNION ALL SELECT AGENT_NO,AGENT_NAME FROM ISSUE_RPT.DBO.ISSUER_AGENTS) AS AGENT ON 
     A.AGENT_NO=AGENT.ISSUER_NO
-    LEFT JOIN ISSUE_RPT.DBO.OPERATORS AS c ON A.CREATED_BY=c.OPERATOR_NO " + userSql + @" WHERE OBU_NO=@p0 AND STATUS!=-1 " + carSql.Replace("B.VEHICLE_PLATE_NO", "A.VEHICLE_PLATE_NO") + @") as a"
+    LEFT JOIN ISSUE_RPT.DBO.OPERATORS AS c ON A.CREATED_BY=c.OPERATOR_NO WHERE OBU_NO=@p0 AND STATUS!=-1 " + userSql.Replace("C.USER_NO", "A.USER_NO") + carSql.Replace("B.VEHICLE_PLATE_NO", "A.VEHICLE_PLATE_NO") + @") as a"
                       ;
 
                 var result = db.Database.SqlQuery<View_ObuHistoryInfo>(sql, obuNo ?? "").ToList();

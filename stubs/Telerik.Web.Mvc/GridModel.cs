@@ -1,7 +1,6 @@
 // Stand-in for Telerik.Web.Mvc.GridModel (Telerik Extensions for ASP.NET MVC): the rows a [GridAction]
 // action hands to the grid, built from an IEnumerable or with Data.
 using System.Collections;
-using System.Linq;
 
 namespace Telerik.Web.Mvc
 {
@@ -17,10 +16,5 @@ namespace Telerik.Web.Mvc
         }
 
         public IEnumerable Data { get; set; }
-
-        public int Total
-        {
-            get { return Data == null ? 0 : Data.Cast<object>().Count(); }
-        }
     }
 }

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using NPOI.HSSF.UserModel;
 
 namespace OBUCare.Tests;
@@ -7,8 +6,6 @@ namespace OBUCare.Tests;
 /// <summary>Issue 14: the daily report (grids, print, export), the invoice report and the transaction report on business made on the program's pages.</summary>
 public class DailyReportTests
 {
-    static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
-
     /// <summary>A deposit of 100 settled in cash on a serial and invoiced (国税 100); returns (customer, serial no, invoice no).</summary>
     static (string user, string serial, string invoice) Business(Site s)
     {
@@ -19,37 +16,24 @@ public class DailyReportTests
         return (user, r.GetProperty("message").GetString(), no);
     }
 
-    /// <summary>The page's search form posted (with values) to its search action; returns the grid parameters the page sends.</summary>
-    static (string agent, string menu, string sql) Search(Site s, string page, string action, params (string, string)[] values)
-    {
-        var html = s.Get("/Report/" + page);
-        string P(string k) => Regex.Match(html, k + @": '([^']*)'").Groups[1].Value;
-        var form = Regex.Match(html, @"<form id=""search"">.*?</form>", RegexOptions.Singleline).Value;
-        var r = s.PostAjax("/Report/" + action, RepairOrdersTests.Set(RepairOrdersTests.Fields(form), values));
-        Assert.True(r.GetProperty("success").GetBoolean(), r.ToString());
-        return (P("agentNO"), P("menuNames"), r.GetProperty("sql").GetString());
-    }
+    static (string agent, string menu, string sql) Search(Site s, string page, string action, params (string, string)[] values) =>
+        RepairOrdersTests.Search(s, "/Report/" + page, "/Report/" + action, values);
 
     static JsonElement[] Grid(Site s, string action, (string agent, string menu, string sql) q) =>
-        s.PostAjax("/Report/" + action, ("page", "1"), ("size", "500"), ("sql", ""), ("searchSql", q.sql), ("agentNO", q.agent), ("menuNames", q.menu))
-            .GetProperty("data").EnumerateArray().ToArray();
+        Site.Grid(s, "/Report/" + action, ("sql", ""), ("searchSql", q.sql), ("agentNO", q.agent), ("menuNames", q.menu));
 
     static decimal Sum(JsonElement[] rows, string field, string feeType = null) => rows.Where(r => feeType == null || r.GetProperty("FeeType").GetString() == feeType)
         .Sum(r => r.GetProperty(field).ValueKind == JsonValueKind.Number ? r.GetProperty(field).GetDecimal() : 0);
 
     static string Cell(HSSFWorkbook x, int sheet, int row, int col) { var c = x.GetSheetAt(sheet).GetRow(row)?.GetCell(col); return c == null ? "" : c.ToString(); }
 
-    static HSSFWorkbook Export(Site s, (string agent, string menu, string sql) q)
-    {
-        var r = s.Send(HttpMethod.Get, $"/Report/ExportDaily?sql=&searchSql={Uri.EscapeDataString(q.sql)}&FromCreatedDate={Today}&ToCreatedDate={Today}&agentNO={q.agent}&menuNames={q.menu}");
-        Assert.Equal("application/vnd.ms-excel", r.Content.Headers.ContentType?.MediaType);
-        return new HSSFWorkbook(r.Content.ReadAsStream());
-    }
+    static HSSFWorkbook Export(Site s, (string agent, string menu, string sql) q) =>
+        Xls(s.Send(HttpMethod.Get, $"/Report/ExportDaily?sql=&searchSql={Uri.EscapeDataString(q.sql)}&FromCreatedDate={Today}&ToCreatedDate={Today}&agentNO={q.agent}&menuNames={q.menu}"));
 
     [Fact]
     public void DailyReportShowsTheDaysFeesInvoicesAndFundsOnScreenInPrintAndInTheExport()
     {
-        var s = TransactionTests.Clerk();
+        var s = Clerk();
         var q = Search(s, "Daily", "DailySearch");
         decimal deposits = Sum(Grid(s, "ListOperatorInvoicesSqlItems", q), "FUND_AMOUNT", "押金"), cash = Sum(Grid(s, "ListOperatorReceivedReturnedMoneySqlItems", q), "from_0");
         Business(s);
@@ -64,7 +48,7 @@ public class DailyReportTests
         Assert.Equal(Sum(fees, "Amount", "押金"), decimal.Parse(Cell(x, 0, row, 4)));
         Assert.Equal(cash + 100, decimal.Parse(Cell(x, 0, 7, 0)));
         Assert.Equal("西直门营业厅", Cell(x, 0, 1, 4));
-        var admin = TransactionTests.As("900001", "999999");
+        var admin = As("900001", "999999");
         var all = Search(admin, "Daily", "DailySearch");
         x = Export(admin, all);
         var rows = Enumerable.Range(3, x.GetSheetAt(0).LastRowNum - 4).Where(r => Cell(x, 0, r, 1) == "西直门营业厅" && Cell(x, 0, r, 3) == "押金");
@@ -74,7 +58,7 @@ public class DailyReportTests
     [Fact]
     public void InvoiceReportListsTheDaysInvoices()
     {
-        var s = TransactionTests.Clerk();
+        var s = Clerk();
         var (user, serial, invoice) = Business(s);
         var r = Assert.Single(Grid(s, "ListInvoiceSqlItems", Search(s, "Invoice", "InvoiceSearch", ("UserNo", user))));
         Assert.Equal((invoice, serial, 100m), (r.GetProperty("INVOICE_NO").GetString(), r.GetProperty("SERIAL_NO").GetString(), r.GetProperty("AMOUNT").GetDecimal()));
@@ -83,7 +67,7 @@ public class DailyReportTests
     [Fact]
     public void TransactionReportListsTheDaysSerialsWithTheirFunds()
     {
-        var s = TransactionTests.Clerk();
+        var s = Clerk();
         var (user, serial, _) = Business(s);
         var r = Assert.Single(Grid(s, "ListTransactionSqlItems", Search(s, "Transaction", "TransactionSearch", ("UserNo", user))));
         Assert.Equal((serial, 100m, "现金:100.00 "), (r.GetProperty("SERIAL_NO").GetString(), r.GetProperty("AMOUNT").GetDecimal(), r.GetProperty("FUNDINFO").GetString()));

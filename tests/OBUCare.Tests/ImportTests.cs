@@ -25,7 +25,7 @@ public class ImportTests
     }
 
     /// <summary>The page's upload, then CheckExcelPreviewGrid; answers the stored name and the check.</summary>
-    static (string, System.Text.Json.JsonElement) Upload(Site s, HSSFWorkbook wb)
+    internal static (string, System.Text.Json.JsonElement) Upload(Site s, HSSFWorkbook wb)
     {
         var ms = new MemoryStream();
         wb.Write(ms);
@@ -43,9 +43,9 @@ public class ImportTests
     [Fact]
     public void RepairCentreImportsQuotesAndReimportsThem()
     {
-        var clerk = As("100001", "111111");
+        var clerk = Clerk();
         long a = NoBaseOrder(clerk, NewObu()), b = NoBaseOrder(clerk, NewObu());
-        var s = As("200001", "222222");
+        var s = Centre();
         Assert.Contains("/Upload/Save", s.Get("/Import/Index"));
         var (f, check) = Upload(s, Sheet(s, a, b));
         Assert.True(check.GetProperty("Success").GetBoolean(), check.ToString());
@@ -75,9 +75,9 @@ public class ImportTests
     [Fact]
     public void ASheetWithAWrongOrderObuOrDisposeCodeIsRefused()
     {
-        var clerk = As("100001", "111111");
+        var clerk = Clerk();
         long a = NoBaseOrder(clerk, NewObu());
-        var s = As("200001", "222222");
+        var s = Centre();
         var wb = Sheet(s, a);
         wb.GetSheetAt(0).GetRow(4).GetCell(19).SetCellValue("5");
         var (_, check) = Upload(s, wb);

@@ -1,4 +1,3 @@
-using System.Net;
 using System.Text.Json;
 using static OBUCare.Tests.RepairReportTests;
 
@@ -11,31 +10,23 @@ public class PartsObuReportTests : IClassFixture<PartsObuReportTests.Business>
     const string Outlet = "110800010021";
 
     static JsonElement Sales(Site s) => Search(s, "/Report/PartSaleSearch", ("FromCreatedDate", Today), ("ToCreatedDate", Today), ("Agent", Outlet), ("Supplier", "全部"));
-    static List<string> Stock(Site s, int sheet) => Rows(Xls(s.Send(HttpMethod.Get, $"/Report/ListPartsStock?sDate={Today}&AgentType=全部&Agent={Outlet}"), sheet));
+    static List<string> Stock(Site s, int sheet) => Rows(Xls(s.Send(HttpMethod.Get, $"/Report/ListPartsStock?sDate={Today}&AgentType=全部&Agent={Outlet}")).GetSheetAt(sheet));
 
     public class Business
     {
-        public readonly Site Rc = RepairOrdersTests.As("200001", "222222"), Clerk = RepairOrdersTests.As("100001", "111111");
+        public readonly Site Rc = Site.Centre(), Clerk = Site.Clerk();
         public readonly JsonElement Sales0;
         public readonly List<string> Tape0, Base0;
 
         public Business()
         {
             Sales0 = Sales(Clerk); Tape0 = Stock(Rc, 0); Base0 = Stock(Rc, 1);
-            // stock-in at the centre: 10 金溢背胶 (spec 1), 5 金溢底座 (spec 2)
+            // stock-in at the centre of 10 金溢背胶 (spec 1) and 5 金溢底座 (spec 2), all of it allocated to the outlet
             foreach (var (part, spec, n) in new[] { (16, 1, 10), (17, 2, 5) })
-                Assert.True(Rc.PostAjax("/Parts/Incoming", ("PartType", part.ToString()), ("hidPartControlIndex", "1"), ("specAll", spec.ToString()),
-                    ("Supplier0", "1"), ("Amount0", n.ToString()), ("RecordDate0", Today)).GetProperty("success").GetBoolean());
-            // all of it allocated to the outlet
-            var stock = Site.Db("select owner, parts_id, parts_spec_id, spec_name, supplier_id, supplier_name from view_partsstock where owner = '11010001' and parts_spec_id in (1, 2)");
-            var f = new List<(string, string)> { ("Agent", Outlet), ("ItemCount", stock.Count.ToString()), ("txtComments", "划拨") };
-            for (int i = 0; i < stock.Count; i++)
             {
-                var o = stock[i];
-                f.Add(($"objectInfo{i + 1}", WebUtility.UrlEncode(JsonSerializer.Serialize(new { Owner = o[0], PARTS_ID = o[1], PARTS_SPEC_ID = o[2], SPEC_NAME = o[3], SUPPLIER_ID = o[4], SUPPLIER_NAME = o[5] }))));
-                f.Add(($"Amount{i + 1}", (o[2].ToString() == "1" ? 10 : 5).ToString()));
+                PartsTests.StockIn(Rc, part, (1, spec, n));
+                Assert.True(PartsTests.Allocate(Rc, "11010001", Outlet, spec, n).GetProperty("success").GetBoolean());
             }
-            Assert.True(Rc.PostAjax("/Parts/ConfirmTransfer", f.ToArray()).GetProperty("success").GetBoolean());
             // the clerk sells a 背胶 for 10 and gives a 底座 free
             foreach (var (part, name, spec, specName, price) in new[] { (16, "背胶", 1, "金溢背胶", "10"), (17, "底座", 2, "金溢底座", "0") })
             {
@@ -65,7 +56,7 @@ public class PartsObuReportTests : IClassFixture<PartsObuReportTests.Business>
     [Fact]
     public void PartsStockExportShowsTheOutletsStockPerSpec()
     {
-        var tape = Xls(b.Rc.Send(HttpMethod.Get, $"/Report/ListPartsStock?sDate={Today}&AgentType=全部&Agent={Outlet}"), 0);
+        var tape = Xls(b.Rc.Send(HttpMethod.Get, $"/Report/ListPartsStock?sDate={Today}&AgentType=全部&Agent={Outlet}")).GetSheetAt(0);
         var col = tape.GetRow(2).Cells.FindIndex(c => c.StringCellValue == "金溢背胶");
         Assert.True(col > 0);
         double Fig(List<string> rows) => rows.Count == 0 || rows[0].Split('|')[0] != "西直门营业厅" ? 0 : double.Parse(rows[0].Split('|')[col]);
@@ -81,7 +72,7 @@ public class PartsObuReportTests : IClassFixture<PartsObuReportTests.Business>
         var rows = Grid(b.Rc, "/Report/ListObuChange", ("dateSql", q.GetProperty("Str").GetString()), ("otherSql", q.GetProperty("Str2").GetString()))
             .Select(r => string.Join("|", r.GetProperty("厂商"), r.GetProperty("型号"), r.GetProperty("更换一次"), r.GetProperty("更换两次"))).ToList();
         Assert.Equal(new[] { "万集|WJ-OBU-01|2|0", "金溢|JY-OBU-01|1|0" }, rows.OrderBy(x => x));
-        var sheet = Xls(b.Rc.Send(HttpMethod.Post, "/Report/ObuChangeSearch", new[] { ("sDate", ""), ("eDate", ""), ("Supplier", "2"), ("flag", "report") }));
+        var sheet = Xls(b.Rc.Send(HttpMethod.Post, "/Report/ObuChangeSearch", new[] { ("sDate", ""), ("eDate", ""), ("Supplier", "2"), ("flag", "report") })).GetSheetAt(0);
         Assert.StartsWith("万集|WJ-OBU-01|2|0|0|0", Rows(sheet)[0]);
     }
 

@@ -8,23 +8,15 @@ namespace OBUCare.Tests;
 public class PartsTests
 {
     const string Centre = "11010001", Outlet = "110800010021", Obu = "1101130100000101";
-    static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
-
-    static Site As(string no, string pwd) { var s = new Site(); s.LoginOk(no, pwd); return s; }
-    static Site CentreUser() => As("200001", "222222");
-    static Site Clerk() => As("100001", "111111");
 
     /// <summary>The stock view's figure for an owner and a model.</summary>
     static int Stock(string owner, int spec) =>
         Convert.ToInt32(Site.DbScalar("select coalesce(sum(parts_count),0) from view_partsstock where owner=$1 and parts_spec_id=$2", owner, spec));
 
-    static JsonElement[] Rows(Site s, string path, params (string, string)[] f) =>
-        s.PostAjax(path, f.Concat(new[] { ("page", "1"), ("size", "500") }).ToArray()).GetProperty("data").EnumerateArray().ToArray();
-
     static int[] Ids(JsonElement[] rows) => rows.Select(r => r.GetProperty("ID").GetInt32()).ToArray();
 
     /// <summary>Parts/Index: rows of (supplier, model, amount) of one part type, as PartControl rows.</summary>
-    static int[] StockIn(Site s, int partType, params (int supplier, int spec, int amount)[] rows)
+    internal static int[] StockIn(Site s, int partType, params (int supplier, int spec, int amount)[] rows)
     {
         var f = new List<(string, string)> { ("PartType", partType + ""), ("hidPartControlIndex", rows.Length + ""), ("specAll", string.Join(",", rows.Select(r => r.spec))) };
         for (int i = 0; i < rows.Length; i++)
@@ -35,7 +27,7 @@ public class PartsTests
     }
 
     /// <summary>Parts/Transfer: the source's stock rows (TransferGridView), an amount on the row of one model.</summary>
-    static JsonElement Allocate(Site s, string from, string to, int spec, int amount)
+    internal static JsonElement Allocate(Site s, string from, string to, int spec, int amount)
     {
         var items = Regex.Matches(s.Get("/Parts/TransferGridView/" + from), "name=\"objectInfo(\\d+)\" value=\"([^\"]*)\"");
         var f = new List<(string, string)> { ("sAgent", from), ("Agent", to), ("txtComments", "测试划拨"), ("ItemCount", items.Count + "") };
@@ -69,7 +61,7 @@ public class PartsTests
     /// <summary>The outlet gets stock of the sample OBU's tape (model 1) and base (model 2), then the clerk sells one of each.</summary>
     static long[] SellTapeAndBase(Site clerk)
     {
-        var c = CentreUser();
+        var c = Site.Centre();
         StockIn(c, 16, (1, 1, 4));
         StockIn(c, 17, (1, 2, 4));
         Assert.True(Allocate(c, Centre, Outlet, 1, 3).GetProperty("success").GetBoolean());
@@ -81,12 +73,10 @@ public class PartsTests
         return Site.Db("select id from parts_sale where id>$1 order by id", before).Select(x => Convert.ToInt64(x[0])).ToArray();
     }
 
-    static string PageValue(string html, string name) => Regex.Match(html, name + ": '([^']*)'").Groups[1].Value;
-
     [Fact]
     public void CentreStocksInTwoModelsAndPrintsTheVoucher()
     {
-        var s = CentreUser();
+        var s = Site.Centre();
         Assert.Contains("hidPartControlIndex", s.Get("/Parts/Index"));
         Assert.Contains("name=\"Supplier1\"", s.Get("/Parts/PartControl/1"));
         Assert.Contains("金溢背胶", s.PostAjax("/Parts/_getSpecs", ("supplierID", "1"), ("PartsType", "16")).ToString());
@@ -95,14 +85,14 @@ public class PartsTests
         Assert.Equal((a + 10, b + 5), (Stock(Centre, 1), Stock(Centre, 3)));
         var print = s.Get("/Parts/StockInPrint/" + string.Join(",", ids));
         Assert.Contains("背胶", print);
-        var rows = Rows(s, "/Parts/ListStockInDetails/" + string.Join(",", ids));
+        var rows = Grid(s, "/Parts/ListStockInDetails/" + string.Join(",", ids));
         Assert.Equal(new[] { 5, 10 }, rows.Select(r => r.GetProperty("PARTS_COUNT").GetInt32()).OrderBy(x => x));
     }
 
     [Fact]
     public void CentreAllocatesToAnOutletAndReversesIt()
     {
-        var s = CentreUser();
+        var s = Site.Centre();
         StockIn(s, 17, (2, 4, 8));
         Assert.Contains("objectInfo", s.Get("/Parts/Transfer"));
         int c = Stock(Centre, 4), o = Stock(Outlet, 4);
@@ -111,12 +101,12 @@ public class PartsTests
         Assert.Equal((c - 3, o + 3), (Stock(Centre, 4), Stock(Outlet, 4)));
         var where = r.GetProperty("retdata").GetString();
         Assert.Contains("维修中心", s.Get("/Parts/TransferPrint/" + Uri.EscapeDataString(where)));
-        var id = Ids(Rows(s, "/Parts/ListPartsTransfer", ("sql", where), ("searchSql", ""))).Single();
+        var id = Ids(Grid(s, "/Parts/ListPartsTransfer", ("sql", where), ("searchSql", ""))).Single();
 
         Assert.Contains("TransferKind", s.Get("/Parts/Reversal"));
         var q = s.PostAjax("/Parts/ReversalSearch", ("FromCreatedDate", Today), ("ToCreatedDate", Today), ("Supplier", "2"), ("SpecName", "4"),
             ("sAgentType", "全部"), ("sAgent", Centre), ("AgentType", "01"), ("Agent", Outlet), ("PartType", "17"), ("TransferKind", "全部"));
-        Assert.Contains(id, Ids(Rows(s, "/Parts/ListPartsTransfer", ("sql", ""), ("searchSql", q.GetProperty("retdata").GetString()))));
+        Assert.Contains(id, Ids(Grid(s, "/Parts/ListPartsTransfer", ("sql", ""), ("searchSql", q.GetProperty("retdata").GetString()))));
         Assert.True(s.PostAjax("/Parts/ConfirmReversal/" + id).GetProperty("success").GetBoolean());
         Assert.Equal((c, o), (Stock(Centre, 4), Stock(Outlet, 4)));
     }
@@ -124,7 +114,7 @@ public class PartsTests
     [Fact]
     public void AllocatingMoreThanTheStockIsRefused()
     {
-        var s = CentreUser();
+        var s = Site.Centre();
         StockIn(s, 16, (3, 5, 2));
         int c = Stock(Centre, 5);
         var r = Allocate(s, Centre, Outlet, 5, c + 1);
@@ -136,13 +126,13 @@ public class PartsTests
     [Fact]
     public void CentreReversesAStockInButNotOneWhoseStockWasAllocated()
     {
-        var s = CentreUser();
+        var s = Site.Centre();
         Assert.Contains("Stock_type", s.Get("/Parts/StockCallBack"));
         int c = Stock(Centre, 6);
         var id = StockIn(s, 17, (3, 6, 4)).Single();
         var q = s.PostAjax("/Parts/PartsStockInSearch", ("FromCreatedDate", Today), ("ToCreatedDate", Today), ("Supplier", "3"), ("SpecName", "6"),
             ("PartType", "17"), ("Stock_type", "1"));
-        Assert.Contains(id, Ids(Rows(s, "/Parts/ListPartsStockIn", ("sql", ""), ("searchSql", q.GetProperty("retdata").GetString()))));
+        Assert.Contains(id, Ids(Grid(s, "/Parts/ListPartsStockIn", ("sql", ""), ("searchSql", q.GetProperty("retdata").GetString()))));
         var r = s.PostAjax("/Parts/ConfirmCallBack", ("ID", id + ""));
         Assert.True(r.GetProperty("success").GetBoolean(), r.ToString());
         Assert.Equal(c, Stock(Centre, 6));
@@ -187,13 +177,13 @@ public class PartsTests
         var q = clerk.PostAjax("/Parts/PartsSaleSearch", ("FromCreatedDate", Today), ("ToCreatedDate", Today), ("PartType", "全部"), ("Supplier", "全部"),
             ("SpecName", "全部"), ("AgentType", "全部"), ("Agent", "全部"), ("Operator", "100001"), ("ObuNo", Obu), ("Amount", ""));
         var grid = new[] { ("sql", ""), ("searchSql", q.GetProperty("retdata").GetString()), ("agentNO", PageValue(page, "agentNO")), ("menuNames", PageValue(page, "menuNames")) };
-        var rows = Rows(clerk, "/Parts/ListPartsSale", grid);
+        var rows = Grid(clerk, "/Parts/ListPartsSale", grid);
         Assert.Contains(ids[0], rows.Select(x => x.GetProperty("ID").GetInt64()));
         var r = clerk.PostAjax("/Parts/DeleteData", ("ID", ids[0] + ""), ("Remark", "客户退货"));
         Assert.True(r.GetProperty("success").GetBoolean(), r.ToString());
         Assert.Equal(-1, Convert.ToInt32(Site.DbScalar("select status from parts_sale where id=$1", ids[0])));
         Assert.Equal(tape + 1, StockNum(clerk, 16, 1));
-        Assert.Equal(-1, Rows(clerk, "/Parts/ListPartsSale", grid).Single(x => x.GetProperty("ID").GetInt64() == ids[0]).GetProperty("STATUS").GetInt32());
+        Assert.Equal(-1, Grid(clerk, "/Parts/ListPartsSale", grid).Single(x => x.GetProperty("ID").GetInt64() == ids[0]).GetProperty("STATUS").GetInt32());
     }
 
     [Fact]
@@ -204,17 +194,17 @@ public class PartsTests
         var page = clerk.Get("/PartsReport/Sale");
         var q = clerk.PostAjax("/PartsReport/PartsSaleSearch", ("FromCreatedDate", Today), ("ToCreatedDate", Today), ("PartType", "全部"), ("Supplier", "全部"),
             ("SpecName", "全部"), ("AgentType", "全部"), ("Agent", "全部"), ("Operator", "100001"), ("ObuNo", Obu), ("Amount", ""));
-        var sale = Rows(clerk, "/PartsReport/ListPartsSale", ("sql", ""), ("searchSql", q.GetProperty("sql").GetString()),
+        var sale = Grid(clerk, "/PartsReport/ListPartsSale", ("sql", ""), ("searchSql", q.GetProperty("sql").GetString()),
             ("agentNO", PageValue(page, "agentNO")), ("menuNames", PageValue(page, "menuNames")));
         Assert.Subset(sale.Select(x => x.GetProperty("ID").GetInt64()).ToHashSet(), ids.ToHashSet());
 
-        var s = CentreUser();
+        var s = Site.Centre();
         Assert.Contains("StockType", s.Get("/PartsReport/StockIn"));
         Assert.Contains("PartsReport/StockIn", s.Get("/PartsReport/Index"));
         var id = StockIn(s, 16, (2, 3, 7)).Single();
         q = s.PostAjax("/PartsReport/PartsStockInSearch", ("FromCreatedDate", Today), ("ToCreatedDate", Today), ("Supplier", "2"), ("SpecName", "全部"),
             ("PartType", "16"), ("StockType", "1"));
-        var rows = Rows(s, "/PartsReport/ListPartsStockIn", ("sql", ""), ("searchSql", q.GetProperty("sql").GetString()));
+        var rows = Grid(s, "/PartsReport/ListPartsStockIn", ("sql", ""), ("searchSql", q.GetProperty("sql").GetString()));
         Assert.Equal(7, rows.Single(x => x.GetProperty("ID").GetInt32() == id).GetProperty("PARTS_COUNT").GetInt32());
         Assert.Contains("万集背胶", s.PostAjax("/PartsReport/getSpecs", ("supplierID", "2")).ToString());
     }

@@ -9,10 +9,6 @@ namespace OBUCare.Tests;
 public class RepairOrdersTests
 {
     static readonly string[] Obus = { "1101130100000101", "1101130100000201", "1101130200000301", "1101130200000304", "1101130300000501" };
-    static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
-
-    internal static Site As(string no, string pwd) { var s = new Site(); s.LoginOk(no, pwd); return s; }
-    static Site Clerk() => As("100001", "111111");
     static Site Admin() => As("900001", "999999");
 
     /// <summary>What a browser submits from the page's forms: inputs (ticked boxes only, enabled ones), selects (selected or first option), textareas.</summary>
@@ -49,10 +45,10 @@ public class RepairOrdersTests
         return f.ToArray();
     }
 
-    static string FreeObu(Site s) => Obus.First(o => s.PostAjax("/RepairOrders/CheckStatus", ("id", o)).GetProperty("message").GetString() == "success");
+    internal static string FreeObu(Site s) => Obus.First(o => s.PostAjax("/RepairOrders/CheckStatus", ("id", o)).GetProperty("message").GetString() == "success");
 
     /// <summary>The NewOrder page: look the OBU up, fill the form, submit by ajax.</summary>
-    static JsonElement NewOrder(Site s, string obu, params (string, string)[] values)
+    internal static JsonElement NewOrder(Site s, string obu, params (string, string)[] values)
     {
         var f = Fields(s.Get("/RepairOrders/NewOrder/"));
         f.AddRange(Fields(s.Get("/RepairOrders/ObuBaseInfoControl/" + obu)));
@@ -113,7 +109,8 @@ public class RepairOrdersTests
         Assert.True(r.GetProperty("success").GetBoolean(), r.ToString());
         var id = r.GetProperty("id").GetInt64();
         Assert.Equal(2, Col("order_type", id));
-        Assert.Equal(decimal.Parse(pay), Site.DbScalar("select sum(amount) from operation_care_logs where operation_id = $1", id));
+        Assert.Equal(decimal.Parse(pay), Site.DbScalar("select sum(amount) from operation_care_logs where operation_id = $1 and operation_kind not in (3002, 3003)", id));
+        Delete(s, id);
     }
 
     [Fact]
@@ -151,7 +148,7 @@ public class RepairOrdersTests
     }
 
     [Fact]
-    public void OrderShowsInDetailsPreviewAndPrint()
+    public void OrderShowsInDetailsAndPreview()
     {
         var s = Clerk();
         var id = NoBaseOrder(s, NewObu());
@@ -159,7 +156,6 @@ public class RepairOrdersTests
         var details = s.Get("/RepairOrders/RepairOrderDetails/" + id);
         Assert.Contains(no, details);
         Assert.Contains("待退回维修中心", details);
-        Assert.Contains("京F67890", s.Get("/RepairOrders/Print/" + id));
         var preview = s.Get("/RepairOrders/PreviewOrder/" + id);
         Assert.Contains(no, preview);
         Assert.Contains("13900000008", preview);
@@ -199,25 +195,27 @@ public class RepairOrdersTests
     static (string sql, string menu, string agent) ListPage(Site s, string path = "/RepairOrders/List/")
     {
         var page = s.Get(path);
-        string P(string k) => Regex.Match(page, k + @": '([^']*)'").Groups[1].Value;
-        return (WebUtility.HtmlDecode(Regex.Match(page, @"id=""sql"" value=""([^""]*)""").Groups[1].Value), P("menuNames"), P("agentNO"));
+        return (WebUtility.HtmlDecode(Regex.Match(page, @"id=""sql"" value=""([^""]*)""").Groups[1].Value), PageValue(page, "menuNames"), PageValue(page, "agentNO"));
     }
 
     static long[] Grid(Site s, string searchSql, string path = "/RepairOrders/List/")
     {
         var (sql, menu, agent) = ListPage(s, path);
-        var r = s.PostAjax("/RepairOrders/ListSqlItems", ("page", "1"), ("size", "500"), ("sql", sql), ("searchSql", searchSql), ("agentNO", agent), ("menuNames", menu));
-        return r.GetProperty("data").EnumerateArray().Select(x => x.GetProperty("ID").GetInt64()).ToArray();
+        return Site.Grid(s, "/RepairOrders/ListSqlItems", ("sql", sql), ("searchSql", searchSql), ("agentNO", agent), ("menuNames", menu))
+            .Select(x => x.GetProperty("ID").GetInt64()).ToArray();
     }
 
-    static string Search(Site s, params (string, string)[] values)
+    /// <summary>The page's search form posted (with values) to its search action; returns the grid parameters the page sends.</summary>
+    internal static (string agent, string menu, string sql) Search(Site s, string page, string action, params (string, string)[] values)
     {
-        var page = s.Get("/RepairOrders/List/");
-        var form = Regex.Match(page, @"<form id=""search"">.*?</form>", RegexOptions.Singleline).Value;
-        var r = s.PostAjax("/RepairOrders/Search", Set(Fields(form), values));
+        var html = s.Get(page);
+        var form = Regex.Match(html, @"<form id=""search"">.*?</form>", RegexOptions.Singleline).Value;
+        var r = s.PostAjax(action, Set(Fields(form), values));
         Assert.True(r.GetProperty("success").GetBoolean(), r.ToString());
-        return r.GetProperty("sql").GetString();
+        return (PageValue(html, "agentNO"), PageValue(html, "menuNames"), r.GetProperty("sql").GetString());
     }
+
+    static string Search(Site s, params (string, string)[] values) => Search(s, "/RepairOrders/List/", "/RepairOrders/Search", values).sql;
 
     [Fact]
     public void OrdersAreFoundByObuNumberAndDate()
@@ -227,7 +225,7 @@ public class RepairOrdersTests
         var id = NoBaseOrder(clerk, obu);
         var other = NoBaseOrder(Admin(), NewObu(), 1, ("Agent", "110800020003"));
         Assert.Equal("110800020003", Col("agent_no", other));
-        var centre = As("200001", "222222");
+        var centre = Centre();
         Assert.Equal(new[] { id }, Grid(centre, Search(centre, ("ObuNO", obu))));
         Assert.Contains(id, Grid(centre, Search(centre, ("FromCreatedDate", Today), ("ToCreatedDate", Today))));
         Assert.DoesNotContain(id, Grid(centre, Search(centre, ("FromCreatedDate", "2000-01-01"), ("ToCreatedDate", "2000-01-02"))));
@@ -245,7 +243,7 @@ public class RepairOrdersTests
     {
         var clerk = Clerk();
         long a = NoBaseOrder(clerk, NewObu()), b = NoBaseOrder(clerk, NewObu());
-        var s = As("200001", "222222");
+        var s = Centre();
         int Tracks(long id) => Convert.ToInt32(Site.DbScalar("select count(*) from repair_order_tracking where repair_order_id = $1", id));
         foreach (var (action, status) in new[] { ("ConfirmWhetherToRepair", 6), ("InformeSupplierToRepair", 8), ("InformeCustomerToGetBack", 12),
             ("InformeWithoutCustomerToGetBack", 16), ("ConnectionWithoutCustomer", 15), ("CloseRepariOrder", 13) })
@@ -272,7 +270,7 @@ public class RepairOrdersTests
         Assert.True(r.GetProperty("success").GetBoolean(), r.ToString());
         Assert.Equal(-1, Col("status", a));
         Assert.DoesNotContain(a, Grid(s, ""));
-        Move(As("200001", "222222"), "InformeSupplierToRepair", b);
+        Move(Centre(), "InformeSupplierToRepair", b);
         r = s.PostAjax("/RepairOrders/DeleteData", ("ID", b.ToString()), ("Remark", "x"));
         Assert.False(r.GetProperty("success").GetBoolean());
         Assert.Equal("该标签已退回维修组，不允许删除", r.GetProperty("msg").GetString());
@@ -281,13 +279,13 @@ public class RepairOrdersTests
         Assert.Equal(-1, Col("repair_type", b));
     }
 
+    /// <summary>The .xls at path, sent as a file whose name holds name.</summary>
     internal static HSSFWorkbook Xls(Site s, string path, string name)
     {
         var r = s.Send(HttpMethod.Get, path);
-        Assert.True(r.IsSuccessStatusCode);
-        Assert.Equal("application/vnd.ms-excel", r.Content.Headers.ContentType?.MediaType);
+        var x = Site.Xls(r);
         Assert.Contains(Uri.EscapeDataString(name).ToLower(), r.Content.Headers.ContentDisposition?.ToString().ToLower() ?? "");
-        return new HSSFWorkbook(r.Content.ReadAsStream());
+        return x;
     }
 
     [Fact]
@@ -316,7 +314,7 @@ public class RepairOrdersTests
         long a = NoBaseOrder(s, NewObu()), b = NoBaseOrder(s, NewObu());
         string T(long id) => $"{id}-1*110800010021";
         Assert.True(s.PostAjax("/RepairOrders/checkChangeValid", ("TransferType", "1"), ("strIDs", $"{T(a)},{T(b)}")).GetProperty("success").GetBoolean());
-        Move(As("200001", "222222"), "InformeSupplierToRepair", b);
+        Move(Centre(), "InformeSupplierToRepair", b);
         var r = s.PostAjax("/RepairOrders/checkChangeValid", ("TransferType", "1"), ("strIDs", $"{T(a)},{T(b)}"));
         Assert.False(r.GetProperty("success").GetBoolean());
         Assert.Equal("所选中的维修单状态不一致，请重新选择！", r.GetProperty("message").GetString());

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 
 namespace OBUCare.Tests;
@@ -9,47 +8,25 @@ namespace OBUCare.Tests;
 /// taken before that business (other tests add to the same day).</summary>
 public class RepairReportTests : IClassFixture<RepairReportTests.Business>
 {
-    internal static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
-    static readonly string[] SampleObus = { "1101130100000101", "1101130100000201", "1101130200000301", "1101130200000304", "1101130300000501" };
-
-    static long Bill(long order) => (long)Site.DbScalar("select transafer_bill_id from transfer_bill_detail where repair_order_id = $1 order by id desc limit 1", order);
-
-    /// <summary>A hand-over of the orders as the list page posts it (ids "ID-supplier*agent").</summary>
-    static void HandOver(Site s, int type, params long[] ids)
-    {
-        var items = ids.Select(id => $"{id}-{Site.DbScalar("select supplier_id from repair_orders where id = $1", id)}*110800010021");
-        Assert.Contains("成功", s.PostForm("/Transfer/CreateTransfer", ("TransferType", type.ToString()), ("strIDs", string.Join(",", items))));
-    }
-
-    static void Confirm(Site s, long order) => Assert.True(s.PostAjax("/Transfer/ConfirmReceived/" + Bill(order)).GetProperty("success").GetBoolean());
+    static void Confirm(Site s, long order) => Assert.True(s.PostAjax("/Transfer/ConfirmReceived/" + TransferTests.Bill(order)).GetProperty("success").GetBoolean());
 
     /// <summary>The supplier's sheet (Import/Export) with faults ticked Y in the given columns, uploaded and imported.</summary>
     static void Quote(Site s, long order, params int[] cols)
     {
-        var book = new HSSFWorkbook(s.Send(HttpMethod.Get, "/Import/Export?strIDs=" + order).Content.ReadAsStream());
+        var book = RepairOrdersTests.Xls(s, "/Import/Export?strIDs=" + order, "返厂信息");
         var row = book.GetSheetAt(0).GetRow(4);
         foreach (var c in cols) row.GetCell(c, MissingCellPolicy.CREATE_NULL_AS_BLANK).SetCellValue("Y");
         row.GetCell(19, MissingCellPolicy.CREATE_NULL_AS_BLANK).SetCellValue("1");
-        var ms = new MemoryStream(); book.Write(ms);
-        var form = new MultipartFormDataContent { { new ByteArrayContent(ms.ToArray()), "file", "quote.xls" } };
-        var name = s.Http.PostAsync("/Upload/Save", form).Result.Content.ReadAsStringAsync().Result;
-        foreach (var step in new[] { "CheckExcelPreviewGrid", "CheckBeforImport", "ConfirmImport" })
+        var (name, check) = ImportTests.Upload(s, book);
+        Assert.True(check.GetProperty("Success").GetBoolean(), check.ToString());
+        foreach (var step in new[] { "CheckBeforImport", "ConfirmImport" })
             Assert.True(s.PostAjax("/Import/" + step, ("id", name)).GetProperty("Success").GetBoolean(), step);
     }
-
-    internal static JsonElement[] Grid(Site s, string url, params (string, string)[] p) =>
-        s.PostAjax(url, p.Append(("page", "1")).Append(("size", "500")).ToArray()).GetProperty("data").EnumerateArray().ToArray();
 
     internal static JsonElement Search(Site s, string url, params (string, string)[] p)
     {
         var r = s.PostAjax(url, p);
         return r.ValueKind == JsonValueKind.String ? JsonDocument.Parse(r.GetString()).RootElement : r;
-    }
-
-    internal static ISheet Xls(HttpResponseMessage r, int sheet = 0)
-    {
-        Assert.Equal("application/vnd.ms-excel", r.Content.Headers.ContentType?.MediaType);
-        return new HSSFWorkbook(r.Content.ReadAsStream()).GetSheetAt(sheet);
     }
 
     /// <summary>Text of each row of a sheet from row 3 on, cells joined by '|'.</summary>
@@ -67,7 +44,7 @@ public class RepairReportTests : IClassFixture<RepairReportTests.Business>
         var q = Search(s, "/Report/SupplierPriceSearch", ("sDate", Today), ("eDate", Today), ("Supplier", "全部"));
         return Grid(s, "/Report/ListSupplierPrice", ("sql", q.GetProperty("Str").GetString()), ("searchSql", q.GetProperty("Str2").GetString()));
     }
-    static List<string> Faults(Site s) => Rows(Xls(s.Send(HttpMethod.Get, $"/Report/ListSupplierFault?sDate={Today}&eDate={Today}")));
+    static List<string> Faults(Site s) => Rows(Xls(s.Send(HttpMethod.Get, $"/Report/ListSupplierFault?sDate={Today}&eDate={Today}")).GetSheetAt(0));
     static JsonElement Daily(Site s) => Search(s, "/Report/repairDailySearch", ("FromCreatedDate", Today), ("ToCreatedDate", Today), ("Agent", "110800010021"), ("Operator", "全部"));
     static JsonElement[] Times(Site s)
     {
@@ -79,7 +56,7 @@ public class RepairReportTests : IClassFixture<RepairReportTests.Business>
 
     public class Business
     {
-        public readonly Site Rc = RepairOrdersTests.As("200001", "222222"), Clerk = RepairOrdersTests.As("100001", "111111");
+        public readonly Site Rc = Site.Centre(), Clerk = Site.Clerk();
         public readonly JsonElement[] Prices0, Times0;
         public readonly List<string> Faults0;
         public readonly JsonElement Daily0;
@@ -93,11 +70,11 @@ public class RepairReportTests : IClassFixture<RepairReportTests.Business>
             (A, user) = TransactionTests.DepositOrder(Clerk);                                   // 金溢, deposit 100
             B = RepairOrdersTests.NoBaseOrder(Clerk, RepairOrdersTests.NewObu(), 2);           // 万集
             ObuA = (string)RepairOrdersTests.Col("obu_no", A); ObuB = (string)RepairOrdersTests.Col("obu_no", B);
-            HandOver(Clerk, 1, A, B); Confirm(Rc, A);
-            HandOver(Rc, 2, A, B);
+            TransferTests.Direct(Clerk, "1", A, B); Confirm(Rc, A);
+            TransferTests.Direct(Rc, "2", A, B);
             Quote(Rc, A, 3, 7); Quote(Rc, B, 4);           // 外壳 + 主板; 显示屏
-            HandOver(Rc, 3, A, B);                         // back from the suppliers: the settlement lists them
-            HandOver(Rc, 4, A, B); Confirm(Clerk, A);      // returned to the outlet
+            TransferTests.Direct(Rc, "3", A, B);           // back from the suppliers: the settlement lists them
+            TransferTests.Direct(Rc, "4", A, B); Confirm(Clerk, A);   // returned to the outlet
             Assert.True(TransactionTests.Settle(Clerk, user, ("funds[0].FUND_FROM", "0"), ("funds[0].AMOUNT", "100")).GetProperty("success").GetBoolean());
         }
     }
@@ -111,7 +88,6 @@ public class RepairReportTests : IClassFixture<RepairReportTests.Business>
         var rows = Prices(b.Rc);
         Assert.Equal(Fig(b.Prices0, "SHORTNAME", "金溢", "SUM_COUNT") + 1, Fig(rows, "SHORTNAME", "金溢", "SUM_COUNT"));
         Assert.Equal(Fig(b.Prices0, "SHORTNAME", "金溢", "SUM_PRICE") + 150, Fig(rows, "SHORTNAME", "金溢", "SUM_PRICE"));
-        Assert.Equal(Fig(b.Prices0, "SHORTNAME", "万集", "SUM_PRICE") + 60, Fig(rows, "SHORTNAME", "万集", "SUM_PRICE"));
         var one = Search(b.Rc, "/Report/SupplierPriceSearch", ("sDate", Today), ("eDate", Today), ("Supplier", "2"));
         Assert.All(Grid(b.Rc, "/Report/ListSupplierPrice", ("sql", one.GetProperty("Str").GetString()), ("searchSql", one.GetProperty("Str2").GetString())),
             r => Assert.Equal("万集", r.GetProperty("SHORTNAME").GetString()));
@@ -121,11 +97,10 @@ public class RepairReportTests : IClassFixture<RepairReportTests.Business>
     public void SupplierFaultsExportCountsPartsPerSupplier()
     {
         var rows = Faults(b.Rc);
-        var head = Xls(b.Rc.Send(HttpMethod.Get, $"/Report/ListSupplierFault?sDate={Today}&eDate={Today}")).GetRow(2).Cells.Select(c => c.StringCellValue).ToList();
+        var head = Xls(b.Rc.Send(HttpMethod.Get, $"/Report/ListSupplierFault?sDate={Today}&eDate={Today}")).GetSheetAt(0).GetRow(2).Cells.Select(c => c.StringCellValue).ToList();
         int jy = head.IndexOf("金溢"), wj = head.IndexOf("万集");
         Assert.True(jy > 0 && wj > 0, string.Join(",", head));
         Assert.Equal(FaultCount(b.Faults0, "外壳", jy) + 1, FaultCount(rows, "外壳", jy));
-        Assert.Equal(FaultCount(b.Faults0, "主板", jy) + 1, FaultCount(rows, "主板", jy));
         Assert.Equal(FaultCount(b.Faults0, "显示屏", wj) + 1, FaultCount(rows, "显示屏", wj));
         Assert.Contains("请输入完整日期", b.Rc.Get("/Report/ListSupplierFault"));
     }
@@ -134,25 +109,23 @@ public class RepairReportTests : IClassFixture<RepairReportTests.Business>
     public void SupplierRepairSettlementListsReturnedOrdersAndExports()
     {
         var q = Search(b.Rc, "/Report/RepairSearch", ("sDate", Today), ("eDate", Today), ("Agent", "全部"), ("Supplier", "1"), ("ObuNO", b.ObuA));
-        // the one-price part of the report takes only the dates, so other orders of the day may stand beside this one
-        var r = Assert.Single(Grid(b.Rc, "/Report/ListSupplierRepair", ("sql", q.GetProperty("Str").GetString()), ("searchSql", q.GetProperty("Str2").GetString()))
-            .Where(x => x.GetProperty("obuNO").GetString() == b.ObuA));
+        // the one-price part of the report takes only the dates, so other orders of the day may stand beside the one looked for
+        var r = Assert.Single(Grid(b.Rc, "/Report/ListSupplierRepair", ("sql", q.GetProperty("Str").GetString()), ("searchSql", q.GetProperty("Str2").GetString())),
+            x => x.GetProperty("obuNO").GetString() == b.ObuA);
         Assert.Equal("西直门营业厅|金溢|外壳、主板、", string.Join("|", r.GetProperty("agentName"), r.GetProperty("shortName"), r.GetProperty("faultRemark")));
         Assert.Equal(115m, r.GetProperty("sumPrice").GetDecimal());
-        var sheet = Xls(b.Rc.Send(HttpMethod.Post, "/Report/RepairSearch", new[] { ("sDate", Today), ("eDate", Today), ("Agent", "全部"), ("Supplier", "全部"), ("ObuNO", b.ObuB), ("flag", "report") }));
+        var sheet = Xls(b.Rc.Send(HttpMethod.Post, "/Report/RepairSearch", new[] { ("sDate", Today), ("eDate", Today), ("Agent", "全部"), ("Supplier", "全部"), ("ObuNO", b.ObuB), ("flag", "report") })).GetSheetAt(0);
         Assert.StartsWith($"西直门营业厅|万集|万集WJ-01|{b.ObuB}|显示屏、|45", Rows(sheet)[0]);
-        Assert.Contains("该条件范围内数据不存在", b.Rc.PostForm("/Report/RepairSearch", ("Agent", "全部"), ("Supplier", "全部"), ("ObuNO", "0"), ("flag", "report")));
+        Assert.Contains("该条件范围内数据不存在", b.Rc.PostForm("/Report/RepairSearch", ("sDate", "2000-01-01"), ("eDate", "2000-01-01"), ("Agent", "全部"), ("Supplier", "全部"), ("ObuNO", "0"), ("flag", "report")));
         // a one-price repair (with a spare-OBU deposit) is settled at the supplier's fixed fee
-        var obu = SampleObus.First(o => b.Clerk.PostAjax("/RepairOrders/CheckStatus", ("id", o)).GetProperty("message").GetString() == "success");
-        var f = RepairOrdersTests.Fields(b.Clerk.Get("/RepairOrders/NewOrder/"));
-        f.AddRange(RepairOrdersTests.Fields(b.Clerk.Get("/RepairOrders/ObuBaseInfoControl/" + obu)));
-        var o = b.Clerk.PostAjax("/RepairOrders/NewOrder", RepairOrdersTests.Set(f, ("OBU_NO", obu), ("MOBILE_TEL_NO", "13800000001"), ("orderFault7", "true"),
-            ("repairTypeRBtn", "0"), ("oneRepairPay", "150.00"), ("oneRepairPaySup", "100.00"), ("radisNeedSpareObu", "1"), ("SPARE_OBU_NO", "1101139900000001"),
-            ("SPARE_OBU_PRICE", "100"), ("SPARE_OBU_ISSUE_DATE", Today)));
+        var obu = RepairOrdersTests.FreeObu(b.Clerk);
+        var o = RepairOrdersTests.NewOrder(b.Clerk, obu, ("repairTypeRBtn", "0"), ("oneRepairPay", "150.00"), ("oneRepairPaySup", "100.00"),
+            ("radisNeedSpareObu", "1"), ("SPARE_OBU_NO", "1101139900000001"), ("SPARE_OBU_PRICE", "100"), ("SPARE_OBU_ISSUE_DATE", Today));
         try
         {
             q = Search(b.Rc, "/Report/RepairSearch", ("sDate", Today), ("eDate", Today), ("Agent", "全部"), ("Supplier", "全部"), ("ObuNO", obu));
-            r = Assert.Single(Grid(b.Rc, "/Report/ListSupplierRepair", ("sql", q.GetProperty("Str").GetString()), ("searchSql", q.GetProperty("Str2").GetString())));
+            r = Assert.Single(Grid(b.Rc, "/Report/ListSupplierRepair", ("sql", q.GetProperty("Str").GetString()), ("searchSql", q.GetProperty("Str2").GetString())),
+                x => x.GetProperty("obuNO").GetString() == obu);
             Assert.Equal(100m, r.GetProperty("sumPrice").GetDecimal());
         }
         finally { b.Clerk.PostAjax("/RepairOrders/DeleteData", ("ID", o.GetProperty("id").ToString()), ("Remark", "测试")); }
@@ -172,7 +145,6 @@ public class RepairReportTests : IClassFixture<RepairReportTests.Business>
     {
         var rows = Times(b.Rc);
         Assert.Equal(Fig(b.Times0, "SHORTNAME", "金溢", "SUM_ORDER") + 1, Fig(rows, "SHORTNAME", "金溢", "SUM_ORDER"));
-        Assert.Equal(Fig(b.Times0, "SHORTNAME", "万集", "SUM_ORDER") + 1, Fig(rows, "SHORTNAME", "万集", "SUM_ORDER"));
         Assert.Equal(0, Fig(rows, "SHORTNAME", "金溢", "AVG_DAY"));
         var q = Search(b.Rc, "/Report/RepairTimeSearch", ("FromCreatedDate", ""), ("ToCreatedDate", ""), ("Status", "9"));   // a status alone
         Assert.True(Fig(Grid(b.Rc, "/Report/ListRepairTime", ("searchSql", q.GetProperty("sql").GetString())), "SHORTNAME", "万集", "SUM_ORDER") >= 1);

@@ -1,6 +1,9 @@
+global using static OBUCare.Tests.Site;
 using System.Net;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using Npgsql;
+using NPOI.HSSF.UserModel;
 
 // The tests share one started site and database: run them one at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -13,6 +16,12 @@ public class Site
     public static readonly string Url = (Environment.GetEnvironmentVariable("OBUCARE_URL") ?? "http://127.0.0.1:8080").TrimEnd('/');
     static readonly string Pg = "Host=/var/run/postgresql;Username=postgres;Search Path=obu_care,issue_rpt;Database="
         + (Environment.GetEnvironmentVariable("OBUCARE_PGDB") ?? "obucare");
+    public static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
+
+    /// <summary>A new session signed in as the operator.</summary>
+    public static Site As(string no, string pwd) { var s = new Site(); s.LoginOk(no, pwd); return s; }
+    public static Site Clerk() => As("100001", "111111");
+    public static Site Centre() => As("200001", "222222");
 
     public readonly HttpClient Http = new(new HttpClientHandler { CookieContainer = new CookieContainer() })
         { BaseAddress = new Uri(Url), Timeout = TimeSpan.FromMinutes(5) };
@@ -55,6 +64,20 @@ public class Site
         JsonDocument.Parse(Text(Send(HttpMethod.Post, path, fields, true), path)).RootElement;
 
     public JsonElement GetJson(string path) => JsonDocument.Parse(Get(path)).RootElement;
+
+    /// <summary>The rows (data) a grid action answers for the fields, first page of 500.</summary>
+    public static JsonElement[] Grid(Site s, string path, params (string, string)[] fields) =>
+        s.PostAjax(path, fields.Append(("page", "1")).Append(("size", "500")).ToArray()).GetProperty("data").EnumerateArray().ToArray();
+
+    /// <summary>A value the page's script hands its grid (name: '...').</summary>
+    public static string PageValue(string html, string name) => Regex.Match(html, name + ": '([^']*)'").Groups[1].Value;
+
+    /// <summary>The .xls a response carries; fails unless it is one.</summary>
+    public static HSSFWorkbook Xls(HttpResponseMessage r)
+    {
+        Assert.Equal("application/vnd.ms-excel", r.Content.Headers.ContentType?.MediaType);
+        return new HSSFWorkbook(r.Content.ReadAsStream());
+    }
 
     /// <summary>Rows of a query on the database (search_path obu_care, issue_rpt); args are $1, $2, ...</summary>
     public static List<object[]> Db(string sql, params object[] args)

@@ -5,22 +5,14 @@ namespace OBUCare.Tests;
 /// <summary>Issue 11: settle a customer's business on a serial, invoice and print it; hand the repaired OBU back.</summary>
 public class TransactionTests
 {
-    static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
-
-    internal static Site As(string no, string pwd) { var s = new Site(); s.LoginOk(no, pwd); return s; }
-    internal static Site Clerk() => As("100001", "111111");
-
     /// <summary>A new customer's order with a spare-OBU deposit, registered on the NewOrderWithNoBaseInfo page; returns (order id, customer).</summary>
-    internal static (long id, string user) DepositOrder(Site s, string deposit = "100")
+    internal static (long id, string user) DepositOrder(Site s)
     {
-        var t = DateTime.Now.Ticks.ToString();
-        var spec = s.PostAjax("/RepairOrders/_GetSpecs", ("Supplier", "1"))[1].GetProperty("Value").GetString();
-        var r = s.PostAjax("/RepairOrders/NewOrderWithNoBaseInfo", RepairOrdersTests.Set(RepairOrdersTests.Fields(s.Get("/RepairOrders/NewOrderWithNoBaseInfo")),
-            ("OBU_NO", "1101139" + t[^9..]), ("USER_NO", "1109" + t[^10..]), ("OWNER_NAME", "周九"), ("REGISTER_DATE_UI", "2013-05-06"), ("Supplier", "1"),
-            ("Specs", spec), ("MOBILE_TEL_NO", "13900000009"), ("orderFault2", "true"), ("radisNeedSpareObu", "1"), ("SPARE_OBU_NO", "1101139900000002"),
-            ("SPARE_OBU_PRICE", deposit), ("SPARE_OBU_ISSUE_DATE_UI", Today)));
-        Assert.Equal("1109" + t[^10..], r.GetProperty("userNo").GetString());
-        return (r.GetProperty("id").GetInt64(), r.GetProperty("userNo").GetString());
+        var user = "1109" + DateTime.Now.Ticks.ToString()[^10..];
+        var id = RepairOrdersTests.NoBaseOrder(s, RepairOrdersTests.NewObu(), 1, ("USER_NO", user), ("OWNER_NAME", "周九"), ("MOBILE_TEL_NO", "13900000009"),
+            ("radisNeedSpareObu", "1"), ("SPARE_OBU_NO", "1101139900000002"), ("SPARE_OBU_PRICE", "100"), ("SPARE_OBU_ISSUE_DATE_UI", Today));
+        Assert.Equal(user, RepairOrdersTests.Col("user_no", id));
+        return (id, user);
     }
 
     /// <summary>The customer's serial page submitted with every listed log ticked and the given fields (funds[i].FUND_FROM/AMOUNT).</summary>
@@ -55,7 +47,7 @@ public class TransactionTests
     {
         var s = Clerk();
         var (id, user) = DepositOrder(s);
-        var log = Site.DbScalar("select id from operation_care_logs where operation_id = $1", id).ToString();
+        var log = Site.DbScalar("select id from operation_care_logs where operation_id = $1 and operation_kind = 3004", id).ToString();
         Assert.True(s.PostAjax("/Transaction/NewSerial", ("logIDs", log), ("USER_NO", user), ("funds[0].FUND_FROM", "0"), ("funds[0].AMOUNT", "100")).GetProperty("success").GetBoolean());
         var r = s.PostAjax("/Transaction/NewSerial", ("logIDs", log), ("USER_NO", user), ("funds[0].FUND_FROM", "0"), ("funds[0].AMOUNT", "100"));
         Assert.False(r.GetProperty("success").GetBoolean());
@@ -96,7 +88,7 @@ public class TransactionTests
         var s = Clerk();
         var (id, user) = DepositOrder(s);
         Settle(s, user, ("funds[0].FUND_FROM", "0"), ("funds[0].AMOUNT", "100"));
-        var centre = As("200001", "222222");
+        var centre = Centre();
         centre.PostAjax("/RepairOrders/ConfirmWhetherToRepair", ("strIDs", id.ToString()), ("repair", "1"));
         centre.PostAjax("/RepairOrders/InformeSupplierToRepair", ("strIDs", id.ToString()));
         centre.PostAjax("/RepairOrders/InformeCustomerToGetBack", ("strIDs", id.ToString()));
@@ -106,7 +98,7 @@ public class TransactionTests
         Assert.Contains("清退押金", page);
         Assert.Equal(new object[] { 14, true }, Site.Db("select status, is_returned_spare_obu from repair_orders where id = $1", id)[0]);
         Assert.Equal("3001:50.00 3004:100.00 3005:10.00 3006:-100.00", Site.DbScalar("select string_agg(operation_kind || ':' || amount, ' ' order by operation_kind) " +
-            "from operation_care_logs where operation_id = $1", id));
+            "from operation_care_logs where operation_id = $1 and operation_kind not in (3002, 3003)", id));
         var r = Settle(s, user, ("funds[0].FUND_FROM", "0"), ("funds[0].AMOUNT", "-40"));
         Assert.True(r.GetProperty("success").GetBoolean(), r.ToString());
         Assert.Equal(3L, Site.DbScalar("select count(*) from print_detail where serial_id = $1", r.GetProperty("id").GetInt64()));

@@ -7,14 +7,12 @@ namespace OBUCare.Tests;
 public class TransferTests
 {
     const string Outlet = "110800010021";
-    static Site Clerk() => As("100001", "111111");
-    static Site Centre() => As("200001", "222222");
-    static long Bill(long order) => Convert.ToInt64(Site.DbScalar("select max(transafer_bill_id) from transfer_bill_detail where repair_order_id = $1", order));
+    internal static long Bill(long order) => Convert.ToInt64(Site.DbScalar("select max(transafer_bill_id) from transfer_bill_detail where repair_order_id = $1", order));
     static object BillCol(string col, long bill) => Site.DbScalar($"select {col} from transfer_bills where id = $1", bill);
     static string Items(params long[] ids) => string.Join(",", ids.Select(id => $"{id}-{Col("supplier_id", id)}*{Col("agent_no", id)}"));
 
     /// <summary>The order list's direct hand-over: checkChangeValid, then the plain post of CreateTransfer; answers the new bill.</summary>
-    static long Direct(Site s, string type, params long[] ids)
+    internal static long Direct(Site s, string type, params long[] ids)
     {
         Assert.True(s.PostAjax("/RepairOrders/checkChangeValid", ("TransferType", type), ("strIDs", Items(ids))).GetProperty("success").GetBoolean());
         var page = s.PostForm("/Transfer/CreateTransfer", ("TransferType", type), ("strIDs", Items(ids)));
@@ -26,8 +24,8 @@ public class TransferTests
     /// <summary>The agentNO the Transfer/Index page of this user posts.</summary>
     static string AgentNo(Site s) => Regex.Match(s.Get("/Transfer/Index/"), @"name=""agentNO"" value=""([^""]*)""").Groups[1].Value;
 
-    static System.Text.Json.JsonElement Rows(Site s, string searchSql) =>
-        s.PostAjax("/Transfer/ListTransferBillSqlItems", ("page", "1"), ("size", "500"), ("sql", ""), ("searchSql", searchSql), ("AgentNo", AgentNo(s)));
+    static System.Text.Json.JsonElement[] Rows(Site s, string searchSql) =>
+        Grid(s, "/Transfer/ListTransferBillSqlItems", ("sql", ""), ("searchSql", searchSql), ("AgentNo", AgentNo(s)));
 
     static NPOI.SS.UserModel.ISheet Print(Site s, long bill) => Xls(s, "/Transfer/Export?exportID=" + bill, "交接单.xls").GetSheetAt(0);
 
@@ -50,7 +48,7 @@ public class TransferTests
         // the repair centre confirms receipt from the preview
         var centre = Centre();
         var agent = AgentNo(centre);
-        var row = Rows(centre, "").GetProperty("data").EnumerateArray().First(r => r.GetProperty("ID").GetInt64() == b1);
+        var row = Rows(centre, "").First(r => r.GetProperty("ID").GetInt64() == b1);
         Assert.Equal("inline", row.GetProperty("ConfirmShowTime").GetString());
         Assert.Contains(no1, centre.Get($"/Transfer/ConfirmReceivedPreview/{b1}?agentNo={agent}"));
         Assert.Equal(2, centre.PostAjax($"/Transfer/ListTransferBillDetails/{b1}", ("page", "1"), ("size", "1000")).GetProperty("total").GetInt32());
@@ -61,8 +59,8 @@ public class TransferTests
         var page = centre.PostForm("/Transfer/PrepareTransfer", ("strIDs", $"{a},{b}"), ("TransferType", "2"));
         Assert.Contains("ListPrepareTransferBillDetails", page);
         Assert.Equal(2, centre.PostAjax($"/Transfer/ListPrepareTransferBillDetails?strIDs={a},{b}", ("page", "1"), ("size", "1000")).GetProperty("total").GetInt32());
-        var r = centre.PostAjax("/Transfer/TransferConfirmed", ("strIDs", $"{a},{b}"), ("TransferType", "2"), ("TRANSFER_DATE", DateTime.Today.ToString("yyyy-MM-dd")),
-            ("SEND_DATE", DateTime.Today.ToString("yyyy-MM-dd")), ($"remark{a}", "外壳破损"), ($"remark{b}", ""));
+        var r = centre.PostAjax("/Transfer/TransferConfirmed", ("strIDs", $"{a},{b}"), ("TransferType", "2"), ("TRANSFER_DATE", Today),
+            ("SEND_DATE", Today), ($"remark{a}", "外壳破损"), ($"remark{b}", ""));
         Assert.True(r.GetProperty("success").GetBoolean(), r.ToString());
         var b2 = Bill(a);
         Assert.Contains((string)BillCol("transfer_bill_no", b2), r.GetProperty("html").GetString());
@@ -77,7 +75,7 @@ public class TransferTests
         var b4 = Direct(centre, "4", a, b);
         Assert.Equal(10, Col("status", a));
         Assert.Equal("电子标签维修维护交接单(维修组->营业厅)", Print(centre, b4).GetRow(1).GetCell(0).StringCellValue);
-        Assert.Equal("inline", Rows(clerk, "").GetProperty("data").EnumerateArray().First(x => x.GetProperty("ID").GetInt64() == b4).GetProperty("ConfirmShowTime").GetString());
+        Assert.Equal("inline", Rows(clerk, "").First(x => x.GetProperty("ID").GetInt64() == b4).GetProperty("ConfirmShowTime").GetString());
         Assert.Contains("接收成功", clerk.Get($"/Transfer/ConfirmReceivedNew/{b4}"));
         Assert.Equal(1, BillCol("status", b4));
         Assert.Equal(11, Col("status", b));
@@ -89,13 +87,12 @@ public class TransferTests
         var clerk = Clerk();
         var bill = Direct(clerk, "1", NoBaseOrder(clerk, NewObu()));
         var centre = Centre();
-        var today = DateTime.Today.ToString("yyyy-MM-dd");
-        var r = centre.PostAjax("/Transfer/Search", ("FromCreatedDate", today), ("ToCreatedDate", today), ("Supplier", "全部"), ("TRANSFER_TYPE", "1"),
+        var r = centre.PostAjax("/Transfer/Search", ("FromCreatedDate", Today), ("ToCreatedDate", Today), ("Supplier", "全部"), ("TRANSFER_TYPE", "1"),
             ("AgentType", "全部"), ("Agent", "全部"), ("TransferBillStatus", "0"), ("agentNO", AgentNo(centre)));
         Assert.True(r.GetProperty("success").GetBoolean(), r.ToString());
-        Assert.Contains(Rows(centre, r.GetProperty("newSql").GetString()).GetProperty("data").EnumerateArray(), x => x.GetProperty("ID").GetInt64() == bill);
+        Assert.Contains(Rows(centre, r.GetProperty("newSql").GetString()), x => x.GetProperty("ID").GetInt64() == bill);
         r = centre.PostAjax("/Transfer/Search", ("TRANSFER_TYPE", "2"), ("agentNO", ""));
-        Assert.DoesNotContain(Rows(centre, r.GetProperty("newSql").GetString()).GetProperty("data").EnumerateArray(), x => x.GetProperty("ID").GetInt64() == bill);
+        Assert.DoesNotContain(Rows(centre, r.GetProperty("newSql").GetString()), x => x.GetProperty("ID").GetInt64() == bill);
         Assert.Contains("/Transfer/Index/", clerk.Get("/Transfer/ParentPage"));
         Assert.Contains("TRANSFER_TYPE=1", clerk.Get("/Transfer/List/1"));
         Assert.Equal("", clerk.Get("/Transfer/Delete/" + bill).Trim());

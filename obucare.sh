@@ -126,6 +126,7 @@ http {
   fastcgi_read_timeout 600s;
   server {
     listen 127.0.0.1:$PORT;
+    charset utf-8;  # Mono sends text/html without a charset; the controllers' script replies need it
     root $WEB;
     location / {
       include /etc/nginx/fastcgi_params;

@@ -679,7 +679,7 @@ namespace OBUCare.Web.Controllers
             var repairOrder = new RepairOrderViewModel(orderInfo);
             var obuInfo = this.getObuInfo(repairOrder.OBU_NO);
             repairOrder.AGENT_Name = uMgr.GetAgentInfo(repairOrder.AGENT_NO).AgentName;
-            repairOrder.REPAIR_TYPE_Text = configMgr.GetTypeValue(repairOrder.REPAIR_TYPE).DICT_TITLE;
+            repairOrder.REPAIR_TYPE_Text = obuMgr.getRepairTypeValueBy(repairOrder.REPAIR_TYPE).TITLE;
             ViewBag.FaultViewModel = getFaults(repairOrder.ID);
             return View(repairOrder);
         }

@@ -11,7 +11,6 @@ create table table_posinfo (id bigint primary key, agent_no varchar(12) not null
 -- operator_password is kept as plain text
 create table operators (operator_no char(6) primary key, operator_name varchar(50) not null,
   operator_password varchar(50) not null, agent_no varchar(12));
-create table s_role (role_id int primary key, role_name varchar(50) not null);
 create table s_operator_role (operator_no char(6) not null, role_id int not null, primary key (operator_no, role_id));
 create table s_module_function (id int primary key, module_name varchar(50) not null, parent_id int,
   module_index smallint not null default 0, module_level smallint not null, module_right smallint not null default 1,
@@ -42,7 +41,7 @@ insert into operators values
   ('100001', '王晓燕', '111111', '110800010021'), ('100002', '刘建军', '111111', '110800010016'),
   ('200001', '张维修', '222222', '11010001'), ('900001', '系统管理员', '999999', '11010001'),
   ('100009', '无权限用户', '111111', '110800010021');
-insert into s_role values (1, '营业厅'), (2, '维修中心'), (3, '系统管理员');
+-- roles: 1 outlet clerk, 2 repair centre, 3 administrator
 insert into s_operator_role values ('100001', 1), ('100002', 1), ('200001', 2), ('900001', 3);
 
 -- Menus (UIUtility): level 0 = modules, level 1 = pages (module_uri matched exactly against the request path),

@@ -127,7 +127,7 @@ sealed class Session
 
     static byte[] Desc(long id) => BitConverter.GetBytes(id);
 
-    // transaction-manager requests: begin / commit / rollback / save (local transactions only)
+    // transaction-manager requests: begin / commit / rollback (local transactions only)
     void Tm(Tds w, TdsIn r)
     {
         r.SkipAllHeaders();
@@ -139,21 +139,19 @@ sealed class Session
                 case 5: r.U8(); r.BVarChar(); Begin(w); break;
                 case 7: case 8:
                 {
-                    string name = r.BVarChar(); bool again = !r.End && (r.U8() & 1) != 0;
-                    if (req == 8 && name.Length > 0) { Pg($"ROLLBACK TO SAVEPOINT \"{name}\""); break; }
+                    r.BVarChar(); bool again = !r.End && (r.U8() & 1) != 0;
                     Pg(req == 7 ? "COMMIT" : "ROLLBACK"); inTx = false;
                     w.EnvChangeBytes((byte)(req == 7 ? 9 : 10), Array.Empty<byte>(), Desc(tx));
                     if (again) Begin(w);
                     break;
                 }
-                case 9: Pg($"SAVEPOINT \"{r.BVarChar()}\""); break;
                 default: throw new NotSupportedException("distributed transactions are not supported by the SQL Server stand-in");
             }
             w.Done(Tds.DoneTok, 0, 0, 0);
         }
         catch (Exception e) when (e is PostgresException or NotSupportedException)
         {
-            w.ErrorToken(e is PostgresException pe ? Number(pe) : 8501, e.Message);
+            w.ErrorToken(e is PostgresException ? 50000 : 8501, e.Message);
             w.Done(Tds.DoneTok, Tds.Error, 0, 0);
         }
     }
@@ -263,15 +261,8 @@ sealed class Session
         catch (PostgresException e)
         {
             Console.Error.WriteLine($"ERROR {e.SqlState} {e.MessageText}\n  T-SQL: {sql}\n  PG:    {pgSql}");
-            w.ErrorToken(Number(e), e.MessageText);
+            w.ErrorToken(50000, e.MessageText);
             return false;
         }
     }
-
-    // SQL Server error numbers for the PostgreSQL errors callers may tell apart
-    static int Number(PostgresException e) => e.SqlState switch
-    {
-        "42P01" => 208, "42703" => 207, "42601" => 102, "23505" => 2627, "23503" => 547, "23502" => 515,
-        "22P02" => 245, "22003" => 8115, "40P01" => 1205, "57014" => 3617, _ => 50000
-    };
 }

@@ -131,7 +131,6 @@ static class Rewriter
                     if (u == "TOP" && nx != null && (nx.K == K.Group || nx.K == K.Num))
                     {
                         limit = nx.K == K.Group ? Emit(nx.Kids, x) : nx.S; i++;
-                        if (nx2 != null && nx2.Is("PERCENT")) i++;
                     }
                     else if (u == "LIKE") Out("ILIKE");                                  // SQL Server's CI collation
                     else if (u == "DELETE" && nx != null && !nx.Is("FROM")) Out("DELETE FROM");
@@ -145,7 +144,7 @@ static class Rewriter
                     {
                         Out("CAST(" + Emit(nx.Kids.GetRange(0, asAt), x).Trim() + " AS " + PgType(nx.Kids.GetRange(asAt + 1, nx.Kids.Count - asAt - 1), x) + ")"); i++;
                     }
-                    else if (u is "DATEDIFF" or "DATEADD" && nx?.K == K.Group && nx.Kids.Count > 0 && nx.Kids[0].K == K.Word)
+                    else if (u == "DATEDIFF" && nx?.K == K.Group && nx.Kids.Count > 0 && nx.Kids[0].K == K.Word)
                     {
                         var sub = new StringBuilder(); Emit(nx.Kids, 1, nx.Kids.Count, sub, x);
                         Out(t.S + "('" + nx.Kids[0].S.ToLowerInvariant() + "'" + sub + ")"); i++;
@@ -223,21 +222,16 @@ static class Rewriter
         string arg = g == null ? null : Emit(g, x).Trim();
         switch (u)
         {
-            case "NVARCHAR": case "VARCHAR": case "NCHAR": case "CHAR": case "SYSNAME": case "NTEXT": case "TEXT":
-                if (arg == null || arg.Equals("max", StringComparison.OrdinalIgnoreCase) || u is "NTEXT" or "TEXT" or "SYSNAME") return "text";
+            case "NVARCHAR": case "VARCHAR": case "NCHAR": case "CHAR": case "SYSNAME":
+                if (arg == null || arg.Equals("max", StringComparison.OrdinalIgnoreCase) || u == "SYSNAME") return "text";
                 return (u.EndsWith("CHAR") && !u.Contains("VAR") ? "char(" : "varchar(") + arg + ")";
-            case "DATETIME": case "SMALLDATETIME": return "timestamp(3)";
+            case "DATETIME": return "timestamp(3)";
             case "DATETIME2": return "timestamp";
-            case "DATETIMEOFFSET": return "timestamptz";
             case "BIT": return "boolean";
             case "TINYINT": return "smallint";
             case "DECIMAL": case "NUMERIC": return "numeric(" + (arg ?? "18,0") + ")";
-            case "MONEY": return "numeric(19,4)";
-            case "SMALLMONEY": return "numeric(10,4)";
             case "FLOAT": return "float8";
             case "REAL": return "float4";
-            case "UNIQUEIDENTIFIER": return "uuid";
-            case "VARBINARY": case "BINARY": case "IMAGE": return "bytea";
             default: return Emit(ty, x).Trim();
         }
     }

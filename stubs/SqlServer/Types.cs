@@ -40,10 +40,7 @@ static class Types
             case "boolean": c.Type = 0x68; c.Len = 1; break;
             case "double precision": c.Type = 0x6D; c.Len = 8; break;
             case "real": c.Type = 0x6D; c.Len = 4; break;
-            case "money": c.Type = 0x6E; c.Len = 8; break;
             case "date": c.Type = 0x28; break;
-            case "uuid": c.Type = 0x24; c.Len = 16; break;
-            case "bytea": c.Type = 0xA5; c.Plp = true; break;
             case "numeric":
                 c.Type = 0x6A; c.Len = 17;
                 if (p1 > 0) { c.Prec = (byte)p1; c.Scale = (byte)p2; break; }
@@ -69,9 +66,8 @@ static class Types
         {
             case 0x6A: case 0x6C: w.U8(17); w.U8(c.Prec); w.U8(c.Scale); break;
             case 0x28: break;
-            case 0x29: case 0x2A: case 0x2B: w.U8(c.Scale); break;
+            case 0x2A: w.U8(c.Scale); break;
             case 0xE7: case 0xEF: w.U16(c.Plp ? 0xFFFF : c.Len); w.Bytes(Collation); break;
-            case 0xA5: w.U16(c.Plp ? 0xFFFF : c.Len); break;
             default: w.U8((byte)c.Len); break;
         }
     }
@@ -81,7 +77,7 @@ static class Types
         if (v == null || v is DBNull)
         {
             if (c.Plp) w.U64(ulong.MaxValue);
-            else if (c.Type == 0xE7 || c.Type == 0xEF || c.Type == 0xA5) w.U16(0xFFFF);
+            else if (c.Type == 0xE7 || c.Type == 0xEF) w.U16(0xFFFF);
             else w.U8(0);
             return;
         }
@@ -97,9 +93,6 @@ static class Types
                 w.U8((byte)c.Len);
                 if (c.Len == 4) w.Bytes(BitConverter.GetBytes(Convert.ToSingle(v, Inv))); else w.Bytes(BitConverter.GetBytes(Convert.ToDouble(v, Inv)));
                 break;
-            case 0x6E:
-                long m = (long)Math.Round(Convert.ToDecimal(v, Inv) * 10000);
-                w.U8(8); w.U32((uint)(m >> 32)); w.U32((uint)m); break;
             case 0x6A: case 0x6C:
             {
                 decimal d = Convert.ToDecimal(v, Inv);
@@ -120,8 +113,6 @@ static class Types
                 int days = (ToDateTime(v).Date - D0001).Days;
                 w.U8(3); w.U8((byte)days); w.U8((byte)(days >> 8)); w.U8((byte)(days >> 16)); break;
             }
-            case 0x24: w.U8(16); w.Bytes(((Guid)v).ToByteArray()); break;
-            case 0xA5: Plp(w, (byte[])v); break;
             default:
             {
                 var bytes = Encoding.Unicode.GetBytes(v is string s ? s : Convert.ToString(v, Inv));
@@ -138,7 +129,7 @@ static class Types
         w.U32(0);
     }
 
-    static DateTime ToDateTime(object v) => v is DateTimeOffset o ? o.LocalDateTime : v is DateOnly od ? od.ToDateTime(TimeOnly.MinValue)
+    static DateTime ToDateTime(object v) => v is DateOnly od ? od.ToDateTime(TimeOnly.MinValue)
         : v is DateTime d ? (d.Kind == DateTimeKind.Utc ? d.ToLocalTime() : d) : Convert.ToDateTime(v, Inv);
 
     static BigInteger Unscaled(decimal d, int scale)
@@ -164,17 +155,14 @@ static class Types
             case 0x3B: c.Type = 0x6D; c.Len = 4; break;
             case 0x3E: c.Type = 0x6D; c.Len = 8; break;
             case 0x3D: c.Type = 0x6F; c.Len = 8; break;
-            case 0x3C: c.Type = 0x6E; c.Len = 8; break;
             case 0x6A: case 0x6C: c.Len = r.U8(); c.Prec = r.U8(); c.Scale = r.U8(); break;
             case 0x28: break;
-            case 0x29: case 0x2A: case 0x2B: c.Scale = r.U8(); break;
+            case 0x2A: c.Scale = r.U8(); break;
             case 0xE7: case 0xEF: case 0xA7: case 0xAF:
                 c.Len = r.U16(); c.Plp = c.Len == 0xFFFF;
                 var col = r.Take(5); c.CodePage = CodePage(col); break;
-            case 0xA5: case 0xAD: c.Len = r.U16(); c.Plp = c.Len == 0xFFFF; break;
-            case 0x63: case 0x23: case 0x22:                   // ntext, text, image
-                c.Len = (int)r.U32(); if (c.Type != 0x22) c.CodePage = CodePage(r.Take(5)); break;
-            default: c.Len = r.U8(); break;                    // INTN, BITN, FLTN, MONEYN, DATETIMN, GUID
+            case 0x63: c.Len = (int)r.U32(); r.Take(5); break;  // ntext: SqlClient's sp_executesql text over 4000 bytes
+            default: c.Len = r.U8(); break;                    // INTN, BITN, FLTN, DATETIMN
         }
         return c;
     }
@@ -190,14 +178,14 @@ static class Types
     {
         switch (c.Type)
         {
-            case 0xE7: case 0xEF: case 0xA7: case 0xAF: case 0xA5: case 0xAD: case 0x63: case 0x23: case 0x22:
+            case 0xE7: case 0xEF: case 0xA7: case 0xAF: case 0x63:
             {
                 byte[] b;
                 if (c.Plp) b = r.Plp();
-                else if (c.Type == 0x63 || c.Type == 0x23 || c.Type == 0x22) { int n = (int)r.U32(); b = n == -1 ? null : r.Take(n); }
+                else if (c.Type == 0x63) { int n = (int)r.U32(); b = n == -1 ? null : r.Take(n); }
                 else { int n = r.U16(); b = n == 0xFFFF ? null : r.Take(n); }
-                if (b == null || c.Type == 0xA5 || c.Type == 0xAD || c.Type == 0x22) return b;
-                return c.Type == 0xE7 || c.Type == 0xEF || c.Type == 0x63 ? Encoding.Unicode.GetString(b) : Encoding.GetEncoding(c.CodePage).GetString(b);
+                if (b == null) return null;
+                return c.IsNVarChar || c.Type == 0x63 ? Encoding.Unicode.GetString(b) : Encoding.GetEncoding(c.CodePage).GetString(b);
             }
         }
         int len = r.U8();
@@ -208,9 +196,6 @@ static class Types
             case 0x26: return len == 1 ? v[0] : len == 2 ? BitConverter.ToInt16(v) : len == 4 ? BitConverter.ToInt32(v) : (object)BitConverter.ToInt64(v);
             case 0x68: return v[0] != 0;
             case 0x6D: return len == 4 ? BitConverter.ToSingle(v) : (object)BitConverter.ToDouble(v);
-            case 0x6E:
-                long m = len == 4 ? BitConverter.ToInt32(v) : ((long)BitConverter.ToInt32(v, 0) << 32) | BitConverter.ToUInt32(v, 4);
-                return m / 10000m;
             case 0x6A: case 0x6C:
             {
                 var mag = new BigInteger(v.AsSpan(1), true, false);
@@ -219,18 +204,12 @@ static class Types
                 return decimal.Parse((v[0] == 0 ? "-" : "") + s, Inv);
             }
             case 0x6F:
-                if (len == 4) return D1900.AddDays(BitConverter.ToUInt16(v)).AddMinutes(BitConverter.ToUInt16(v, 2));
                 return D1900.AddDays(BitConverter.ToInt32(v)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(v, 4) / 0.3));
-            case 0x24: return new Guid(v);
             case 0x28: return D0001.AddDays(v[0] | v[1] << 8 | v[2] << 16);
-            case 0x29: return TimeSpan.FromTicks(Time(v, 0, len, c.Scale));
-            case 0x2A: case 0x2B:
+            case 0x2A:
             {
-                int tl = len - (c.Type == 0x2B ? 5 : 3);
-                var dt = D0001.AddDays(v[tl] | v[tl + 1] << 8 | v[tl + 2] << 16).AddTicks(Time(v, 0, tl, c.Scale));
-                if (c.Type == 0x2A) return dt;
-                var off = TimeSpan.FromMinutes(BitConverter.ToInt16(v, tl + 3));
-                return new DateTimeOffset(dt + off, off);
+                int tl = len - 3;
+                return D0001.AddDays(v[tl] | v[tl + 1] << 8 | v[tl + 2] << 16).AddTicks(Time(v, 0, tl, c.Scale));
             }
         }
         throw new NotSupportedException($"parameter type 0x{c.Type:X2}");
@@ -251,10 +230,6 @@ static class Types
         string s => "'" + s.Replace("\0", "").Replace("'", "''") + "'",
         bool b => b ? "'1'" : "'0'",
         DateTime d => "timestamp '" + d.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", Inv) + "'",
-        DateTimeOffset o => "timestamptz '" + o.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFFzzz", Inv) + "'",
-        TimeSpan t => "time '" + t.ToString("c", Inv) + "'",
-        Guid g => "'" + g + "'",
-        byte[] b => "'\\x" + Convert.ToHexString(b) + "'::bytea",
         float or double => "'" + Convert.ToDouble(v).ToString("R", Inv) + "'::float8",
         _ => Num(Convert.ToString(v, Inv)),
     };

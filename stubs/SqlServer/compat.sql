@@ -50,26 +50,8 @@ CREATE OPERATOR compat.<> (leftarg = int4, rightarg = bool, function = compat.ne
 CREATE OPERATOR compat.+ (leftarg = text, rightarg = text, function = pg_catalog.textcat);
 
 CREATE FUNCTION compat.isnull(anycompatible, anycompatible) RETURNS anycompatible LANGUAGE sql IMMUTABLE AS 'SELECT coalesce($1, $2)';
-CREATE FUNCTION compat.getdate() RETURNS timestamp LANGUAGE sql VOLATILE AS 'SELECT clock_timestamp()::timestamp(3)';
 CREATE FUNCTION compat.sysdatetime() RETURNS timestamp LANGUAGE sql VOLATILE AS 'SELECT clock_timestamp()::timestamp';
 CREATE FUNCTION compat.scope_identity() RETURNS int8 LANGUAGE sql VOLATILE AS 'SELECT lastval()';
 
--- DATEDIFF counts boundaries crossed (midnights for day), DATEADD; the part comes quoted from the rewriter
-CREATE FUNCTION compat.datediff(p text, a timestamp, b timestamp) RETURNS int4 LANGUAGE sql IMMUTABLE AS $$
-  SELECT CASE lower(p)
-    WHEN 'year' THEN extract(year FROM b)::int4 - extract(year FROM a)::int4
-    WHEN 'yy' THEN extract(year FROM b)::int4 - extract(year FROM a)::int4
-    WHEN 'yyyy' THEN extract(year FROM b)::int4 - extract(year FROM a)::int4
-    WHEN 'month' THEN (extract(year FROM b)::int4 - extract(year FROM a)::int4) * 12 + extract(month FROM b)::int4 - extract(month FROM a)::int4
-    WHEN 'mm' THEN (extract(year FROM b)::int4 - extract(year FROM a)::int4) * 12 + extract(month FROM b)::int4 - extract(month FROM a)::int4
-    WHEN 'hour' THEN (extract(epoch FROM date_trunc('hour', b) - date_trunc('hour', a)) / 3600)::int4
-    WHEN 'hh' THEN (extract(epoch FROM date_trunc('hour', b) - date_trunc('hour', a)) / 3600)::int4
-    WHEN 'minute' THEN (extract(epoch FROM date_trunc('minute', b) - date_trunc('minute', a)) / 60)::int4
-    WHEN 'mi' THEN (extract(epoch FROM date_trunc('minute', b) - date_trunc('minute', a)) / 60)::int4
-    WHEN 'second' THEN extract(epoch FROM date_trunc('second', b) - date_trunc('second', a))::int4
-    WHEN 'ss' THEN extract(epoch FROM date_trunc('second', b) - date_trunc('second', a))::int4
-    ELSE b::date - a::date END $$;   -- day, dd, d
-CREATE FUNCTION compat.dateadd(p text, n int4, d timestamp) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$
-  SELECT d + n * CASE lower(p) WHEN 'year' THEN interval '1 year' WHEN 'yy' THEN interval '1 year' WHEN 'month' THEN interval '1 month'
-    WHEN 'mm' THEN interval '1 month' WHEN 'hour' THEN interval '1 hour' WHEN 'hh' THEN interval '1 hour' WHEN 'minute' THEN interval '1 minute'
-    WHEN 'mi' THEN interval '1 minute' WHEN 'second' THEN interval '1 second' WHEN 'ss' THEN interval '1 second' ELSE interval '1 day' END $$;
+-- DATEDIFF(day, a, b) counts the midnights crossed; the part comes quoted from the rewriter
+CREATE FUNCTION compat.datediff(p text, a timestamp, b timestamp) RETURNS int4 LANGUAGE sql IMMUTABLE AS 'SELECT b::date - a::date';

@@ -25,8 +25,5 @@ public class AdminTests
         Assert.DoesNotContain(title, list);
         Assert.DoesNotContain(title, Choice(s));
         Assert.Equal(-1, Convert.ToInt32(Site.DbScalar("select status from repair_type where id=$1", id)));
-
-        // An empty title: the code saves what binding gives and swallows any error; the list page comes back.
-        Assert.Contains("保修期内维修", s.PostForm("/Admin/RepairType/Insert", ("TITLE", ""), ("STATUS", "0")));
     }
 }

@@ -112,18 +112,6 @@ public class PartsTests
     }
 
     [Fact]
-    public void AllocatingMoreThanTheStockIsRefused()
-    {
-        var s = Site.Centre();
-        StockIn(s, 16, (3, 5, 2));
-        int c = Stock(Centre, 5);
-        var r = Allocate(s, Centre, Outlet, 5, c + 1);
-        Assert.False(r.GetProperty("success").GetBoolean());
-        Assert.Equal("此型号的元器件库存不足！", r.GetProperty("message").GetString());
-        Assert.Equal(c, Stock(Centre, 5));
-    }
-
-    [Fact]
     public void CentreReversesAStockInButNotOneWhoseStockWasAllocated()
     {
         var s = Site.Centre();

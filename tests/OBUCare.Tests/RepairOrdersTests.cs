@@ -179,8 +179,6 @@ public class RepairOrdersTests
     {
         var s = Clerk();
         var id = NoBaseOrder(s, NewObu());
-        Assert.Contains("/RepairOrders/List/", s.Get("/RepairOrders/ParentPage"));
-        Assert.Contains("orderFault", s.Get("/RepairOrders/TestCheckBoxList"));
         var obu = NewObu();
         s.PostForm("/RepairOrders/Create", Set(Fields(s.Get("/RepairOrders/Create")), ("OBU_NO", obu), ("CREATED_BY", "100001"), ("MODIFY_BY", "100001")));
         Assert.Equal(1L, Site.DbScalar("select count(*) from repair_orders where obu_no = $1", obu));

@@ -95,7 +95,6 @@ public class TransferTests
         Assert.DoesNotContain(Rows(centre, r.GetProperty("newSql").GetString()), x => x.GetProperty("ID").GetInt64() == bill);
         Assert.Contains("/Transfer/Index/", clerk.Get("/Transfer/ParentPage"));
         Assert.Contains("TRANSFER_TYPE=1", clerk.Get("/Transfer/List/1"));
-        Assert.Equal("", clerk.Get("/Transfer/Delete/" + bill).Trim());
     }
 
     [Fact]

@@ -54,11 +54,6 @@ namespace OBUCare.Core.BL
 
         #region 维修单管理
         #region 新建维修单
-        public bool NewRepariOrder(REPAIR_ORDERS repair_orders, IList<REPAIR_ORDER_FAULT> faults, OPERATOR u, string AgentNo, string ip)
-        {
-            return NewRepariOrder(repair_orders, faults, u, AgentNo, ip, true, null, null);
-        }
-
         /// <summary>
         /// isNeedRepair false is the one-price repair (一口价维修): the order is settled at once,
         /// the customer's fee is logged and the supplier's fee is kept as the log's remark.

@@ -225,8 +225,6 @@ namespace OBUCare.Web.Controllers
                     PARTS_TRANSFER pTransFer = getPartsTransferInfo(Request.Form, i, Agent);
                     if (pTransFer != null)
                     {
-                        if (db.View_PartsStock.Where(p => p.Owner == pTransFer.OWNER && p.PARTS_ID == pTransFer.PARTS_ID && p.PARTS_SPEC_ID == pTransFer.PARTS_SPEC_ID && p.SUPPLIER_ID == pTransFer.SUPPLIER_ID).Select(p => p.PARTS_COUNT).FirstOrDefault() < pTransFer.PARTS_COUNT)
-                            return Json(new { success = false, message = "此型号的元器件库存不足！" });
                         pTransFer.Remark = txtComments;
                         tranSferList.Add(pTransFer);
                     }

@@ -14,6 +14,9 @@ namespace OBUCare.Web.Controllers
     /// </summary>
     public class TransactionController : Controller
     {
+        OBUCareOrderMgr obuMgr = new OBUCareOrderMgr();
+        OBU_CAREContext db = new OBU_CAREContext();
+
         /// <summary>
         /// The customer's live business logs that are on no live serial (deposits, fees, part sales), and the customer's serials.
         /// </summary>
@@ -22,14 +25,10 @@ namespace OBUCare.Web.Controllers
             ViewBag.UserNo = orderUserNo;
             if (Utility.IsNullOrEmpty(orderUserNo))
                 return View();
-            using (var mgr = new OBUCareOrderMgr())
-            using (var db = new OBU_CAREContext())
-            {
-                ViewBag.Serials = db.PRINT_LOG.Where(p => p.USER_NO == orderUserNo && p.STATUS == 1).OrderByDescending(p => p.ID).ToList();
-                var live = db.Database.SqlQuery<long>("SELECT ID FROM OPERATION_CARE_LOGS WHERE USER_NO = @p0 AND STATUS = 1", orderUserNo).ToList();
-                var logs = mgr.GetOperationLogs(null, null).AsQueryable().Where(l => live.Contains(l.ID)).OrderBy(l => l.ID).ToList();
-                return View(logs.Where(l => mgr.IsAlreadySerial(l.ID) == null).ToList());
-            }
+            ViewBag.Serials = db.PRINT_LOG.Where(p => p.USER_NO == orderUserNo && p.STATUS == 1).OrderByDescending(p => p.ID).ToList();
+            var live = db.Database.SqlQuery<long>("SELECT ID FROM OPERATION_CARE_LOGS WHERE USER_NO = @p0 AND STATUS = 1", orderUserNo).ToList();
+            var logs = obuMgr.GetOperationLogs(null, null).AsQueryable().Where(l => live.Contains(l.ID)).OrderBy(l => l.ID).ToList();
+            return View(logs.Where(l => obuMgr.IsAlreadySerial(l.ID) == null).ToList());
         }
 
         /// <summary>
@@ -38,14 +37,11 @@ namespace OBUCare.Web.Controllers
         [HttpPost]
         public ActionResult NewSerial(List<long> logIDs, string USER_NO, List<FUND_INFO> funds)
         {
-            using (var mgr = new OBUCareOrderMgr())
-            {
-                var serialNo = (logIDs ?? new List<long>()).Select(mgr.IsAlreadySerial).FirstOrDefault(s => s != null);
-                if (serialNo != null)
-                    return Json(new { success = false, message = "业务已生成流水：" + serialNo });
-                var log = mgr.NewTransactionSerial(logIDs, USER_NO, UIUtility.GetCurrentUser(), (funds ?? new List<FUND_INFO>()).Where(f => f.AMOUNT != 0).ToList());
-                return Json(new { success = log.ID > 0, id = log.ID, message = log.ID > 0 ? log.SERIAL_NO : "生成流水失败" });
-            }
+            var serialNo = (logIDs ?? new List<long>()).Select(obuMgr.IsAlreadySerial).FirstOrDefault(s => s != null);
+            if (serialNo != null)
+                return Json(new { success = false, message = "业务已生成流水：" + serialNo });
+            var log = obuMgr.NewTransactionSerial(logIDs, USER_NO, UIUtility.GetCurrentUser(), (funds ?? new List<FUND_INFO>()).Where(f => f.AMOUNT != 0).ToList());
+            return Json(new { success = log.ID > 0, id = log.ID, message = log.ID > 0 ? log.SERIAL_NO : "生成流水失败" });
         }
 
         /// <summary>
@@ -53,14 +49,10 @@ namespace OBUCare.Web.Controllers
         /// </summary>
         public ActionResult Print(long id)
         {
-            using (var mgr = new OBUCareOrderMgr())
-            using (var db = new OBU_CAREContext())
-            {
-                ViewBag.Items = db.View_Transaction_Serial_Info.Where(v => v.SERIAL_ID == id).ToList();
-                ViewBag.Funds = db.FUND_DETAIL.Where(f => f.SERIAL_ID == id).Select(f => f.FUND_INFO).ToList();
-                ViewBag.Invoices = db.View_Invoice_Info.Where(v => v.SERIAL_ID == id).ToList();
-                return View(mgr.GetPrintLogs(id));
-            }
+            ViewBag.Items = db.View_Transaction_Serial_Info.Where(v => v.SERIAL_ID == id).ToList();
+            ViewBag.Funds = db.FUND_DETAIL.Where(f => f.SERIAL_ID == id).Select(f => f.FUND_INFO).ToList();
+            ViewBag.Invoices = db.View_Invoice_Info.Where(v => v.SERIAL_ID == id).ToList();
+            return View(obuMgr.GetPrintLogs(id));
         }
 
         /// <summary>
@@ -69,13 +61,10 @@ namespace OBUCare.Web.Controllers
         [HttpPost]
         public ActionResult NewInvoice(long serialId, INVOICE_INFO info)
         {
-            using (var mgr = new OBUCareOrderMgr())
-            {
-                var user = UIUtility.GetCurrentUser();
-                info.CREATED_BY = user.OPERATOR_NO;
-                var ok = mgr.NewInvoice(new List<long> { serialId }, mgr.GetPrintLogs(serialId).USER_NO, user, new List<INVOICE_INFO> { info });
-                return Json(new { success = ok, message = ok ? "发票已登记" : "发票登记失败" });
-            }
+            var user = UIUtility.GetCurrentUser();
+            info.CREATED_BY = user.OPERATOR_NO;
+            var ok = obuMgr.NewInvoice(new List<long> { serialId }, obuMgr.GetPrintLogs(serialId).USER_NO, user, new List<INVOICE_INFO> { info });
+            return Json(new { success = ok, message = ok ? "发票已登记" : "发票登记失败" });
         }
 
         /// <summary>
@@ -91,10 +80,7 @@ namespace OBUCare.Web.Controllers
   LEFT JOIN PRINT_DETAIL pd ON pd.LOG_ID = l.ID
   LEFT JOIN PRINT_LOG prints ON prints.ID = pd.SERIAL_ID
  WHERE l.STATUS = 1 " + where;
-            using (var db = new OBU_CAREContext())
-            {
-                return db.Database.SqlQuery<OPERATION_CARE_LOGS>(sql).ToList();
-            }
+            return db.Database.SqlQuery<OPERATION_CARE_LOGS>(sql).ToList();
         }
     }
 }

@@ -14,32 +14,31 @@ namespace OBUCare.Web.Controllers
     /// </summary>
     public class UserReceiveObuController : Controller
     {
+        OBUCareOrderMgr obuMgr = new OBUCareOrderMgr();
+        OBU_CAREContext db = new OBU_CAREContext();
+
         /// <summary>
         /// The order (by id, or by its order number) with its repair type, quoted fees and adjustments.
         /// </summary>
         public ActionResult Index(long? id, string orderNo)
         {
-            using (var mgr = new OBUCareOrderMgr())
-            using (var db = new OBU_CAREContext())
+            if (!id.HasValue && !Utility.IsNullOrEmpty(orderNo))
             {
-                if (!id.HasValue && !Utility.IsNullOrEmpty(orderNo))
-                {
-                    var order = mgr.getRepairOrderBy("", orderNo);
-                    if (order != null) id = order.ID;
-                }
-                var repairOrder = id.HasValue ? db.View_RepariOrders.Find(id.Value) : null;
-                if (repairOrder == null)
-                    return View();
-                var parts = db.PARTS_TYPE.ToList();
-                return View(new UserReceiveObuInfo
-                {
-                    RepairOrder = repairOrder,
-                    RepairType = mgr.getRepairTypeValueBy(repairOrder.REPAIR_TYPE),
-                    RepairFeeModel = mgr.getRepairFee(id.Value).ToList().Select(p => new RepairFeeModel { RepairPrice = p, PartsType = parts.FirstOrDefault(t => t.ID == p.FAULT_PARTS) }).ToList(),
-                    RepairFeeAdjust = mgr.getRepairFeeAdjust(id.Value, AdjustType.RepairPrice).ToList(),
-                    ServiceFeeAdjust = mgr.getRepairFeeAdjust(id.Value, AdjustType.ServicePrice).ToList()
-                });
+                var order = obuMgr.getRepairOrderBy("", orderNo);
+                if (order != null) id = order.ID;
             }
+            var repairOrder = id.HasValue ? db.View_RepariOrders.Find(id.Value) : null;
+            if (repairOrder == null)
+                return View();
+            var parts = db.PARTS_TYPE.ToList();
+            return View(new UserReceiveObuInfo
+            {
+                RepairOrder = repairOrder,
+                RepairType = obuMgr.getRepairTypeValueBy(repairOrder.REPAIR_TYPE),
+                RepairFeeModel = obuMgr.getRepairFee(id.Value).ToList().Select(p => new RepairFeeModel { RepairPrice = p, PartsType = parts.FirstOrDefault(t => t.ID == p.FAULT_PARTS) }).ToList(),
+                RepairFeeAdjust = obuMgr.getRepairFeeAdjust(id.Value, AdjustType.RepairPrice).ToList(),
+                ServiceFeeAdjust = obuMgr.getRepairFeeAdjust(id.Value, AdjustType.ServicePrice).ToList()
+            });
         }
 
         /// <summary>
@@ -48,11 +47,8 @@ namespace OBUCare.Web.Controllers
         [HttpPost]
         public ActionResult GetObuBack(long id, bool returnSpareObu, string spareObuRemark, decimal? repairFee, decimal serviceFee, decimal serviceFeeAjust, string serviceFeeRemark)
         {
-            using (var mgr = new OBUCareOrderMgr())
-            {
-                mgr.GetObuBack(id, returnSpareObu, spareObuRemark, repairFee, serviceFee, serviceFeeAjust, serviceFeeRemark, UIUtility.GetCurrentUser());
-                return Redirect("/Transaction/Index/?orderUserNo=" + Url.Encode(mgr.GetRepairOrder(id).USER_NO.Trim()));
-            }
+            obuMgr.GetObuBack(id, returnSpareObu, spareObuRemark, repairFee, serviceFee, serviceFeeAjust, serviceFeeRemark, UIUtility.GetCurrentUser());
+            return Redirect("/Transaction/Index/?orderUserNo=" + Url.Encode(obuMgr.GetRepairOrder(id).USER_NO.Trim()));
         }
     }
 }

@@ -175,7 +175,8 @@ left join issue_rpt.operators o on o.operator_no = p.operator_no;
 
 -- daily report, per day of the serial, outlet, operator and fee type (3005 service fee, 3004/3006 deposit, other repair kinds
 -- repair fee; part sales 3002/3003 are not fees): the live logs' amounts on live serials, and the live invoices of those serials
--- (InvoiceType 1 国税, 2 地税, 3 收据)
+-- (InvoiceType 1 国税, 2 地税, 3 收据); each invoice counts once, under one fee-type row of its serial: 维修费 if the serial has
+-- a repair fee, else 服务费, else 押金
 create view view_operator_invoiceinfos as
 with x as (
   select p.id serial_id, date_trunc('day', p.created_date) record_time, p.agent_no, p.operator_no,
@@ -185,9 +186,10 @@ with x as (
   where p.status = 1 and l.status = 1 and l.operation_kind not in (3002, 3003)
   group by 1, 2, 3, 4, 5),
 iv as (
-  select distinct x.record_time, x.agent_no, x.operator_no, x.feetype, i.id, i.amount, i.invoice_type, t.dict_title
+  select distinct on (i.id) x.record_time, x.agent_no, x.operator_no, x.feetype, i.id, i.amount, i.invoice_type, t.dict_title
   from x join invoice_detail d on d.serial_id = x.serial_id join invoice_info i on i.id = d.invoice_id and i.status = 1
-  left join v_dict t on t.type_code = 'InvoiceType' and t.dict_code = i.invoice_type::varchar),
+  left join v_dict t on t.type_code = 'InvoiceType' and t.dict_code = i.invoice_type::varchar
+  order by i.id, case x.feetype when '维修费' then 1 when '服务费' then 2 else 3 end, x.serial_id),
 ig as (
   select record_time, agent_no, operator_no, feetype, string_agg(distinct dict_title, ',') invoice_type, count(*)::int invoicecount,
     sum(amount) amount, count(*) filter (where invoice_type = 1)::int statetaxcount, sum(amount) filter (where invoice_type = 1) statetaxamount,

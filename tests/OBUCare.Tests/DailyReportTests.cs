@@ -16,6 +16,20 @@ public class DailyReportTests
         return (user, r.GetProperty("message").GetString(), no);
     }
 
+    /// <summary>A one-price repair (fee 50) with a spare-OBU deposit of 100 (NewOrder), both logs on one serial paid by POS, invoiced 地税 150; returns the order.</summary>
+    static long OnePriceAndDepositSerial(Site s)
+    {
+        var r = RepairOrdersTests.NewOrder(s, RepairOrdersTests.FreeObu(s), ("repairTypeRBtn", "0"), ("oneRepairPay", "50"), ("oneRepairPaySup", "30"),
+            ("radisNeedSpareObu", "1"), ("SPARE_OBU_NO", "1101139900000003"), ("SPARE_OBU_PRICE", "100"), ("SPARE_OBU_ISSUE_DATE", Today));
+        var logs = Site.Db("select id from operation_care_logs where operation_id = $1 and operation_kind in (3004, 3007)", r.GetProperty("id").GetInt64())
+            .Select(x => ("logIDs", x[0].ToString())).ToList();
+        Assert.Equal(2, logs.Count);
+        logs.AddRange(new[] { ("USER_NO", r.GetProperty("userNo").GetString()), ("funds[0].FUND_FROM", "3"), ("funds[0].AMOUNT", "150") });
+        var serial = s.PostAjax("/Transaction/NewSerial", logs.ToArray()).GetProperty("id").GetInt64();
+        Assert.True(TransactionTests.Invoice(s, serial, "FP" + DateTime.Now.Ticks, "150", "2").GetProperty("success").GetBoolean());
+        return r.GetProperty("id").GetInt64();
+    }
+
     static (string agent, string menu, string sql) Search(Site s, string page, string action, params (string, string)[] values) =>
         RepairOrdersTests.Search(s, "/Report/" + page, "/Report/" + action, values);
 
@@ -35,13 +49,18 @@ public class DailyReportTests
     {
         var s = Clerk();
         var q = Search(s, "Daily", "DailySearch");
-        decimal deposits = Sum(Grid(s, "ListOperatorInvoicesSqlItems", q), "FUND_AMOUNT", "押金"), cash = Sum(Grid(s, "ListOperatorReceivedReturnedMoneySqlItems", q), "from_0");
+        var before = Grid(s, "ListOperatorInvoicesSqlItems", q);
+        decimal deposits = Sum(before, "FUND_AMOUNT", "押金"), cash = Sum(Grid(s, "ListOperatorReceivedReturnedMoneySqlItems", q), "from_0");
         Business(s);
+        var onePrice = OnePriceAndDepositSerial(s);
         var fees = Grid(s, "ListOperatorInvoicesSqlItems", q);
-        Assert.Equal(deposits + 100, Sum(fees, "FUND_AMOUNT", "押金"));
+        Assert.Equal(deposits + 200, Sum(fees, "FUND_AMOUNT", "押金"));
+        // each invoice counts once: 国税 100 under the deposit serial's 押金, 地税 150 under the mixed serial's 维修费
+        Assert.Equal((Sum(before, "InvoiceCount") + 2, Sum(before, "Amount") + 250), (Sum(fees, "InvoiceCount"), Sum(fees, "Amount")));
+        Assert.Equal(Sum(before, "LocaltaxCount", "维修费") + 1, Sum(fees, "LocaltaxCount", "维修费"));
         Assert.Equal(cash + 100, Sum(Grid(s, "ListOperatorReceivedReturnedMoneySqlItems", q), "from_0"));
         var print = s.Get($"/Report/PrintDaily?sql=&DailySql={Uri.EscapeDataString(q.sql)}&StartDate={Today}&EndDate={Today}&agentNo={q.agent}&menuNames={q.menu}");
-        Assert.Contains($"<td>押金</td><td>西直门营业厅</td><td>{deposits + 100:0.00}</td>", print);
+        Assert.Contains($"<td>押金</td><td>西直门营业厅</td><td>{deposits + 200:0.00}</td>", print);
         Assert.Contains($"<td>{cash + 100:0.00}</td>", print);
         var x = Export(s, q);
         var row = Enumerable.Range(3, 3).Single(r => Cell(x, 0, r, 0) == "押金");
@@ -53,6 +72,7 @@ public class DailyReportTests
         x = Export(admin, all);
         var rows = Enumerable.Range(3, x.GetSheetAt(0).LastRowNum - 4).Where(r => Cell(x, 0, r, 1) == "西直门营业厅" && Cell(x, 0, r, 3) == "押金");
         Assert.Equal(Sum(Grid(admin, "ListOperatorInvoicesSqlItems", all), "FUND_AMOUNT", "押金"), rows.Sum(r => decimal.Parse(Cell(x, 0, r, 4))));
+        s.PostAjax("/RepairOrders/DeleteData", ("ID", onePrice.ToString()), ("Remark", "测试"));   // frees the sample OBU for other tests
     }
 
     [Fact]

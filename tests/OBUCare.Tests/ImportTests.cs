@@ -63,12 +63,18 @@ public class ImportTests
             Assert.Equal(1L, Site.DbScalar("select count(*) from repair_order_tracking where repair_order_id = $1 and repair_order_status = 5", id));
         }
         Assert.Contains("主板", s.Get("/RepairOrders/RepairOrderDetails/" + a));
-        // the second import of the same orders asks first, then replaces the prices
-        (f, check) = Upload(s, Sheet(s, a, b));
-        var again = s.PostAjax("/Import/CheckBeforImport", ("id", f));
-        Assert.True(again.GetProperty("ShowConfirm").GetBoolean(), again.ToString());
-        Assert.Contains("已经导入过，是否覆盖", again.GetProperty("ErrorMessage").GetString());
-        Assert.True(s.PostAjax("/Import/ConfirmImport", ("id", f)).GetProperty("Success").GetBoolean());
+        // importing the orders again asks first, then replaces the prices; the same sheet imported twice keeps its dispose type
+        var sheet = Sheet(s, a, b);
+        foreach (var row in new[] { 4, 5 }) sheet.GetSheetAt(0).GetRow(row).GetCell(19).SetCellValue("2");
+        for (int n = 0; n < 2; n++)
+        {
+            (f, check) = Upload(s, sheet);
+            var again = s.PostAjax("/Import/CheckBeforImport", ("id", f));
+            Assert.True(again.GetProperty("ShowConfirm").GetBoolean(), again.ToString());
+            Assert.Contains("已经导入过，是否覆盖", again.GetProperty("ErrorMessage").GetString());
+            Assert.True(s.PostAjax("/Import/ConfirmImport", ("id", f)).GetProperty("Success").GetBoolean());
+            Assert.Equal(2, Col("dispose_type", a));
+        }
         Assert.Equal(3L, Prices(a));
     }
 

@@ -19,10 +19,10 @@ public class TransactionTests
     internal static JsonElement Settle(Site s, string user, params (string, string)[] values) =>
         s.PostAjax("/Transaction/NewSerial", RepairOrdersTests.Set(RepairOrdersTests.Fields(s.Get("/Transaction/Index/?orderUserNo=" + user)), values));
 
-    /// <summary>The serial's print page form posted with the invoice fields.</summary>
-    internal static JsonElement Invoice(Site s, long serial, string no, string amount) =>
+    /// <summary>The serial's print page form posted with the invoice fields (type 1 国税, 2 地税).</summary>
+    internal static JsonElement Invoice(Site s, long serial, string no, string amount, string type = "1") =>
         s.PostAjax("/Transaction/NewInvoice", RepairOrdersTests.Set(RepairOrdersTests.Fields(s.Get("/Transaction/Print/" + serial)),
-            ("INVOICE_TYPE", "1"), ("INVOICE_NO", no), ("AMOUNT", amount)));
+            ("INVOICE_TYPE", type), ("INVOICE_NO", no), ("AMOUNT", amount)));
 
     static long SerialOf(long orderId, int kind) => (long)Site.DbScalar("select pd.serial_id from print_detail pd join operation_care_logs l on l.id = pd.log_id " +
         "where l.operation_id = $1 and l.operation_kind = $2", orderId, kind);

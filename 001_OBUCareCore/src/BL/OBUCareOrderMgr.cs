@@ -252,6 +252,7 @@ namespace OBUCare.Core.BL
                         {
 
                             var order = obuDB.REPAIR_ORDERS.Find(item.ID);
+                            obuDB.Entry(order).Reload();
                             order.DISPOSE_TYPE = item.DisposeType.ToInt().Value;
                             changRepariOrderStatus(order, RepairOrderStatus.SupplierReturnedRepariPrice, u);
                         });

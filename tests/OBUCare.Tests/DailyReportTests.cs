@@ -21,13 +21,14 @@ public class DailyReportTests
     {
         var r = RepairOrdersTests.NewOrder(s, RepairOrdersTests.FreeObu(s), ("repairTypeRBtn", "0"), ("oneRepairPay", "50"), ("oneRepairPaySup", "30"),
             ("radisNeedSpareObu", "1"), ("SPARE_OBU_NO", "1101139900000003"), ("SPARE_OBU_PRICE", "100"), ("SPARE_OBU_ISSUE_DATE", Today));
-        var logs = Site.Db("select id from operation_care_logs where operation_id = $1 and operation_kind in (3004, 3007)", r.GetProperty("id").GetInt64())
+        var id = r.GetProperty("id").GetInt64();
+        var logs = Site.Db("select id from operation_care_logs where operation_id = $1 and operation_kind in (3004, 3007)", id)
             .Select(x => ("logIDs", x[0].ToString())).ToList();
         Assert.Equal(2, logs.Count);
         logs.AddRange(new[] { ("USER_NO", r.GetProperty("userNo").GetString()), ("funds[0].FUND_FROM", "3"), ("funds[0].AMOUNT", "150") });
         var serial = s.PostAjax("/Transaction/NewSerial", logs.ToArray()).GetProperty("id").GetInt64();
         Assert.True(TransactionTests.Invoice(s, serial, "FP" + DateTime.Now.Ticks, "150", "2").GetProperty("success").GetBoolean());
-        return r.GetProperty("id").GetInt64();
+        return id;
     }
 
     static (string agent, string menu, string sql) Search(Site s, string page, string action, params (string, string)[] values) =>

@@ -444,6 +444,32 @@ namespace OBUCare.Web.Infrastructure
                 return null;
             return v;
         }
+
+        /// <summary>
+        /// 查詢條件留在伺服器:頁面只拿到它的鍵,列表憑鍵用 KeptSql 取回
+        /// </summary>
+        public static string KeepSql(string sql)
+        {
+            // A WHERE fragment built here never goes to the browser: the page gets "sql" plus
+            // its place in this session's list, and sends that back with the grid request.
+            if (Utility.IsNullOrEmpty(sql)) return "";
+            var kept = HttpContext.Current.Session["keptSql"] as List<string>;
+            if (kept == null) HttpContext.Current.Session["keptSql"] = kept = new List<string>();
+            if (!kept.Contains(sql)) kept.Add(sql);
+            return "sql" + kept.IndexOf(sql);
+        }
+
+        /// <summary>
+        /// KeepSql 的鍵換回查詢條件;其他請求文字不當 SQL 用,回傳空白
+        /// </summary>
+        public static string KeptSql(string key)
+        {
+            var kept = HttpContext.Current.Session["keptSql"] as List<string>;
+            int i;
+            if (kept == null || key == null || !key.StartsWith("sql") || !int.TryParse(key.Substring(3), out i) || i < 0 || i >= kept.Count)
+                return "";
+            return kept[i];
+        }
         #endregion
 
         #region Extension Method

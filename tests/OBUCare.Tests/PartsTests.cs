@@ -73,6 +73,11 @@ public class PartsTests
         return Site.Db("select id from parts_sale where id>$1 order by id", before).Select(x => Convert.ToInt64(x[0])).ToArray();
     }
 
+    /// <summary>The sale search form (Parts/SaleMgr or PartsReport/Sale) for today's sales of operator 100001.</summary>
+    static JsonElement SaleSearch(Site s, string controller, string obuNo, string amount) =>
+        s.PostAjax("/" + controller + "/PartsSaleSearch", ("FromCreatedDate", Today), ("ToCreatedDate", Today), ("PartType", "全部"), ("Supplier", "全部"),
+            ("SpecName", "全部"), ("AgentType", "全部"), ("Agent", "全部"), ("Operator", "100001"), ("ObuNo", obuNo), ("Amount", amount));
+
     [Fact]
     public void CentreStocksInTwoModelsAndPrintsTheVoucher()
     {
@@ -162,11 +167,12 @@ public class PartsTests
         var ids = SellTapeAndBase(clerk);
         int tape = StockNum(clerk, 16, 1);
         var page = clerk.Get("/Parts/SaleMgr");
-        var q = clerk.PostAjax("/Parts/PartsSaleSearch", ("FromCreatedDate", Today), ("ToCreatedDate", Today), ("PartType", "全部"), ("Supplier", "全部"),
-            ("SpecName", "全部"), ("AgentType", "全部"), ("Agent", "全部"), ("Operator", "100001"), ("ObuNo", Obu), ("Amount", ""));
+        var q = SaleSearch(clerk, "Parts", Obu, "");
         var grid = new[] { ("sql", ""), ("searchSql", q.GetProperty("retdata").GetString()), ("agentNO", PageValue(page, "agentNO")), ("menuNames", PageValue(page, "menuNames")) };
         var rows = Grid(clerk, "/Parts/ListPartsSale", grid);
         Assert.Contains(ids[0], rows.Select(x => x.GetProperty("ID").GetInt64()));
+        // "全部" (all) typed as the tag number or amount means no filter on it
+        Assert.True(SaleSearch(clerk, "Parts", "全部", "全部").GetProperty("success").GetBoolean());
         var r = clerk.PostAjax("/Parts/DeleteData", ("ID", ids[0] + ""), ("Remark", "客户退货"));
         Assert.True(r.GetProperty("success").GetBoolean(), r.ToString());
         Assert.Equal(-1, Convert.ToInt32(Site.DbScalar("select status from parts_sale where id=$1", ids[0])));
@@ -180,8 +186,8 @@ public class PartsTests
         var clerk = Clerk();
         var ids = SellTapeAndBase(clerk);
         var page = clerk.Get("/PartsReport/Sale");
-        var q = clerk.PostAjax("/PartsReport/PartsSaleSearch", ("FromCreatedDate", Today), ("ToCreatedDate", Today), ("PartType", "全部"), ("Supplier", "全部"),
-            ("SpecName", "全部"), ("AgentType", "全部"), ("Agent", "全部"), ("Operator", "100001"), ("ObuNo", Obu), ("Amount", ""));
+        var q = SaleSearch(clerk, "PartsReport", Obu, "");
+        Assert.True(SaleSearch(clerk, "PartsReport", "全部", "全部").GetProperty("success").GetBoolean());
         var sale = Grid(clerk, "/PartsReport/ListPartsSale", ("sql", ""), ("searchSql", q.GetProperty("sql").GetString()),
             ("agentNO", PageValue(page, "agentNO")), ("menuNames", PageValue(page, "menuNames")));
         Assert.Subset(sale.Select(x => x.GetProperty("ID").GetInt64()).ToHashSet(), ids.ToHashSet());

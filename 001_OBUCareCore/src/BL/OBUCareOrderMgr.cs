@@ -1888,12 +1888,12 @@ namespace OBUCare.Core.BL
             return this.obuDB.Database.SqlQuery<View_PartsStockDetails>(sql);
         }
 
-        public IEnumerable<View_PARTS_SALE> GetPartsSale(string sqlWhere)
+        public IEnumerable<View_PARTS_SALE> GetPartsSale(string sqlWhere, params object[] parameters)
         {
             if (!Utility.IsNullOrEmpty(sqlWhere)) sqlWhere = sqlWhere.Trim();
             string sql = string.Format(@"SELECT * FROM [View_PARTS_SALE] {0} {1}",
                     Utility.IsNullOrEmpty(sqlWhere) ? "" : "where", sqlWhere);
-            return this.obuDB.Database.SqlQuery<View_PARTS_SALE>(sql);
+            return this.obuDB.Database.SqlQuery<View_PARTS_SALE>(sql, parameters);
         }
 
         public string GetSearhPartsSaleSql(DateTime? FromCreatedDate, DateTime? ToCreatedDate,

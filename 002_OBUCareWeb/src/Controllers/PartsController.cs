@@ -33,9 +33,9 @@ namespace OBUCare.Web.Controllers
         OBUCareOrderMgr obuMgr = new OBUCareOrderMgr();
         ISSUE_RPTContext issueDB = new ISSUE_RPTContext();
 
-        private static string partsName = "";
-        private static string fromAgent = "";
-        private static string toAgent = "";
+        private string partsName { get { return (Session["partsName"] as string) ?? ""; } set { Session["partsName"] = value; } }
+        private string fromAgent { get { return (Session["fromAgent"] as string) ?? ""; } set { Session["fromAgent"] = value; } }
+        private string toAgent { get { return (Session["toAgent"] as string) ?? ""; } set { Session["toAgent"] = value; } }
 
         public ActionResult Index()
         {
@@ -83,7 +83,7 @@ namespace OBUCare.Web.Controllers
             IEnumerable<View_PartsStockDetails> list = null;
             if (!Utility.IsNullOrEmpty(id))
             {
-                var where = string.Format(" ID in ({0})", id);
+                var where = string.Format(" ID in ({0})", Utility.ConcatToString(id.Split(',').Select(i => long.Parse(i)).ToList(), ","));
                 list = obuMgr.GetPartsStockIn(where);
             }
 
@@ -150,7 +150,7 @@ namespace OBUCare.Web.Controllers
                 var currUser = UIUtility.GetCurrentUser();
                 pStock.CREATED_BY = currUser.OPERATOR_NO;
                 pStock.CREATED_DATE = System.DateTime.Now;
-                pStock.OWNER = new ISSUE_RPTContext().GetCenterAgentNo().AgentNo;
+                pStock.OWNER = issueDB.GetCenterAgentNo().AgentNo;
                 pStock.PARTS_COUNT = Utility.ToInt(form["Amount" + index.ToText()]).Value;
                 pStock.PARTS_ID = PartType;
                 pStock.PARTS_SPEC_ID = specID;
@@ -240,7 +240,7 @@ namespace OBUCare.Web.Controllers
                            : issueDB.GetCenterAgentNo().AgentName;
                 var ids = Utility.ConcatToString(tranSferList.Select(i => i.ID).ToList(), ",");//要返回给打印的内容
                 var where = string.Format("ID in ({0})", ids);
-                return Json(new { success = true, message = "", retdata = where });
+                return Json(new { success = true, message = "", retdata = UIUtility.KeepSql(where) });
             }
             catch (Exception e)
             {
@@ -321,6 +321,7 @@ namespace OBUCare.Web.Controllers
         [GridAction]
         public ActionResult ListPartsTransfer(string sql, string searchSql)
         {
+            sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
             try
             {
                 var partsTransfers = getPartsTransfers(sql, searchSql).ToList();
@@ -396,7 +397,7 @@ namespace OBUCare.Web.Controllers
                                                                                       UIUtility.ChangAllTextToNull(sAgentType), UIUtility.ChangAllTextToNull(sAgent), UIUtility.ChangAllTextToNull(AgentType),
                                                                                       UIUtility.ChangAllTextToNull(Agent), UIUtility.ChangAllTextToNull(PartType), UIUtility.ChangAllTextToNull(TransferKind));
 
-                return Json(new { retdata = resql, success = true, message = "" });
+                return Json(new { retdata = UIUtility.KeepSql(resql), success = true, message = "" });
             }
             catch (Exception ex)
             {
@@ -485,7 +486,7 @@ namespace OBUCare.Web.Controllers
                     string LastNo = obuInfo.LAST_OBU_NO;
                     while (true)
                     {
-                        var obuInfo2 = new ISSUE_RPTContext().getRegisteBy(LastNo, obuInfo.USER_NO);
+                        var obuInfo2 = issueDB.getRegisteBy(LastNo, obuInfo.USER_NO);
                         if (obuInfo2 != null)
                         {
                             if (obuInfo2.LAST_OBU_NO != null && obuInfo2.LAST_OBU_NO.Trim() != "")
@@ -585,6 +586,7 @@ namespace OBUCare.Web.Controllers
         [GridAction]
         public ActionResult ListPartsStockIn(string sql, string searchSql)
         {
+            sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
             var list = getPartsStockIn(sql, searchSql).ToList();
             var sortedList = list.OrderByDescending(o => o.CREATED_DATE);
             GridModel gridModel = new GridModel(sortedList);
@@ -625,7 +627,7 @@ namespace OBUCare.Web.Controllers
             try
             {
                 string resql = obuMgr.GetSearhPartsStockInSql(FromCreatedDate, ToCreatedDate, UIUtility.ChangAllTextToNull(Supplier), UIUtility.ChangAllTextToNull(SpecName), UIUtility.ChangAllTextToNull(PartType), UIUtility.ChangAllTextToNull(Stock_type));
-                return Json(new { retdata = resql, success = true, message = "" });
+                return Json(new { retdata = UIUtility.KeepSql(resql), success = true, message = "" });
             }
             catch (Exception ex)
             {
@@ -750,6 +752,7 @@ namespace OBUCare.Web.Controllers
         [GridAction]
         public ActionResult ListPartsSale(string sql, string searchSql)
         {
+            sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
             var list = getPartsSale(sql, searchSql).ToList();
             GridModel model = new GridModel(list.OrderByDescending(r => r.CREATED_DATE));
             return View(model);
@@ -766,6 +769,7 @@ namespace OBUCare.Web.Controllers
 
             string agentNO = Request["agentNO"] != null && Request["agentNO"].ToString() != "" ? Request["agentNO"].ToString() : "";
             var menuNames = Request["menuNames"] != null && Request["menuNames"].ToString() != "" ? Request["menuNames"].ToString() : "";
+            var agentParam = new SqlParameter("@agentNo", agentNO);
 
             var wheresql = "";
             if (!Utility.IsNullOrEmpty(sql) && !Utility.IsNullOrEmpty(searchSql))
@@ -774,7 +778,7 @@ namespace OBUCare.Web.Controllers
                 wheresql = string.Format("{0} {1}", sql, searchSql);
 
 
-            agentNO = agentNO == "" ? "" : " AND AGENT_NO='" + agentNO.Replace("'", "''") + "'";
+            agentNO = agentNO == "" ? "" : " AND AGENT_NO=@agentNo";
             var o = UIUtility.GetCurrentUser();
             //权限代码处理
             string OPType = UIUtility.getOperatorByModule(o, Convert.ToInt32(menuNames));//取的当前登录用户的权限类型
@@ -784,7 +788,7 @@ namespace OBUCare.Web.Controllers
             if (wheresql.Trim() == "")
                 wheresql = "  [REPORT_DATE]>='" + DateTime.Now.ToShortDateString() + "' AND [REPORT_DATE] <'" + DateTime.Now.AddDays(1).ToShortDateString() + "' ";
 
-            var sale = obuMgr.GetPartsSale(wheresql + agentNO);
+            var sale = obuMgr.GetPartsSale(wheresql + agentNO, agentParam);
             return sale;
         }
 
@@ -808,9 +812,9 @@ namespace OBUCare.Web.Controllers
             try
             {
                 string resql = obuMgr.GetSearhPartsSaleSql(FromCreatedDate, ToCreatedDate, UIUtility.ChangAllTextToNull(PartType), UIUtility.ChangAllTextToNull(Supplier), UIUtility.ChangAllTextToNull(SpecName),
-                                                                                      UIUtility.ChangAllTextToNull(AgentType), UIUtility.ChangAllTextToNull(Agent), UIUtility.ChangAllTextToNull(Operator), UIUtility.ChangAllTextToNull(ObuNo).Trim(), UIUtility.ChangAllTextToNull(Amount).Trim());
+                                                                                      UIUtility.ChangAllTextToNull(AgentType), UIUtility.ChangAllTextToNull(Agent), UIUtility.ChangAllTextToNull(Operator), (UIUtility.ChangAllTextToNull(ObuNo) ?? "").Trim(), (UIUtility.ChangAllTextToNull(Amount) ?? "").Trim());
 
-                return Json(new { retdata = resql, success = true, message = "" });
+                return Json(new { retdata = UIUtility.KeepSql(resql), success = true, message = "" });
             }
             catch (Exception ex)
             {
@@ -872,6 +876,7 @@ namespace OBUCare.Web.Controllers
             db.Dispose();
             obuMgr.Dispose();
             configMrg.Dispose();
+            issueDB.Dispose();
             base.Dispose(disposing);
         }
     }

@@ -12,6 +12,7 @@ using OBUCare.Web.Infrastructure;
 using OBUCare.Core.Models;
 using OBUCare.Core.Common;
 using System.Data;
+using System.Data.SqlClient;
 using OBUCare.Core.BL.OrderObjs;
 
 namespace OBUCare.Web.Controllers
@@ -50,6 +51,7 @@ namespace OBUCare.Web.Controllers
          [GridAction]
         public ActionResult ListPartsStockIn(string sql,string searchSql)
         {
+            sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
             List<View_PartsStockDetails> PartsStockIns = getPartsStockIn(sql, searchSql).ToList();
             var gridModel = new GridModel
             {
@@ -88,7 +90,7 @@ namespace OBUCare.Web.Controllers
                 return Json(new
                 {
                     sql=
-                    sql,
+                    UIUtility.KeepSql(sql),
                     success = true,
                     error = ""
                 });
@@ -119,6 +121,7 @@ namespace OBUCare.Web.Controllers
          [GridAction]
          public ActionResult ListPartsSale(string sql, string searchSql)
          {
+             sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
              List<View_PARTS_SALE> tPartsSale = getPartsSale( sql, searchSql).ToList();
              var gridModel = new GridModel
              {
@@ -132,13 +135,14 @@ namespace OBUCare.Web.Controllers
         {
             string agentNO = ((Request["agentNO"] == null) || (Request["agentNO"].ToString() == "") ? "" : Request["agentNO"].ToString());
             string menuNames = ((Request["menuNames"] == null) || (Request["menuNames"].ToString() == "") ? "" : Request["menuNames"].ToString());
+            var agentParam = new SqlParameter("@agentNo", agentNO);
             string where = "";
             if (!Utility.IsNullOrEmpty(sql) && !Utility.IsNullOrEmpty(searchSql))
                 where = sql + " and " + searchSql;
             else
                 where = string.Format("{0} {1}", sql, searchSql);
 
-            agentNO = agentNO == "" ? "" : " AND AGENT_NO='" + agentNO.Replace("'", "''") + "'";
+            agentNO = agentNO == "" ? "" : " AND AGENT_NO=@agentNo";
 
             OPERATOR operatorInfo = UIUtility.GetCurrentUser();
            string operatorType= UIUtility.getOperatorByModule(operatorInfo,Convert.ToInt32(menuNames));
@@ -151,7 +155,7 @@ namespace OBUCare.Web.Controllers
                 where = where +
                          "  [REPORT_DATE]>='" + DateTime.Now.ToShortDateString() + "' AND [REPORT_DATE] <'" + DateTime.Now.AddDays(1).ToShortDateString() + "' ";
 
-            var orderSearchResults = obuMgr.GetPartsSale(where+agentNO);
+            var orderSearchResults = obuMgr.GetPartsSale(where+agentNO, agentParam);
             
             return orderSearchResults;
             
@@ -172,12 +176,12 @@ namespace OBUCare.Web.Controllers
                         UIUtility.ChangAllTextToNull(AgentType),
                         UIUtility.ChangAllTextToNull(Agent),
                         UIUtility.ChangAllTextToNull(Operator),
-                        UIUtility.ChangAllTextToNull(ObuNo).Trim(),
-                        UIUtility.ChangAllTextToNull(Amount).Trim());
+                        (UIUtility.ChangAllTextToNull(ObuNo) ?? "").Trim(),
+                        (UIUtility.ChangAllTextToNull(Amount) ?? "").Trim());
 
                 return Json(new
                 {
-                    sql = sql,
+                    sql = UIUtility.KeepSql(sql),
                     success = true,
                     error = ""
                 });

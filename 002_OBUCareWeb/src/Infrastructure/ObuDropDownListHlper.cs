@@ -182,14 +182,15 @@ namespace OBUCare.Web.Infrastructure
             }
             /// <summary>
             /// Specs come from a fresh ISSUE_RPTContext for the given supplier rather than from
-            /// configMgr, so this method does not go through the context that Dispose releases.
+            /// configMgr; that context is disposed as soon as the specs are read.
             /// </summary>
             public IList<SelectListItem> GetSpecs(object value, bool appendToEnd,int supplierID, params KeyValuePair<string, string>[] addionalItems)
             {
                 List<SelectListItem> List = new List<SelectListItem>();
                 try
                 {
-                    IEnumerable<SPECS> dbItems = (new ISSUE_RPTContext()).GetSpecs(supplierID);
+                    IEnumerable<SPECS> dbItems;
+                    using (var rptDB = new ISSUE_RPTContext()) dbItems = rptDB.GetSpecs(supplierID);
                     
                     Action bindAction = () =>
                     {

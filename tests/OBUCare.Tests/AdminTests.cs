@@ -17,6 +17,7 @@ public class AdminTests
         Assert.Contains(title, s.PostForm("/Admin/RepairType/Insert", ("TITLE", title), ("STATUS", "0")));
         var id = Convert.ToInt32(Site.DbScalar("select id from repair_type where title=$1", title));
         Assert.Contains(title, Choice(s));
+        Assert.False(s.Send(HttpMethod.Post, "/Admin/RepairType/Insert", new[] { ("TITLE", new string('修', 51)), ("STATUS", "0") }).IsSuccessStatusCode);
 
         Assert.Contains(title + "A", s.PostForm("/Admin/RepairType/Update/" + id, ("TITLE", title + "A")));
         Assert.Contains(title + "A", Choice(s));

@@ -109,6 +109,7 @@ public class PartsTests
         Assert.Contains(id, Ids(Grid(s, "/Parts/ListPartsTransfer", ("sql", ""), ("searchSql", q.GetProperty("retdata").GetString()))));
         Assert.True(s.PostAjax("/Parts/ConfirmReversal/" + id).GetProperty("success").GetBoolean());
         Assert.Equal((c, o), (Stock(Centre, 4), Stock(Outlet, 4)));
+        Assert.Equal(2L, DbScalar("select count(*) from parts_stock s join parts_transfer t on t.id = s.transferid where t.reversal_id = $1", id));
     }
 
     [Fact]

@@ -164,7 +164,7 @@ namespace OBUCare.Core.BL
                 }
                 catch (Exception ex)
                 {
-                    string msg = ex.Message;
+                    throw ex;
                 }
             }
             return result;
@@ -548,7 +548,8 @@ namespace OBUCare.Core.BL
                 }
                 catch (Exception ex)
                 {
-                    string msg = ex.Message;
+                    //失败时返回未保存的流水(ID为0)
+                    pLog = new PRINT_LOG();
                 }
             }
             return pLog;
@@ -694,7 +695,7 @@ namespace OBUCare.Core.BL
             sb.Append(Utility.ToText((int?)(transferType)).PadLeft(2, '0'));
             int maxNO = 0;
             //新年第一天，转移单的流水号重新计数
-            if (CheckNewYear()&&year != DateTime.Now.Year)
+            if (CheckNewYear()&&year != DateTime.Now.Year&&lasttransferbill == null)
             {
                 year = DateTime.Now.Year;
                 sb.Append(maxNO.ToString().PadLeft(6, '0'));
@@ -1663,6 +1664,7 @@ namespace OBUCare.Core.BL
             t.SUPPLIER_NAME = transfer.SUPPLIER_NAME;
             t.TRANSFER_KIND = Parts_Transfer_Kind.Reversal.ToInt().Value;
             obuDB.PARTS_TRANSFER.Add(t);
+            obuDB.SaveChanges();
             if (this.transfer(t)) obuDB.SaveChanges();
 
             result = true;

@@ -21,8 +21,8 @@ namespace OBUCare.Core.Common
             using (FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 mWorkbook = new HSSFWorkbook(file);
-                // All cell members work through mSheet, so it must be set here. If the file has no
-                // first sheet, mSheet stays null.
+                // All cell members work through mSheet, so it must be set here. A file with no
+                // first sheet is refused here.
                 ActiveSheetIndex = 0;    //默认设定为第一个SHEET
             }
         }
@@ -40,8 +40,7 @@ namespace OBUCare.Core.Common
             }
             set
             {
-                // If GetSheetAt throws, mSheet keeps its previous sheet and the caller gets no
-                // error.
+                // If GetSheetAt throws (no such sheet), the caller gets that error.
                 try
                 {
                     mSheet = mWorkbook.GetSheetAt(value);
@@ -49,6 +48,7 @@ namespace OBUCare.Core.Common
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
         }

@@ -18,11 +18,11 @@ namespace OBUCare.Web.Infrastructure
                 // default.
                 IPAddress address = IPAddress.Parse(ip);
 
-                string forwardHeader = request.ServerVariables["X_FORWARDED_FOR"];
+                string forwardHeader = request.ServerVariables["HTTP_X_FORWARDED_FOR"];
                 if (string.IsNullOrEmpty(forwardHeader))
                     return ip;
 
-                string[] addresses = forwardHeader.Split(',');
+                string[] addresses = forwardHeader.Split(',').Select(item => item.Trim()).ToArray();
                 // A malformed entry makes Parse throw, so the whole call falls back to the
                 // default.
                 List<string> filtered = addresses.Where(item => !IsPrivateIpAddress(item)).ToList();

@@ -252,7 +252,7 @@ namespace OBUCare.Web.Infrastructure
  + " AND C.MODULE_INDEX>=0 AND  OPERATOR_NO=@operatorNo "
  + "ORDER BY A.OPERATOR_NO,C.MODULE_INDEX";
 
-                var cons = new OBU_CAREContext();
+                using (var cons = new OBU_CAREContext())
                 return cons.Database.SqlQuery<ModuleFunctionViewModel>(sqlstr,
                     new SqlParameter("@operatorNo", (object)o.OPERATOR_NO ?? DBNull.Value)).ToList();
             }
@@ -292,7 +292,7 @@ namespace OBUCare.Web.Infrastructure
                 var parameters = new List<object> { new SqlParameter("@operatorNo", (object)o.OPERATOR_NO ?? DBNull.Value) };
                 if (parentID != "")
                     parameters.Add(new SqlParameter("@parentId", (object)parentID ?? DBNull.Value));
-                var cons = new OBU_CAREContext();
+                using (var cons = new OBU_CAREContext())
                 return cons.Database.SqlQuery<ModuleFunctionViewModel>(sqlstr, parameters.ToArray()).ToList();
 
             }
@@ -328,7 +328,7 @@ namespace OBUCare.Web.Infrastructure
                 if (modelID != "")
                     parameters.Add(new SqlParameter("@parentId", (object)modelID ?? DBNull.Value));
 
-                var cons = new OBU_CAREContext();
+                using (var cons = new OBU_CAREContext())
                 return cons.Database.SqlQuery<ModuleFunctionViewModel>(sqlstr, parameters.ToArray()).ToList();
             }
             catch (Exception exp)

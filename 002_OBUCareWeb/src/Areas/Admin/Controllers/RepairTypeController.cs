@@ -52,9 +52,9 @@ namespace OBUCare.Web.Areas.Admin.Controllers
                     db.SaveChanges();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string msg = ex.Message;
+                throw;
             }
 
             return RedirectToAction("Index");

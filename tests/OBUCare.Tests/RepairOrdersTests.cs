@@ -127,6 +127,10 @@ public class RepairOrdersTests
         Assert.Contains("修改成功", page);
         Assert.Equal("孙九", Col("reporter", id));
         Assert.Equal(2, Col("supplier_id", id));
+        // an issued OBU whose vehicle the card system lacks has no base info: the page is told so
+        var obu = NewObu();
+        Site.Db("insert into obu_issue (obu_no, user_no, vehicle_plate_no, registe_date, obu_state) values ($1, '11019999999999', '京F00000', '2013-05-06', 3)", obu);
+        Assert.Equal("false", s.Get("/RepairOrders/ObuBaseInfoControl/" + obu));
     }
 
     [Fact]
@@ -273,7 +277,7 @@ public class RepairOrdersTests
         Assert.False(r.GetProperty("success").GetBoolean());
         Assert.Equal("该标签已退回维修组，不允许删除", r.GetProperty("msg").GetString());
         var g = s.PostAjax("/RepairOrders/Delete/" + b);
-        Assert.True(g.TryGetProperty("data", out _));
+        Assert.Contains(g.GetProperty("data").EnumerateArray(), x => x.GetProperty("ID").GetInt64() == b);
         Assert.Equal(-1, Col("repair_type", b));
     }
 

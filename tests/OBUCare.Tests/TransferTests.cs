@@ -94,7 +94,10 @@ public class TransferTests
         r = centre.PostAjax("/Transfer/Search", ("TRANSFER_TYPE", "2"), ("agentNO", ""));
         Assert.DoesNotContain(Rows(centre, r.GetProperty("newSql").GetString()), x => x.GetProperty("ID").GetInt64() == bill);
         Assert.Contains("/Transfer/Index/", clerk.Get("/Transfer/ParentPage"));
-        Assert.Contains("TRANSFER_TYPE=1", clerk.Get("/Transfer/List/1"));
+        bool Listed(string type) => Grid(clerk, "/Transfer/ListTransferBillSqlItems", ("sql", Regex.Match(clerk.Get("/Transfer/List/" + type),
+            @"id=""sql"" value=""([^""]*)""").Groups[1].Value), ("searchSql", ""), ("AgentNo", AgentNo(clerk))).Any(x => x.GetProperty("ID").GetInt64() == bill);
+        Assert.True(Listed("1"));
+        Assert.False(Listed("2"));
     }
 
     [Fact]

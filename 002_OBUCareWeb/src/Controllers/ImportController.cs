@@ -330,8 +330,8 @@ namespace OBUCare.Web.Controllers
             try
             {
                 var infos = Session["infos_" + id] as List<ImportExcelDataViewModel>;
-                // An empty sheet is rejected before any lookup.
-                if ((infos != null)&&infos.Count() == 0)
+                // An empty sheet, or none left in the session, is rejected before any lookup.
+                if ((infos == null)||infos.Count() == 0)
                 {
                     msg = string.Format("导入数据不能为空，请确保数据完整再导入");
                     throw new Exception(msg);
@@ -464,7 +464,7 @@ namespace OBUCare.Web.Controllers
                 List<string> nameList = null;
                 var Items = obuMgr.GetRepairOrders(string.Format(" ID in ({0}) ", strIDs)).ToList();
                 var itemsCount = Items.Count();
-                if (itemsCount < 0) return Content(error);
+                if (itemsCount == 0) return Content(error);
                 var firstItem = Items.First();
                 // The file name and the supplier cell use the first order's supplier.
                 // CheckSameSuppliers is the separate check that all orders share it.
@@ -578,7 +578,7 @@ namespace OBUCare.Web.Controllers
                 var ep = new ExportHelper(fileTemplate);
                 var Items = obuMgr.GetRepairOrders(string.Format(" ID in ({0}) ", strIDs)).ToList();
                 var itemsCount = Items.Count();
-                if (itemsCount < 0) return Content(error);
+                if (itemsCount == 0) return Content(error);
                 var sheetIndex = 0;
                 var startRowIndex = 2;
                 var index = 1;
@@ -623,8 +623,8 @@ namespace OBUCare.Web.Controllers
             if (ids == null) return ids;
             return string.Join(",", ids.Split(',').Select(s => s.Trim()).Where(s =>
             {
-                int v;
-                return int.TryParse(s, out v);
+                long v;
+                return long.TryParse(s, out v);
             }));
         }
     }

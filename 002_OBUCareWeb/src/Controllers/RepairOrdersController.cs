@@ -206,7 +206,7 @@ namespace OBUCare.Web.Controllers
             }
             catch (Exception)
             {
-                return Json(new { success = true, msg = "未知错误，请联系管理员" });
+                return Json(new { success = false, msg = "未知错误，请联系管理员" });
             }
         }
 
@@ -223,7 +223,8 @@ namespace OBUCare.Web.Controllers
 
             IEnumerable<View_RepariOrders> repairorderList = obuMgr.GetRepairOrders();
             IEnumerable<View_RepariOrders> repairRongliang = null;
-            var url = this.HttpContext.Request.RawUrl;
+            //状态取自列表页的地址(/RepairOrders/List/状态)，本请求地址末尾是维修单ID
+            var url = this.HttpContext.Request.UrlReferrer == null ? "" : this.HttpContext.Request.UrlReferrer.AbsolutePath;
             int? num = Utility.ToInt(Utility.ToText<string>(url.Substring(url.LastIndexOf("/") + 1)));
             if (num != null)
             {
@@ -539,7 +540,7 @@ namespace OBUCare.Web.Controllers
                 else
                     str = "STATUS=" + Utility.ToText(Utility.ToInt(id));
             }
-            ViewBag.Sql = str;//searSql
+            ViewBag.Sql = UIUtility.KeepSql(str);//searSql
             return View("Index");
         }
 
@@ -624,7 +625,7 @@ namespace OBUCare.Web.Controllers
                     if (Request["Agent"] != null)
                     {
                         Agent = Request["Agent"];
-                        AgentMessage = rptDB.GetAgentByNo(Agent).ClientIP;
+                        AgentMessage = rptDB.GetAgentByNo(Agent) == null ? currentUser.CLIENT_IP : rptDB.GetAgentByNo(Agent).ClientIP;
                     }
 
                     obuMgr.NewRepariOrder(repair_orders, orderFaults, currentUser, Agent, AgentMessage, isNeedRepair
@@ -953,9 +954,9 @@ namespace OBUCare.Web.Controllers
                 {
                     order.Each(c =>
                     {
-                        if (c.STATUS == Utility.ToInt(RepairOrderStatus.Closed) || c.STATUS == Utility.ToInt(RepairOrderStatus.HaveBackTheTransaction) || c.STATUS == Utility.ToInt(DictTypeStatus.Cancel) ||
+                        if (message != "repaired" && (c.STATUS == Utility.ToInt(RepairOrderStatus.Closed) || c.STATUS == Utility.ToInt(RepairOrderStatus.HaveBackTheTransaction) || c.STATUS == Utility.ToInt(DictTypeStatus.Cancel) ||
                             c.STATUS == Utility.ToInt(RepairOrderStatus.OneRepair)
-                            )
+                            ))
                         {
                             message = "success";
                         }
@@ -987,7 +988,7 @@ namespace OBUCare.Web.Controllers
             var registeDate = rptDB.GetRegisteDateByObuNo(obuNo);
             if (registeDate != null)
             {
-                obu.REGISTE_DATE = registeDate;
+                if (obu != null) obu.REGISTE_DATE = registeDate;
             }
             else
             {
@@ -1000,7 +1001,7 @@ namespace OBUCare.Web.Controllers
                 {
                     while (true)
                     {
-                        var registeObu = new ISSUE_RPTContext().getRegisteBy(oldNo, obu.USER_NO);
+                        var registeObu = rptDB.getRegisteBy(oldNo, obu.USER_NO);
                         if (registeObu != null)
                         {
                             if (registeObu.LAST_OBU_NO != null && registeObu.LAST_OBU_NO.Trim() != "")
@@ -1064,7 +1065,7 @@ namespace OBUCare.Web.Controllers
                     UIUtility.ChangAllTextToNull(IsNeedSpareObu), UIUtility.ChangAllTextToNull(txtVehicleNo.Trim()), UIUtility.ChangAllTextToNull(txtMobileNo.Trim()), UIUtility.ChangAllTextToNull(ddlConfirmRepaired),
                     UIUtility.ChangAllTextToNull(txtOperator.Trim()));
 
-                return Json(new { sql = strSql, success = true, message = "" });
+                return Json(new { sql = UIUtility.KeepSql(strSql), success = true, message = "" });
             }
             catch (Exception ex)
             {
@@ -1075,8 +1076,10 @@ namespace OBUCare.Web.Controllers
         [GridAction]
         public ActionResult ListSqlItems(string sql, string searchSql)
         {
-            string agent_no = Request["agentNO"] == null ? "" : Request["agentNO"].ToString();
-            string menuids = Request["menuNames"] == null ? "" : Request["menuNames"].ToString();
+            sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
+            //网点与菜单取自登录用户的权限，与列表页相同
+            string menuids = UIUtility.getMenuName("/RepairOrders/List/");
+            string agent_no = UIUtility.getAgentByModule(UIUtility.GetCurrentUser(), menuids);
             string str_where = "";
             
             if (!Utility.IsNullOrEmpty(sql) && !Utility.IsNullOrEmpty(searchSql)) str_where = sql + " and " + searchSql;
@@ -1127,6 +1130,7 @@ namespace OBUCare.Web.Controllers
         protected override void Dispose(bool disposing)
         {
             db.Dispose();
+            rptDB.Dispose();
             obuMgr.Dispose();
             configMgr.Dispose();
             uMgr.Dispose();

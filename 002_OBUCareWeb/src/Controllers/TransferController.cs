@@ -41,6 +41,7 @@ namespace OBUCare.Web.Controllers
         [GridAction]
         public ActionResult Delete(long id,string sql, string searchSql)
         {
+            sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
             return View();
         }
 
@@ -109,6 +110,8 @@ namespace OBUCare.Web.Controllers
         { 
             try
             {
+                //营业厅用户的网点取自登录用户的权限，与列表页相同
+                agentNO = UIUtility.getAgentByModule(UIUtility.GetCurrentUser(), UIUtility.getMenuName("/Transfer/Index/"));
                 //清除相应的关联数据
                 var bill = db.TRANSFER_BILLS.Find(ID);
                 if (agentNO != "" && (bill.TRANSFER_TYPE == Utility.ToInt(TransferType.营业厅给维修组) && bill.STATUS == Utility.ToInt(TransferStatus.维修组已确认接收)))
@@ -671,7 +674,7 @@ namespace OBUCare.Web.Controllers
                     UIUtility.ChangAllTextToNull(TRANSFER_TYPE), UIUtility.ChangAllTextToNull(AgentType),
                     UIUtility.ChangAllTextToNull(Agent), UIUtility.ChangAllTextToNull(TransferBillStatus),
                     agentNO);
-                return Json(new { newSql = whereExp, success = true, msg = "" });
+                return Json(new { newSql = UIUtility.KeepSql(whereExp), success = true, msg = "" });
             }
             catch (Exception ex)
             {
@@ -683,10 +686,10 @@ namespace OBUCare.Web.Controllers
         [GridAction]
         public ActionResult ListTransferBillSqlItems(string sql, string searchSql)
         {
-            
+            sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
             //判断是否是营业厅
             //当访问用户如果是营业厅或维修组用户时，交接单列表，只能看到和本营业厅有关系交接单（TransferFrom 或者 TransferTo是本营业厅）
-            string strAgentNo = Request["AgentNo"] == null ? "" : Request["AgentNo"].ToString();
+            string strAgentNo = UIUtility.getAgentByModule(UIUtility.GetCurrentUser(), UIUtility.getMenuName("/Transfer/Index/"));
             string safeAgentNo = strAgentNo.Replace("'", "''");
 
             string agentNoWithAndSql = (strAgentNo != "" ? " AND (TRANSFER_FROM='" + safeAgentNo + "' OR TRANSFER_TO='" + safeAgentNo + "')" : "");
@@ -700,14 +703,13 @@ namespace OBUCare.Web.Controllers
             string defaultWhere = sqlWhere.Trim() == "" ? " CREATED_DATE>='" + DateTime.Now.ToShortDateString() +
                                                           "' AND CREATED_DATE <" + "'" +
                                                           DateTime.Now.AddDays(1).ToShortDateString() + "' " : "";
-            strAgentNo = sqlWhere.Trim() == ""
-                             ? agentNoWithAndSql
-                             : (sqlWhere.Trim().Contains("TRANSFER_FROM") ? "" : agentNoWithAndSql);
+            //查询条件里有 TRANSFER_FROM 时也加本营业厅的限制，营业厅用户仍只看到本营业厅的交接单
+            strAgentNo = agentNoWithAndSql;
 
 
             var result = obuMgr.GetTransferBills(sqlWhere + defaultWhere + strAgentNo).ToList();
 #region 判断此交接单是否可以作废
-            if (Request["AgentNo"] == null || Request["AgentNo"].ToString() == "")
+            if (safeAgentNo == "")
             {
                 result.Each(r =>
                 {
@@ -755,7 +757,7 @@ namespace OBUCare.Web.Controllers
             {
                 whereSql = " TRANSFER_TYPE=" + Utility.ToText(Utility.ToInt(id)) + " AND STATUS=" + Utility.ToInt(TransferStatus.营业厅已提交交接单) ;
             }
-            ViewBag.Sql = whereSql;
+            ViewBag.Sql = UIUtility.KeepSql(whereSql);
             return View("Index");
         }
 

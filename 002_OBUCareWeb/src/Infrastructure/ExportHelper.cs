@@ -83,7 +83,7 @@ namespace OBUCare.Web.Infrastructure
             return new ContentResult
             {
                 Content = string.Format("<Script>alert('{0}！');</Script>", msg),
-                ContentType = "text/plain"
+                ContentType = "text/html"
             };
         }
     }

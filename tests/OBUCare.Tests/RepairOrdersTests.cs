@@ -267,7 +267,7 @@ public class RepairOrdersTests
     public void ClerkDeletesAnOrderButNotOneHandedToTheRepairGroup()
     {
         var s = Clerk();
-        long a = NoBaseOrder(s, NewObu()), b = NoBaseOrder(s, NewObu());
+        long a = NoBaseOrder(s, NewObu()), b = NoBaseOrder(s, NewObu()), c = NoBaseOrder(s, NewObu());
         var r = s.PostAjax("/RepairOrders/DeleteData", ("ID", a.ToString()), ("Remark", "登记错误"));
         Assert.True(r.GetProperty("success").GetBoolean(), r.ToString());
         Assert.Equal(-1, Col("status", a));
@@ -277,7 +277,7 @@ public class RepairOrdersTests
         Assert.False(r.GetProperty("success").GetBoolean());
         Assert.Equal("该标签已退回维修组，不允许删除", r.GetProperty("msg").GetString());
         var g = s.PostAjax("/RepairOrders/Delete/" + b);
-        Assert.Contains(g.GetProperty("data").EnumerateArray(), x => x.GetProperty("ID").GetInt64() == b);
+        Assert.Contains(g.GetProperty("data").EnumerateArray(), x => x.GetProperty("ID").GetInt64() == c);
         Assert.Equal(-1, Col("repair_type", b));
     }
 

@@ -138,6 +138,8 @@ public class RepairReportTests : IClassFixture<RepairReportTests.Business>
         Assert.Equal(Num(b.Daily0.GetProperty("CollectsDeposit")) + 100, Num(d.GetProperty("CollectsDeposit")));
         var row = Assert.Single(Grid(b.Clerk, "/Report/ListRepairDaily", ("searchSql", d.GetProperty("sql").GetString())), x => x.GetProperty("OPERATOR_NAME").GetString() == "王晓燕");
         Assert.True(Num(row.GetProperty("CollectsDeposit")) >= 100);
+        var all = Search(b.Rc, "/Report/repairDailySearch", ("FromCreatedDate", ""), ("ToCreatedDate", ""), ("Agent", "全部"), ("Operator", "全部"));   // no filter at all
+        Assert.True(Num(all.GetProperty("CollectsDeposit")) >= Num(d.GetProperty("CollectsDeposit")), all.ToString());
     }
 
     [Fact]

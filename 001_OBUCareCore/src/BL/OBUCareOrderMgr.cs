@@ -993,36 +993,36 @@ namespace OBUCare.Core.BL
             return this.obuDB.Database.SqlQuery<View_RepariOrders>(sql);
         }
 
-        public IEnumerable<View_Invoice_Info> GetInvoices(string sqlWhere)
+        public IEnumerable<View_Invoice_Info> GetInvoices(string sqlWhere, params object[] parameters)
         {
             if (!Utility.IsNullOrEmpty(sqlWhere)) sqlWhere = sqlWhere.Trim();
             string sql = string.Format(@"SELECT * FROM [View_Invoice_Info] {0} {1}",
                     Utility.IsNullOrEmpty(sqlWhere) ? "" : "where", sqlWhere);
-            return this.obuDB.Database.SqlQuery<View_Invoice_Info>(sql);
+            return this.obuDB.Database.SqlQuery<View_Invoice_Info>(sql, parameters);
         }
 
-        public IEnumerable<View_Operator_InvoiceInfos> GetOperatorInvoices(string sqlWhere)
+        public IEnumerable<View_Operator_InvoiceInfos> GetOperatorInvoices(string sqlWhere, params object[] parameters)
         {
             if (!Utility.IsNullOrEmpty(sqlWhere)) sqlWhere = sqlWhere.Trim();
             string sql = string.Format(@"SELECT * FROM [View_Operator_InvoiceInfos] {0} {1}",
                     Utility.IsNullOrEmpty(sqlWhere) ? "" : "where", sqlWhere);
-            return this.obuDB.Database.SqlQuery<View_Operator_InvoiceInfos>(sql);
+            return this.obuDB.Database.SqlQuery<View_Operator_InvoiceInfos>(sql, parameters);
         }
 
-        public IEnumerable<View_Received_Returned_Money> GetOperatorReceivedReturnedMoney(string sqlWhere)
+        public IEnumerable<View_Received_Returned_Money> GetOperatorReceivedReturnedMoney(string sqlWhere, params object[] parameters)
         {
             if (!Utility.IsNullOrEmpty(sqlWhere)) sqlWhere = sqlWhere.Trim();
             string sql = string.Format(@"SELECT * FROM [View_Received_Returned_Money] {0} {1}",
                     Utility.IsNullOrEmpty(sqlWhere) ? "" : "where", sqlWhere);
-            return this.obuDB.Database.SqlQuery<View_Received_Returned_Money>(sql);
+            return this.obuDB.Database.SqlQuery<View_Received_Returned_Money>(sql, parameters);
         }
 
-        public IEnumerable<View_Transaction_Serial_Info> GetTransactions(string sqlWhere)
+        public IEnumerable<View_Transaction_Serial_Info> GetTransactions(string sqlWhere, params object[] parameters)
         {
             if (!Utility.IsNullOrEmpty(sqlWhere)) sqlWhere = sqlWhere.Trim();
             string sql = string.Format(@"SELECT * FROM [View_Transaction_Serial_Info] {0} {1}",
                     Utility.IsNullOrEmpty(sqlWhere) ? "" : "where", sqlWhere);
-            return this.obuDB.Database.SqlQuery<View_Transaction_Serial_Info>(sql);
+            return this.obuDB.Database.SqlQuery<View_Transaction_Serial_Info>(sql, parameters);
         }
 
         public REPAIR_ORDERS GetRepairOrder(long id)

@@ -26,6 +26,7 @@ namespace OBUCare.Web.Controllers
         {
             base.Dispose(disposing);
             obuMgr.Dispose();
+            db.Dispose();
         }
 
         public ActionResult Index()
@@ -50,6 +51,7 @@ namespace OBUCare.Web.Controllers
         [GridAction]
         public ActionResult ListOperatorInvoicesSqlItems(string sql, string searchSql)
         {
+            sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
             var priceItems = getOperatorInvoices(sql, searchSql);
 
             var numberGridModel = new GridModel(priceItems);
@@ -59,7 +61,7 @@ namespace OBUCare.Web.Controllers
 
         private IEnumerable<View_Operator_InvoiceInfos> getOperatorInvoices(string sql, string searchSql)
         {
-            string agentNo = (Request["agentNO"] == null || Request["agentNO"].ToString() == "") ? "" : " AND AGENT_NO='" + Request["agentNO"].ToString() + "'";
+            string agentNo = (Request["agentNO"] == null || Request["agentNO"].ToString() == "") ? "" : " AND AGENT_NO=@p0";
             string menuNames = (Request["menuNames"] == null || Request["menuNames"].ToString() == "") ? "" : Request["menuNames"].ToString();
 
             string hisSql = "";
@@ -77,7 +79,7 @@ namespace OBUCare.Web.Controllers
             if (currentMouldModule == "6")
                 sqlWhere = " AND OPERATOR_NO='" + UIUtility.GetCurrentUser().OPERATOR_NO + "' ";
 
-            var result = obuMgr.GetOperatorInvoices(hisSql + createdSql + agentNo + sqlWhere);
+            var result = obuMgr.GetOperatorInvoices(hisSql + createdSql + agentNo + sqlWhere, Request["agentNO"] ?? "");
 
             return result;
         }
@@ -85,6 +87,7 @@ namespace OBUCare.Web.Controllers
         [GridAction]
         public ActionResult ListOperatorReceivedReturnedMoneySqlItems(string sql, string searchSql)
         {
+            sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
             var priceItems = getOperatorReceivedReturnedMoney(sql, searchSql);
 
             var numberGridModel = new GridModel(priceItems);
@@ -94,7 +97,7 @@ namespace OBUCare.Web.Controllers
 
         private IEnumerable<View_Received_Returned_Money> getOperatorReceivedReturnedMoney(string sql, string searchSql)
         {
-            string agentNo = (Request["agentNO"] == null || Request["agentNO"].ToString() == "") ? "" : " AND AGENT_NO='" + Request["agentNO"].ToString() + "'";
+            string agentNo = (Request["agentNO"] == null || Request["agentNO"].ToString() == "") ? "" : " AND AGENT_NO=@p0";
             string menuNames = (Request["menuNames"] == null || Request["menuNames"].ToString() == "") ? "" : Request["menuNames"].ToString();
 
             string hisSql = "";
@@ -112,7 +115,7 @@ namespace OBUCare.Web.Controllers
             if (currentMouldModule == "6")
                 sqlWhere = " AND OPERATOR_NO='" + UIUtility.GetCurrentUser().OPERATOR_NO + "' ";
 
-            var result = obuMgr.GetOperatorReceivedReturnedMoney(hisSql + createdSql + agentNo + sqlWhere);
+            var result = obuMgr.GetOperatorReceivedReturnedMoney(hisSql + createdSql + agentNo + sqlWhere, Request["agentNO"] ?? "");
 
             return result;
         }
@@ -123,13 +126,13 @@ namespace OBUCare.Web.Controllers
             try
             {
                 var sql = obuMgr.GetSearhDailyReportSql(FromCreatedDate, ToCreatedDate, UIUtility.ChangAllTextToNull(Operator), UIUtility.ChangAllTextToNull(Agent), UIUtility.ChangAllTextToNull(txtOperator.Trim()));
-                var agentNo = (Agent == null || Agent == "") ? "" : " AND postInfo.AGENT_NO='" + Agent + "'";
+                var agentNo = (Agent == null || Agent == "") ? "" : " AND postInfo.AGENT_NO=@p0";
                 var dateSql = " AND RECORD_TIME>='" + DateTime.Now.ToShortDateString() + "' AND RECORD_TIME<'" + DateTime.Now.AddDays(1).ToShortDateString() + "'  AND prints.ID IS NULL ";
-                var transCount = new TransactionController().getTransLogs(agentNo + dateSql).Count();
+                var transCount = new TransactionController().getTransLogs(agentNo + dateSql, Agent ?? "").Count();
                 var transMsg = "";
                 if (transCount > 0)
                     transMsg = "今日还有未提交流水的维修业务";
-                return Json(new { sql, success = true, msg = transMsg });
+                return Json(new { sql = UIUtility.KeepSql(sql), success = true, msg = transMsg });
             }
             catch (Exception e)
             {
@@ -139,6 +142,7 @@ namespace OBUCare.Web.Controllers
 
         public ActionResult PrintDaily(string sql, string DailySql, DateTime? StartDate, DateTime? EndDate, string agentNo)
         {
+            sql = UIUtility.KeptSql(sql); DailySql = UIUtility.KeptSql(DailySql);
             var endDate = EndDate;
             var startDate = StartDate;
 
@@ -295,6 +299,7 @@ namespace OBUCare.Web.Controllers
 
         public ActionResult ExportDaily(string sql, string searchSql, DateTime? FromCreatedDate, DateTime? ToCreatedDate)
         {
+            sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
             var errStr = "营业厅维修日报.xls";
 
 
@@ -532,7 +537,7 @@ namespace OBUCare.Web.Controllers
             }
             else
             {
-                Content("<script>alert('数据为空，无法操作导出')</script>");
+                throw new Exception("数据为空，无法操作导出");
             }
 
             var receivedReturnedMoneyItems = getOperatorReceivedReturnedMoney(sql, searchSql);
@@ -599,7 +604,8 @@ namespace OBUCare.Web.Controllers
         [GridAction]
         public ActionResult ListInvoiceSqlItems(string sql, string searchSql)
         {
-            string agentNO = (Request["agentNO"] == null || Request["agentNO"].ToString() == "") ? "" : " AND AGENT_NO='" + Request["agentNO"].ToString() + "'";
+            sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
+            string agentNO = (Request["agentNO"] == null || Request["agentNO"].ToString() == "") ? "" : " AND AGENT_NO=@p0";
             string menuNames = (Request["menuNames"] == null || Request["menuNames"].ToString() == "") ? "" : Request["menuNames"].ToString();
             //权限
             OPERATOR user = UIUtility.GetCurrentUser();
@@ -615,7 +621,7 @@ namespace OBUCare.Web.Controllers
                 hisSql = string.Format("{0} {1}", sql, searchSql);
             string createdSql = (hisSql.Trim() == "") ? " [INCOICE_TIME]>='" + DateTime.Now.ToShortDateString() + "' AND [INCOICE_TIME] <'" + DateTime.Now.AddDays(1).ToShortDateString() + "' " : "";
 
-            var invoices = obuMgr.GetInvoices(hisSql + createdSql + agentNO + sqlWhere);
+            var invoices = obuMgr.GetInvoices(hisSql + createdSql + agentNO + sqlWhere, Request["agentNO"] ?? "");
             var numberGridModel = new GridModel(invoices);
             return View(numberGridModel);
         }
@@ -629,7 +635,7 @@ namespace OBUCare.Web.Controllers
                                                         UIUtility.ChangAllTextToNull(UserNo), UIUtility.ChangAllTextToNull(SERIAL_NO), UIUtility.ChangAllTextToNull(Operator),
                                                         UIUtility.ChangAllTextToNull(AgentType), UIUtility.ChangAllTextToNull(Agent), UIUtility.ChangAllTextToNull(txtOperator.Trim()));
 
-                return Json(new { sql, success = true, msg = "" });
+                return Json(new { sql = UIUtility.KeepSql(sql), success = true, msg = "" });
             }
             catch (Exception e)
             {
@@ -652,7 +658,8 @@ namespace OBUCare.Web.Controllers
         [GridAction]
         public ActionResult ListTransactionSqlItems(string sql, string searchSql)
         {
-            string agentNO = (Request["agentNO"] == null || Request["agentNO"].ToString() == "") ? "" : " AND AGENT_NO='" + Request["agentNO"].ToString() + "'";
+            sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
+            string agentNO = (Request["agentNO"] == null || Request["agentNO"].ToString() == "") ? "" : " AND AGENT_NO=@p0";
             string menuNames = (Request["menuNames"] == null || Request["menuNames"].ToString() == "") ? "" : Request["menuNames"].ToString();
             //权限
             OPERATOR user = UIUtility.GetCurrentUser();
@@ -668,7 +675,7 @@ namespace OBUCare.Web.Controllers
                 hisSql = string.Format("{0} {1}", sql, searchSql);
             string createdSql = (hisSql.Trim() == "") ? " RECORD_TIME>='" + DateTime.Now.ToShortDateString() + "' AND RECORD_TIME <'" + DateTime.Now.AddDays(1).ToShortDateString() + "' " : "";
 
-            var report = obuMgr.GetTransactions(hisSql + createdSql + agentNO + sqlWhere).ToList();
+            var report = obuMgr.GetTransactions(hisSql + createdSql + agentNO + sqlWhere, Request["agentNO"] ?? "").ToList();
 
             try
             {
@@ -710,7 +717,7 @@ namespace OBUCare.Web.Controllers
                                                               UIUtility.ChangAllTextToNull(UserNo.Trim()), UIUtility.ChangAllTextToNull(SERIAL_NO.Trim()),
                                                               UIUtility.ChangAllTextToNull(Operator), UIUtility.ChangAllTextToNull(AgentType), UIUtility.ChangAllTextToNull(Agent), UIUtility.ChangAllTextToNull(txtOperator.Trim()));
 
-                return Json(new { sql, success = true, msg = "" });
+                return Json(new { sql = UIUtility.KeepSql(sql), success = true, msg = "" });
             }
             catch (Exception e)
             {
@@ -728,12 +735,14 @@ namespace OBUCare.Web.Controllers
         [GridAction]
         public ActionResult ListSupplierPrice(string sql, string searchSql)
         {
+            sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
             var priceItems = getList(sql, searchSql);
 
             var numberGridModel = new GridModel(priceItems);
             return View(numberGridModel);
         }
 
+        [NonAction]
         public IEnumerable<SupplierPriceViewModel> getList(string sql, string searchSql)
         {           
             var strSql = "select a.SUPPLIER_ID,SHORTNAME,min(sumprice) MIN_PRICE,max(sumprice)MAX_PRICE,CONVERT(DECIMAL(8,2),sum(SUMPRICE)/count(1)) AVG_PRICE,sum(sumprice) SUM_PRICE, count(1)SUM_COUNT from ( SELECT b.supplier_id,b.repair_order_id,E.SHORTNAME,sum(price) sumprice FROM ( SELECT DISTINCT REPAIR_ORDER_ID  FROM REPAIR_ORDER_TRACKING  WHERE REPAIR_ORDER_STATUS IN (10,11,12,13,14) " + searchSql + ") AS A  INNER JOIN REPAIR_ORDER_PRICE AS B ON A.REPAIR_ORDER_id=b.repair_order_id  inner join repair_orders as c on b.repair_order_id=c.id  INNER JOIN SUPPLIERS AS E ON B.SUPPLIER_ID=E.ID  where c.status!=-1 and price_flag!='0' " + sql + " group by b.supplier_id,b.repair_order_Id,E.SHORTNAME  ) as a  group by supplier_id,SHORTNAME";
@@ -747,12 +756,12 @@ namespace OBUCare.Web.Controllers
             {
                 string str = "";
                 if (Supplier != "全部")
-                    str = " AND B.SUPPLIER_ID=" + Supplier;
+                    str = " AND B.SUPPLIER_ID=" + long.Parse(Supplier);
                 string str2 = "";
                 if (sDate.HasValue && eDate.HasValue)
                     str2 = " AND CREATED_DATE>='" + sDate.Value + "' AND CREATED_DATE<'" + eDate.Value.AddDays(1) + "'";
 
-                return Json(new { Str = str, Str2 = str2, success = true, msg = "" });
+                return Json(new { Str = UIUtility.KeepSql(str), Str2 = UIUtility.KeepSql(str2), success = true, msg = "" });
             }
             catch (Exception e)
             {
@@ -875,10 +884,12 @@ namespace OBUCare.Web.Controllers
         [GridAction]
         public ActionResult ListSupplierRepair(string sql, string searchSql)
         {
+            sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
             var itmes = getResult(sql, searchSql);
             var numberGridModel = new GridModel(itmes);
             return View(numberGridModel);
         }
+        [NonAction]
         public List<SupplierRepairViewModel> getResult(String sql, String searchSql)
         {
             DatabaseHelper db = new DatabaseHelper();
@@ -932,6 +943,7 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
 
             return list;
         }
+        [NonAction]
         public string getFaultRemark(String repairOrderID, DatabaseHelper db)
         {
             String sql = " SELECT A.REPAIR_ORDER_ID,A.SUPPLIER_PRICE,B.PARTS_NAME FROM REPAIR_ORDER_PRICE AS A  INNER JOIN PARTS_TYPE AS B ON A.FAULT_PARTS=B.ID  WHERE PRICE_FLAG!='0'  AND A.REPAIR_ORDER_ID=" + repairOrderID;
@@ -953,18 +965,18 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
                 if (eDate.HasValue && sDate.HasValue)  //CREATED_DATE 厂商结账时间
                     str = " AND CREATED_DATE>='" + sDate.Value + "' AND CREATED_DATE<'" + eDate.Value.AddDays(1) + "' ";
                 if (Agent != "全部")
-                    str2 = str2 + " AND B.AGENT_NO='" + UIUtility.ChangAllTextToNull(Agent).Trim() + "'";
+                    str2 = str2 + " AND B.AGENT_NO='" + UIUtility.ChangAllTextToNull(Agent).Trim().Replace("'", "''") + "'";
                 if (Supplier != "全部")
-                    str2 = str2 + " AND C.ID=" + UIUtility.ChangAllTextToNull(Supplier);
+                    str2 = str2 + " AND C.ID=" + long.Parse(UIUtility.ChangAllTextToNull(Supplier));
                 if (!Utility.IsNullOrEmpty(ObuNO))
-                    str2 = str2 + " AND B.OBU_NO='" + ObuNO + "'";
+                    str2 = str2 + " AND B.OBU_NO='" + ObuNO.Replace("'", "''") + "'";
 
 
                 //报表导出
                 if (flag == "report")
                     return ReportRepair(str, str2, sDate, eDate);
                 //查询            
-                return Json(new { Str = str, Str2 = str2, success = true, msg = "" });
+                return Json(new { Str = UIUtility.KeepSql(str), Str2 = UIUtility.KeepSql(str2), success = true, msg = "" });
             }
             catch (Exception e)
             {
@@ -1051,6 +1063,7 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
         [GridAction]
         public ActionResult ListRepairDaily(string searchSql)
         {
+            searchSql = UIUtility.KeptSql(searchSql);
             var itmes = getResult(searchSql, false);
             var numberGridModel = new GridModel(itmes);
             return View("RepairDaily", numberGridModel);
@@ -1060,9 +1073,10 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
         {
             ViewBag.ReturnDeposit = 0;
 
-            return ViewBag.ReturnDeposit;
+            return Content(Convert.ToString(ViewBag.ReturnDeposit));
         }
 
+        [NonAction]
         public IEnumerable<RepairDailyViewModel> getResult(string searchSql, bool isSelectSum)
         {
             var trans = new ConfigMgr().GetTypeValues("TransactionType");
@@ -1086,7 +1100,8 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
             {
                 string searchSql = obuMgr.GetRepairDailySearch(FromCreatedDate, ToCreatedDate, UIUtility.ChangAllTextToNull(Agent),
                                                         UIUtility.ChangAllTextToNull(Operator));
-                var messageSql = getResult("WHERE " + searchSql, true).ToList()[0];
+                searchSql = searchSql == "" ? "" : "WHERE " + searchSql;
+                var messageSql = getResult(searchSql, true).ToList()[0];
                 decimal o = 0,
                         p = 0,
                         q = 0,
@@ -1104,7 +1119,7 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
                 t += messageSql.IssueBase;
                 u += messageSql.RepairServiceFee;
                 v += messageSql.SUM_PRICE;
-                return Json(new { sql = "WHERE " + searchSql, success = true, msg = "", OneRepair = o, ReturnDeposit = p, CollectsDeposit = q, RepairObu = r, IssueSpareTape = s, IssueBase = t, RepairServiceFee = u, SUM_PRICE = v });
+                return Json(new { sql = UIUtility.KeepSql(searchSql), success = true, msg = "", OneRepair = o, ReturnDeposit = p, CollectsDeposit = q, RepairObu = r, IssueSpareTape = s, IssueBase = t, RepairServiceFee = u, SUM_PRICE = v });
             }
             catch (Exception e)
             {
@@ -1122,11 +1137,13 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
         [GridAction]
         public ActionResult ListRepairTime(string searchSql)
         {
+            searchSql = UIUtility.KeptSql(searchSql);
             var sResult = getSupplierRepairTime(searchSql);
             var numberGridModel = new GridModel(sResult);
             return View(numberGridModel);
         }
 
+        [NonAction]
         public IEnumerable<RepairTimeViewModel> getSupplierRepairTime(string searchSql)
         {
             try
@@ -1149,8 +1166,8 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
                 if (FromCreatedDate.HasValue && ToCreatedDate.HasValue)
                     searchSql = " CREATED_DATE>='" + FromCreatedDate.Value + "' AND CREATED_DATE<'" + ToCreatedDate.Value.AddDays(1) + "' ";
                 if (Status != "全部")
-                    searchSql = searchSql + (searchSql == "" ? "" : " AND ") + " REPAIR_ORDER_STATUS=" + Status;
-                return Json(new { sql = searchSql, success = true, msg = "" });
+                    searchSql = searchSql + (searchSql == "" ? "" : " AND ") + " REPAIR_ORDER_STATUS=" + long.Parse(Status);
+                return Json(new { sql = UIUtility.KeepSql(searchSql), success = true, msg = "" });
             }
             catch (Exception e)
             {
@@ -1169,14 +1186,16 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
         [GridAction]
         public ActionResult ListRepairTimeDetail(string sql, string searchSql, string Check_Day)
         {
+            sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
             var sResult = getRepairDetail(sql, searchSql, Check_Day);
             var numberGridModel = new GridModel(sResult);
             return View(numberGridModel);
         }
+        [NonAction]
         public IEnumerable<RepairTimeDetailModel> getRepairDetail(string sql, string searchSql, string Check_Day)
         {
-            var strSql = " SELECT D.AGENT_NAME,B.OBU_NO,C.SHORTNAME,E.DICT_TITLE AS CURRENT_STATUS,B.CREATED_DATE, DATEDIFF ( day  ,B.CREATED_DATE, A.CREATED_DATE  )+1-" + Check_Day + " REPAIR_DAYS  FROM ( SELECT DISTINCT REPAIR_ORDER_ID,MAX(CREATED_DATE) CREATED_DATE FROM REPAIR_ORDER_TRACKING " + sql + " GROUP BY REPAIR_ORDER_ID) AS A  INNER JOIN REPAIR_ORDERS AS B ON A.REPAIR_ORDER_ID=B.ID  INNER JOIN SUPPLIERS AS C ON B.SUPPLIER_ID=C.ID  INNER JOIN (SELECT AGENT_NO,AGENT_NAME,AGENT_TYPE_NO FROM ISSUE_RPT.DBO.ISSUER_AGENTS   UNION ALL SELECT ISSUER_NO,ISSUER_NAME,'' AGENT_TYPE_NO FROM ISSUE_RPT.DBO.ISSUERS) AS D ON B.AGENT_NO=D.AGENT_NO  INNER JOIN (SELECT B.* FROM DICT_TYPE AS A INNER JOIN DICT_TYPE_VALUE AS B ON B.DICT_TYPE_ID=A.ID  WHERE A.TYPE_CODE='RepairOrderStatus') AS E ON B.STATUS=E.DICT_CODE  WHERE B.STATUS!=-1 " + searchSql;
-            return db.Database.SqlQuery<RepairTimeDetailModel>(strSql);
+            var strSql = " SELECT D.AGENT_NAME,B.OBU_NO,C.SHORTNAME,E.DICT_TITLE AS CURRENT_STATUS,B.CREATED_DATE, DATEDIFF ( day  ,B.CREATED_DATE, A.CREATED_DATE  )+1-@p0 REPAIR_DAYS  FROM ( SELECT DISTINCT REPAIR_ORDER_ID,MAX(CREATED_DATE) CREATED_DATE FROM REPAIR_ORDER_TRACKING " + sql + " GROUP BY REPAIR_ORDER_ID) AS A  INNER JOIN REPAIR_ORDERS AS B ON A.REPAIR_ORDER_ID=B.ID  INNER JOIN SUPPLIERS AS C ON B.SUPPLIER_ID=C.ID  INNER JOIN (SELECT AGENT_NO,AGENT_NAME,AGENT_TYPE_NO FROM ISSUE_RPT.DBO.ISSUER_AGENTS   UNION ALL SELECT ISSUER_NO,ISSUER_NAME,'' AGENT_TYPE_NO FROM ISSUE_RPT.DBO.ISSUERS) AS D ON B.AGENT_NO=D.AGENT_NO  INNER JOIN (SELECT B.* FROM DICT_TYPE AS A INNER JOIN DICT_TYPE_VALUE AS B ON B.DICT_TYPE_ID=A.ID  WHERE A.TYPE_CODE='RepairOrderStatus') AS E ON B.STATUS=E.DICT_CODE  WHERE B.STATUS!=-1 " + searchSql;
+            return db.Database.SqlQuery<RepairTimeDetailModel>(strSql, Convert.ToInt32(Check_Day));
         }
         [HttpPost]
         public ActionResult RepairTimeDetailSearch(DateTime? FromCreatedDate, DateTime? ToCreatedDate, string Status, string Supplier, string Agent, string txt_day, string txt_obuNo)
@@ -1188,17 +1207,17 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
                 if (FromCreatedDate.HasValue && ToCreatedDate.HasValue)
                     str = " CREATED_DATE >='" + FromCreatedDate.Value + "' AND CREATED_DATE<'" + ToCreatedDate.Value.AddDays(1) + "'";
                 if (Status != "全部")
-                    str = str + (str == "" ? "" : " AND ") + " REPAIR_ORDER_STATUS=" + Status;
+                    str = str + (str == "" ? "" : " AND ") + " REPAIR_ORDER_STATUS=" + long.Parse(Status);
 
                 if (Supplier != "全部")
-                    str2 = str2 + " AND B.SUPPLIER_ID='" + Supplier + "'";
+                    str2 = str2 + " AND B.SUPPLIER_ID='" + Supplier.Replace("'", "''") + "'";
                 if (Agent != "全部")
-                    str2 = str2 + " AND B.AGENT_NO='" + Agent + "'";
+                    str2 = str2 + " AND B.AGENT_NO='" + Agent.Replace("'", "''") + "'";
                 if (txt_obuNo.Trim() != "")
-                    str2 = str2 + " AND B.OBU_NO ='" + txt_obuNo + "'";
+                    str2 = str2 + " AND B.OBU_NO ='" + txt_obuNo.Replace("'", "''") + "'";
                 str = (str == "") ? "" : " WHERE " + str;
 
-                return Json(new { Str = str, Str2 = str2, Str3 = UIUtility.ChangAllTextToNull(txt_day).Trim(), success = true, msg = "" });
+                return Json(new { Str = UIUtility.KeepSql(str), Str2 = UIUtility.KeepSql(str2), Str3 = UIUtility.ChangAllTextToNull(txt_day).Trim(), success = true, msg = "" });
             }
             catch (Exception e)
             {
@@ -1215,10 +1234,12 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
         [GridAction]
         public ActionResult ListPartSaleCol(string searchSql)
         {
+            searchSql = UIUtility.KeptSql(searchSql);
             var itmes = getPartSaleInfo(searchSql, false);
             var numberGridModel = new GridModel(itmes);
             return View(numberGridModel);
         }
+        [NonAction]
         public IEnumerable<PartSaleCollect> getPartSaleInfo(string searchSql, bool isGetSum)
         {
             try
@@ -1252,12 +1273,12 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
 
                 if (Agent != "全部")
                 {
-                    searchList.Add(string.Format(" A.[AGENT_NO]='{0}' ", Agent));
+                    searchList.Add(string.Format(" A.[AGENT_NO]='{0}' ", Agent.Replace("'", "''")));
                 }
 
                 if (Supplier != "全部")
                 {
-                    searchList.Add(string.Format(" A.SUPPLIER_ID='{0}' ", Supplier));
+                    searchList.Add(string.Format(" A.SUPPLIER_ID='{0}' ", Supplier.Replace("'", "''")));
                 }
 
                 var searchsql = Utility.ConcatToString(searchList, " and ");
@@ -1280,7 +1301,7 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
                 BJ_FREE += okList[0].BJ_FREE;
                 DZ_FREE += okList[0].DZ_FREE;
 
-                return Json(new { sql = searchsql, success = true, msg = "", BJ_COUNT = BJ_COUNT, DZ_COUNT = DZ_COUNT, BJ_SALE = BJ_SALE, DZ_SALE = DZ_SALE, BJ_FREE = BJ_FREE, DZ_FREE = DZ_FREE });
+                return Json(new { sql = UIUtility.KeepSql(searchsql), success = true, msg = "", BJ_COUNT = BJ_COUNT, DZ_COUNT = DZ_COUNT, BJ_SALE = BJ_SALE, DZ_SALE = DZ_SALE, BJ_FREE = BJ_FREE, DZ_FREE = DZ_FREE });
             }
             catch (Exception e)
             {
@@ -1308,11 +1329,11 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
             }
             if (AgentType != "全部")
             {
-                searchList.Add(string.Format(" B.[AGENT_TYPE_NO]='{0}' ", AgentType));
+                searchList.Add(string.Format(" B.[AGENT_TYPE_NO]='{0}' ", AgentType.Replace("'", "''")));
             }
             if (Agent != "全部")
             {
-                searchList.Add(string.Format(" A.[AGENT_NO]='{0}' ", Agent));
+                searchList.Add(string.Format(" A.[AGENT_NO]='{0}' ", Agent.Replace("'", "''")));
             }
             var searchsql = Utility.ConcatToString(searchList, " and ");
             var errStr = "元器件库存统计.xls";
@@ -1355,6 +1376,7 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
             return export.DownLoad(File, errStr);
         }
 
+        [NonAction]
         public DataTable getStockCollect(string searchSql, int partID)
         {
             try
@@ -1464,6 +1486,7 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
         [GridAction]
         public ActionResult ListObuChange(string dateSql, string otherSql)
         {
+            dateSql = UIUtility.KeptSql(dateSql); otherSql = UIUtility.KeptSql(otherSql);
 
             var list = GetObuChange(dateSql, otherSql);
             var numberGridModel = new GridModel(list);
@@ -1507,7 +1530,7 @@ FROM (SELECT LAST_OBU_NO,COUNT(1) CHANGE_COUNT FROM ISSUE_RPT.DBO.OBU_ISSUE WHER
                     sDateStr = sDate.Value.ToShortDateString() + "至" + eDate.Value.ToShortDateString();
                 }
                 if (Supplier != "全部")
-                    otherSql = otherSql + " WHERE S.ID=" + Supplier;
+                    otherSql = otherSql + " WHERE S.ID=" + long.Parse(Supplier);
 
                 //报表导出
                 if (flag == "report")
@@ -1516,7 +1539,7 @@ FROM (SELECT LAST_OBU_NO,COUNT(1) CHANGE_COUNT FROM ISSUE_RPT.DBO.OBU_ISSUE WHER
                 var serializer = new JavaScriptSerializer();
 
                 //查询
-                return Content(serializer.Serialize(new { Str = dateSql, Str2 = otherSql, success = true, msg = "" }));
+                return Content(serializer.Serialize(new { Str = UIUtility.KeepSql(dateSql), Str2 = UIUtility.KeepSql(otherSql), success = true, msg = "" }));
             }
             catch (Exception e)
             {
@@ -1617,11 +1640,11 @@ FROM (SELECT LAST_OBU_NO,COUNT(1) CHANGE_COUNT FROM ISSUE_RPT.DBO.OBU_ISSUE WHER
                 if (!string.IsNullOrEmpty(txtObuNo))
                     obuNoSql = txtObuNo;
                 if (!string.IsNullOrEmpty(txtCustomerNo))
-                    userSql = " AND C.USER_NO='" + txtCustomerNo+"' ";
+                    userSql = " AND C.USER_NO='" + txtCustomerNo.Replace("'", "''") + "' ";
                 if (!string.IsNullOrEmpty(txtCarNo))
-                    carSql = " AND B.VEHICLE_PLATE_NO='" + txtCarNo + "' ";
-                //dataSql传到后台直接执行
-                return Content(new JavaScriptSerializer().Serialize(new { DateSql = dateSql, ObuNoSql =obuNoSql, UserSql = userSql, CarSql = carSql, success = true, msg = "" }));
+                    carSql = " AND B.VEHICLE_PLATE_NO='" + txtCarNo.Replace("'", "''") + "' ";
+                //条件留在服务器,页面只拿到键
+                return Content(new JavaScriptSerializer().Serialize(new { DateSql = UIUtility.KeepSql(dateSql), ObuNoSql =obuNoSql, UserSql = UIUtility.KeepSql(userSql), CarSql = UIUtility.KeepSql(carSql), success = true, msg = "" }));
             }
             catch (Exception e)
             {
@@ -1632,6 +1655,7 @@ FROM (SELECT LAST_OBU_NO,COUNT(1) CHANGE_COUNT FROM ISSUE_RPT.DBO.OBU_ISSUE WHER
         [GridAction]
         public ActionResult ListObuHistoryInfo(string dateSql, string obuNoSql,string userSql,string carSql)
         {
+            dateSql = UIUtility.KeptSql(dateSql); userSql = UIUtility.KeptSql(userSql); carSql = UIUtility.KeptSql(carSql);
             var list = GetObuHistoryInfo(dateSql,obuNoSql,userSql,carSql);
             var numberGridModel = new GridModel(list.AsEnumerable());
             return View("ObuHistoryInfo", numberGridModel);

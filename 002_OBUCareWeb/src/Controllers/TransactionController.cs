@@ -69,10 +69,10 @@ namespace OBUCare.Web.Controllers
 
         /// <summary>
         /// The live business logs with their outlet's POS info (alias postInfo) and the serial they are on (alias prints,
-        /// null when on none); where is appended to the WHERE clause (" AND ...").
+        /// null when on none); where is appended to the WHERE clause (" AND ..."), its @p0... taken from parameters.
         /// </summary>
         [NonAction]
-        public IEnumerable<OPERATION_CARE_LOGS> getTransLogs(string where)
+        public IEnumerable<OPERATION_CARE_LOGS> getTransLogs(string where, params object[] parameters)
         {
             var sql = @"SELECT l.ID, l.OPERATION_KIND, l.POS_ID, l.OPERATOR_NO, l.OPERATION_ID, l.OBU_NO, l.AMOUNT, l.USER_NO, l.RECORD_TIME, l.CLIENT_IP, l.REMARK
   FROM OPERATION_CARE_LOGS l
@@ -80,7 +80,7 @@ namespace OBUCare.Web.Controllers
   LEFT JOIN PRINT_DETAIL pd ON pd.LOG_ID = l.ID
   LEFT JOIN PRINT_LOG prints ON prints.ID = pd.SERIAL_ID
  WHERE l.STATUS = 1 " + where;
-            return db.Database.SqlQuery<OPERATION_CARE_LOGS>(sql).ToList();
+            return db.Database.SqlQuery<OPERATION_CARE_LOGS>(sql, parameters).ToList();
         }
     }
 }

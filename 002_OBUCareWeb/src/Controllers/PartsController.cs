@@ -767,8 +767,9 @@ namespace OBUCare.Web.Controllers
         private IEnumerable<View_PARTS_SALE> getPartsSale(string sql, string searchSql)
         {
 
-            string agentNO = Request["agentNO"] != null && Request["agentNO"].ToString() != "" ? Request["agentNO"].ToString() : "";
-            var menuNames = Request["menuNames"] != null && Request["menuNames"].ToString() != "" ? Request["menuNames"].ToString() : "";
+            //菜单与网点取自登录用户的权限，与销售管理页相同
+            var menuNames = UIUtility.getMenuName("/Parts/SaleMgr");
+            string agentNO = UIUtility.getAgentByModule(UIUtility.GetCurrentUser(), menuNames);
             var agentParam = new SqlParameter("@agentNo", agentNO);
 
             var wheresql = "";

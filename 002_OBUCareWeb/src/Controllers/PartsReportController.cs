@@ -133,8 +133,9 @@ namespace OBUCare.Web.Controllers
 
         private IEnumerable<View_PARTS_SALE> getPartsSale(string sql, string searchSql)
         {
-            string agentNO = ((Request["agentNO"] == null) || (Request["agentNO"].ToString() == "") ? "" : Request["agentNO"].ToString());
-            string menuNames = ((Request["menuNames"] == null) || (Request["menuNames"].ToString() == "") ? "" : Request["menuNames"].ToString());
+            //菜单与网点取自登录用户的权限，与销售查询页相同
+            string menuNames = UIUtility.getMenuName("/PartsReport/Sale");
+            string agentNO = UIUtility.getAgentByModule(UIUtility.GetCurrentUser(), menuNames);
             var agentParam = new SqlParameter("@agentNo", agentNO);
             string where = "";
             if (!Utility.IsNullOrEmpty(sql) && !Utility.IsNullOrEmpty(searchSql))

@@ -61,8 +61,10 @@ namespace OBUCare.Web.Controllers
 
         private IEnumerable<View_Operator_InvoiceInfos> getOperatorInvoices(string sql, string searchSql)
         {
-            string agentNo = (Request["agentNO"] == null || Request["agentNO"].ToString() == "") ? "" : " AND AGENT_NO=@p0";
-            string menuNames = (Request["menuNames"] == null || Request["menuNames"].ToString() == "") ? "" : Request["menuNames"].ToString();
+            //菜单与网点取自登录用户的权限，与日报页相同
+            string menuNames = UIUtility.getMenuName("/Report/Daily");
+            string agent = UIUtility.getAgentByModule(UIUtility.GetCurrentUser(), menuNames);
+            string agentNo = agent == "" ? "" : " AND AGENT_NO=@p0";
 
             string hisSql = "";
             if (!Utility.IsNullOrEmpty(sql) && !Utility.IsNullOrEmpty(searchSql))
@@ -79,7 +81,7 @@ namespace OBUCare.Web.Controllers
             if (currentMouldModule == "6")
                 sqlWhere = " AND OPERATOR_NO='" + UIUtility.GetCurrentUser().OPERATOR_NO + "' ";
 
-            var result = obuMgr.GetOperatorInvoices(hisSql + createdSql + agentNo + sqlWhere, Request["agentNO"] ?? "");
+            var result = obuMgr.GetOperatorInvoices(hisSql + createdSql + agentNo + sqlWhere, agent);
 
             return result;
         }
@@ -97,8 +99,10 @@ namespace OBUCare.Web.Controllers
 
         private IEnumerable<View_Received_Returned_Money> getOperatorReceivedReturnedMoney(string sql, string searchSql)
         {
-            string agentNo = (Request["agentNO"] == null || Request["agentNO"].ToString() == "") ? "" : " AND AGENT_NO=@p0";
-            string menuNames = (Request["menuNames"] == null || Request["menuNames"].ToString() == "") ? "" : Request["menuNames"].ToString();
+            //菜单与网点取自登录用户的权限，与日报页相同
+            string menuNames = UIUtility.getMenuName("/Report/Daily");
+            string agent = UIUtility.getAgentByModule(UIUtility.GetCurrentUser(), menuNames);
+            string agentNo = agent == "" ? "" : " AND AGENT_NO=@p0";
 
             string hisSql = "";
             if (!Utility.IsNullOrEmpty(sql) && !Utility.IsNullOrEmpty(searchSql))
@@ -115,7 +119,7 @@ namespace OBUCare.Web.Controllers
             if (currentMouldModule == "6")
                 sqlWhere = " AND OPERATOR_NO='" + UIUtility.GetCurrentUser().OPERATOR_NO + "' ";
 
-            var result = obuMgr.GetOperatorReceivedReturnedMoney(hisSql + createdSql + agentNo + sqlWhere, Request["agentNO"] ?? "");
+            var result = obuMgr.GetOperatorReceivedReturnedMoney(hisSql + createdSql + agentNo + sqlWhere, agent);
 
             return result;
         }
@@ -307,7 +311,7 @@ namespace OBUCare.Web.Controllers
 
             try
             {
-                var agentNo = (Request["agentNO"] == null || Request["agentNO"].ToString() == "") ? "" : Request["agentNO"].ToString();
+                var agentNo = UIUtility.getAgentByModule(UIUtility.GetCurrentUser(), UIUtility.getMenuName("/Report/Daily"));
 
                 var templateFilePath = "";
                 ExportHelper export = null;
@@ -605,8 +609,10 @@ namespace OBUCare.Web.Controllers
         public ActionResult ListInvoiceSqlItems(string sql, string searchSql)
         {
             sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
-            string agentNO = (Request["agentNO"] == null || Request["agentNO"].ToString() == "") ? "" : " AND AGENT_NO=@p0";
-            string menuNames = (Request["menuNames"] == null || Request["menuNames"].ToString() == "") ? "" : Request["menuNames"].ToString();
+            //菜单与网点取自登录用户的权限，与发票报表页相同
+            string menuNames = UIUtility.getMenuName("/Report/Invoice");
+            string agent = UIUtility.getAgentByModule(UIUtility.GetCurrentUser(), menuNames);
+            string agentNO = agent == "" ? "" : " AND AGENT_NO=@p0";
             //权限
             OPERATOR user = UIUtility.GetCurrentUser();
             var currentMouldModule = UIUtility.getOperatorByModule(user, Convert.ToInt32(menuNames));
@@ -621,7 +627,7 @@ namespace OBUCare.Web.Controllers
                 hisSql = string.Format("{0} {1}", sql, searchSql);
             string createdSql = (hisSql.Trim() == "") ? " [INCOICE_TIME]>='" + DateTime.Now.ToShortDateString() + "' AND [INCOICE_TIME] <'" + DateTime.Now.AddDays(1).ToShortDateString() + "' " : "";
 
-            var invoices = obuMgr.GetInvoices(hisSql + createdSql + agentNO + sqlWhere, Request["agentNO"] ?? "");
+            var invoices = obuMgr.GetInvoices(hisSql + createdSql + agentNO + sqlWhere, agent);
             var numberGridModel = new GridModel(invoices);
             return View(numberGridModel);
         }
@@ -659,8 +665,10 @@ namespace OBUCare.Web.Controllers
         public ActionResult ListTransactionSqlItems(string sql, string searchSql)
         {
             sql = UIUtility.KeptSql(sql); searchSql = UIUtility.KeptSql(searchSql);
-            string agentNO = (Request["agentNO"] == null || Request["agentNO"].ToString() == "") ? "" : " AND AGENT_NO=@p0";
-            string menuNames = (Request["menuNames"] == null || Request["menuNames"].ToString() == "") ? "" : Request["menuNames"].ToString();
+            //菜单与网点取自登录用户的权限，与流水报表页相同
+            string menuNames = UIUtility.getMenuName("/Report/Transaction");
+            string agent = UIUtility.getAgentByModule(UIUtility.GetCurrentUser(), menuNames);
+            string agentNO = agent == "" ? "" : " AND AGENT_NO=@p0";
             //权限
             OPERATOR user = UIUtility.GetCurrentUser();
             var currentMouldModule = UIUtility.getOperatorByModule(user, Convert.ToInt32(menuNames));
@@ -675,7 +683,7 @@ namespace OBUCare.Web.Controllers
                 hisSql = string.Format("{0} {1}", sql, searchSql);
             string createdSql = (hisSql.Trim() == "") ? " RECORD_TIME>='" + DateTime.Now.ToShortDateString() + "' AND RECORD_TIME <'" + DateTime.Now.AddDays(1).ToShortDateString() + "' " : "";
 
-            var report = obuMgr.GetTransactions(hisSql + createdSql + agentNO + sqlWhere, Request["agentNO"] ?? "").ToList();
+            var report = obuMgr.GetTransactions(hisSql + createdSql + agentNO + sqlWhere, agent).ToList();
 
             try
             {

@@ -10,7 +10,7 @@
 #                 OBUCARE_RUNDIR (<repo>/.run: logs, pids, nginx config). The stand-in port is 14330 (Web.config).
 set -u
 ROOT=$(cd "$(dirname "$0")" && pwd)
-WEB=$ROOT/002_OBUCareWeb/src
+WEB=$ROOT/OBUCare.Web/src
 export OBUCARE_PGDB=${OBUCARE_PGDB:-obucare}
 export OBUCARE_RUNDIR=${OBUCARE_RUNDIR:-$ROOT/.run}
 PORT=${OBUCARE_PORT:-8080}

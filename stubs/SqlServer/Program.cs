@@ -50,7 +50,7 @@ static class Program
         Run("CREATE SCHEMA issue_rpt; SET search_path = issue_rpt, compat, pg_catalog");
         Run(File_("stubs/SqlServer/ISSUE_RPT.sql"));
         Run("CREATE SCHEMA obu_care; SET search_path = obu_care, compat, pg_catalog");
-        Run(File_("001_OBUCareCore/sql/OBU_CARE.sql"));
+        Run(File_("OBUCare.Core/sql/OBU_CARE.sql"));
     }
 }
 

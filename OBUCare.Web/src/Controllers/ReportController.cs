@@ -1348,8 +1348,8 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
             var templateFilePath = Server.MapPath("/Templates/元器件库存统计.xls");
             ExportHelper export = new ExportHelper(templateFilePath);
             searchsql = searchsql == "" ? "" : " AND " + searchsql;
-            var dt = getStockCollect(searchsql, 16);
-            var dt2 = getStockCollect(searchsql, 17);
+            var dt = getStockCollect(searchsql, ConfigMgr.PartSpareTapeID);
+            var dt2 = getStockCollect(searchsql, ConfigMgr.PartBaseID);
             var agentName = "";
             if (dt.Rows.Count <= 0 || dt2.Rows.Count <= 0)
             {

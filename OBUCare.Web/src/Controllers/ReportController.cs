@@ -1109,25 +1109,25 @@ inner join OPERATION_CARE_LOGS as bb on b.id = bb.OPERATION_ID and bb.OPERATION_
                 string searchSql = obuMgr.GetRepairDailySearch(FromCreatedDate, ToCreatedDate, UIUtility.ChangAllTextToNull(Agent),
                                                         UIUtility.ChangAllTextToNull(Operator));
                 searchSql = searchSql == "" ? "" : "WHERE " + searchSql;
-                var messageSql = getResult(searchSql, true).ToList()[0];
-                decimal o = 0,
-                        p = 0,
-                        q = 0,
-                        r = 0,
-                        s = 0,
-                        t = 0,
-                        u = 0,
-                        v = 0;
+                var sums = getResult(searchSql, true).ToList()[0];
+                decimal oneRepair = 0,
+                        returnDeposit = 0,
+                        collectsDeposit = 0,
+                        repairObu = 0,
+                        issueSpareTape = 0,
+                        issueBase = 0,
+                        repairServiceFee = 0,
+                        sumPrice = 0;
 
-                o += messageSql.OneRepair;
-                p += messageSql.ReturnDeposit;
-                q += messageSql.CollectsDeposit;
-                r += messageSql.RepairObu;
-                s += messageSql.IssueSpareTape;
-                t += messageSql.IssueBase;
-                u += messageSql.RepairServiceFee;
-                v += messageSql.SUM_PRICE;
-                return Json(new { sql = UIUtility.KeepSql(searchSql), success = true, msg = "", OneRepair = o, ReturnDeposit = p, CollectsDeposit = q, RepairObu = r, IssueSpareTape = s, IssueBase = t, RepairServiceFee = u, SUM_PRICE = v });
+                oneRepair += sums.OneRepair;
+                returnDeposit += sums.ReturnDeposit;
+                collectsDeposit += sums.CollectsDeposit;
+                repairObu += sums.RepairObu;
+                issueSpareTape += sums.IssueSpareTape;
+                issueBase += sums.IssueBase;
+                repairServiceFee += sums.RepairServiceFee;
+                sumPrice += sums.SUM_PRICE;
+                return Json(new { sql = UIUtility.KeepSql(searchSql), success = true, msg = "", OneRepair = oneRepair, ReturnDeposit = returnDeposit, CollectsDeposit = collectsDeposit, RepairObu = repairObu, IssueSpareTape = issueSpareTape, IssueBase = issueBase, RepairServiceFee = repairServiceFee, SUM_PRICE = sumPrice });
             }
             catch (Exception e)
             {

@@ -315,21 +315,21 @@ namespace OBUCare.Core.BL
                     {
                         case TransferType.AgentToRepairCenter:
                             info.TRANSFER_FROM = u.AgentNo;
-                            info.TRANSFER_TO = "11010001";
+                            info.TRANSFER_TO = ConfigMgr.RepairGroupNo;
                             repairOrderStatus = RepairOrderStatus.ReturnedToRepairGroup;
                             break;
                         case TransferType.RepairCenterToSupplier:
-                            info.TRANSFER_FROM = "11010001";
+                            info.TRANSFER_FROM = ConfigMgr.RepairGroupNo;
                             info.TRANSFER_TO = supplierno;
                             repairOrderStatus = RepairOrderStatus.ReturnedToSupplier;
                             break;
                         case TransferType.SupplierToRepairCenter:
                             info.TRANSFER_FROM = supplierno;
-                            info.TRANSFER_TO = "11010001";
+                            info.TRANSFER_TO = ConfigMgr.RepairGroupNo;
                             repairOrderStatus = RepairOrderStatus.RepairedAndReturnedToRepariGroup;
                             break;
                         case TransferType.RepairCenterToAgent:
-                            info.TRANSFER_FROM = "11010001";
+                            info.TRANSFER_FROM = ConfigMgr.RepairGroupNo;
                             info.TRANSFER_TO = agentno;
                             repairOrderStatus = RepairOrderStatus.RepairedAndReturnedToAgent;
                             break;
@@ -735,7 +735,7 @@ namespace OBUCare.Core.BL
             Utility.Each<TRANSFER_BILLS>(bills,
                 i =>
                 {
-                    i.STATUS = -1;
+                    i.STATUS = Utility.ToInt(TransferStatus.Obsolete).Value;
                     i.MODIFY_BY = u.OPERATOR_NO;
                     i.MODIFY_DATE = DateTime.Now;
                     i.DeleteRemark = remark;
@@ -1608,7 +1608,7 @@ namespace OBUCare.Core.BL
                             //销售记流水单
                             TransactionType transactionType = TransactionType.IssueSpareTape;
                             string remark = "备胶销售";
-                            if (ps.PARTS_ID == 17)
+                            if (ps.PARTS_ID == ConfigMgr.PartBaseID)
                             {
                                 transactionType = TransactionType.IssueBase;
                                 remark = "底座销售：";
@@ -2115,12 +2115,12 @@ WHERE C.OPERATION_KIND IN (3002,3003) AND C.STATUS=1 AND C.OPERATION_ID<>@ID";
 
         public long GetOperationIdByRepairId(long id)
         {
-            return obuDB.OPERATION_CARE_LOGS.Where(o => o.OPERATION_ID == id && (o.OPERATION_KIND == 3001 || o.OPERATION_KIND == 3004 || o.OPERATION_KIND == 3005)).Select(o => o.ID).FirstOrDefault();
+            return obuDB.OPERATION_CARE_LOGS.Where(o => o.OPERATION_ID == id && (o.OPERATION_KIND == (int)TransactionType.RepairObu || o.OPERATION_KIND == (int)TransactionType.CollectsDeposit || o.OPERATION_KIND == (int)TransactionType.RepairServiceFee)).Select(o => o.ID).FirstOrDefault();
         }
 
         public long GetOpertionIdByPartsId(long id)
         {
-            return obuDB.OPERATION_CARE_LOGS.Where(o => o.OPERATION_ID == id && (o.OPERATION_KIND == 3002 || o.OPERATION_KIND == 3003)).Select(o => o.ID).FirstOrDefault();
+            return obuDB.OPERATION_CARE_LOGS.Where(o => o.OPERATION_ID == id && (o.OPERATION_KIND == (int)TransactionType.IssueSpareTape || o.OPERATION_KIND == (int)TransactionType.IssueBase)).Select(o => o.ID).FirstOrDefault();
         }
     }
 }

@@ -198,8 +198,7 @@ namespace OBUCare.Core.BL
         /// <returns>供应商</returns>
         public SUPPLIER GetSupplier(int id)
         {
-            SUPPLIER agent = obuDB.SUPPLIERS.Find(id);
-            return agent;
+            return obuDB.SUPPLIERS.Find(id);
         }
 
         /// <summary>
@@ -282,8 +281,7 @@ namespace OBUCare.Core.BL
         /// <returns>配件型号</returns>
         public PARTS_SPECS GetPartsSpec(int id)
         {
-            PARTS_SPECS parts = obuDB.PARTS_SPECS.Find(id);
-            return parts;
+            return obuDB.PARTS_SPECS.Find(id);
         }
 
         /// <summary>

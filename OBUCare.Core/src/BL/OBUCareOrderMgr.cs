@@ -890,8 +890,7 @@ namespace OBUCare.Core.BL
                                                            ).OrderByDescending(m => m.CREATED_DATE).FirstOrDefault();
                                                    if (firstOrDefault != null) time = firstOrDefault.CREATED_DATE;
                                                    else time = order.MODIFY_DATE;
-                                                   TimeSpan ts = default(TimeSpan);
-                                                   ts = DateTime.Now.Date - time.Date;
+                                                   TimeSpan ts = DateTime.Now.Date - time.Date;
                                                    if (ts.Days > 0)
                                                    {
                                                        RepairOrderStatus os = RepairOrderStatus.ConnectionWithoutCustomers;
@@ -1192,12 +1191,12 @@ namespace OBUCare.Core.BL
                 if (obuNo != "")
                 {
                     strsql = strsql + " AND OBU_NO=@OBUNO";
-                    parameters.Add(new SqlParameter("@OBUNO", (object)obuNo ?? ""));
+                    parameters.Add(new SqlParameter("@OBUNO", obuNo ?? ""));
                 }
                 if (orderNo != "")
                 {
                     strsql = strsql + " AND REPAIR_ORDER_NO=@ORDERNO";
-                    parameters.Add(new SqlParameter("@ORDERNO", (object)orderNo ?? ""));
+                    parameters.Add(new SqlParameter("@ORDERNO", orderNo ?? ""));
                 }
                 string query = "SELECT * FROM REPAIR_ORDERS " + strsql;
                 return this.obuDB.Database.SqlQuery<REPAIR_ORDERS>(query, parameters.ToArray()).FirstOrDefault();
@@ -1953,7 +1952,7 @@ namespace OBUCare.Core.BL
         {
             string strSQL = @"SELECT * FROM  View_OBU_INFO_BY " +
             "WHERE OBU_NO=@OBUNO ORDER BY REGISTE_DATE DESC ";
-            IEnumerable<View_OBU_INFO_BY> list = obuDB.Database.SqlQuery<View_OBU_INFO_BY>(strSQL, new SqlParameter("@OBUNO", (object)obu_no ?? "")).ToList();
+            IEnumerable<View_OBU_INFO_BY> list = obuDB.Database.SqlQuery<View_OBU_INFO_BY>(strSQL, new SqlParameter("@OBUNO", obu_no ?? "")).ToList();
             View_OBU_INFO_BY entity = new View_OBU_INFO_BY();
             if (list != null && list.Count() > 0)
             {

@@ -257,16 +257,16 @@ namespace OBUCare.Core.BL
                             changRepariOrderStatus(order, RepairOrderStatus.SupplierReturnedRepariPrice, u);
                         });
                     //求先前导入的数据是否存在,如果存在 先删除 ,在添加
-                    priceList.Each(items =>
+                    priceList.Each(price =>
                                        {
-                                       int count = obuDB.REPAIR_ORDER_PRICE.Count(p => p.OBU_NO == items.OBU_NO);
+                                       int count = obuDB.REPAIR_ORDER_PRICE.Count(p => p.OBU_NO == price.OBU_NO);
                                        while (count-- > 0)
                                        {
-                                           var item = obuDB.REPAIR_ORDER_PRICE.FirstOrDefault(p => p.OBU_NO == items.OBU_NO);
+                                           var item = obuDB.REPAIR_ORDER_PRICE.FirstOrDefault(p => p.OBU_NO == price.OBU_NO);
                                            obuDB.REPAIR_ORDER_PRICE.Remove(item);
                                            obuDB.SaveChanges();
                                        }
-                                       obuDB.REPAIR_ORDER_PRICE.Add(items);
+                                       obuDB.REPAIR_ORDER_PRICE.Add(price);
                                        }
                                    );
                     obuDB.SaveChanges();
@@ -585,10 +585,10 @@ namespace OBUCare.Core.BL
                         obuDB.SaveChanges();
                         Utility.Each<long>(logIDs, id =>
                         {
-                            INVOICE_DETAIL id1 = new INVOICE_DETAIL();
-                            id1.INVOICE_ID = f.ID;
-                            id1.SERIAL_ID = id;
-                            obuDB.INVOICE_DETAIL.Add(id1);
+                            INVOICE_DETAIL detail = new INVOICE_DETAIL();
+                            detail.INVOICE_ID = f.ID;
+                            detail.SERIAL_ID = id;
+                            obuDB.INVOICE_DETAIL.Add(detail);
                         });
                         obuDB.SaveChanges();
                     });
@@ -1705,14 +1705,14 @@ namespace OBUCare.Core.BL
         {
             using (TransactionScope ts = new TransactionScope())
             {
-                var box = configMgr.GetCenterAgentNo();
+                var center = configMgr.GetCenterAgentNo();
                 Utility.Each<PARTS_TRANSFER>(items, item =>
                 {
-                    if (item.OWNER.Equals(box.AgentNo))
+                    if (item.OWNER.Equals(center.AgentNo))
                     {
                         item.TRANSFER_KIND = Parts_Transfer_Kind.Transfer.ToInt().Value;
                     }
-                    else if (item.AGENT_NO.Equals(box.AgentNo))
+                    else if (item.AGENT_NO.Equals(center.AgentNo))
                     {
                         item.TRANSFER_KIND = Parts_Transfer_Kind.Return.ToInt().Value;
                     }

@@ -257,16 +257,16 @@ namespace OBUCare.Core.BL
                             changRepariOrderStatus(order, RepairOrderStatus.SupplierReturnedRepariPrice, u);
                         });
                     //求先前导入的数据是否存在,如果存在 先删除 ,在添加
-                    priceList.Each(items =>
+                    priceList.Each(price =>
                                        {
-                                       int count = obuDB.REPAIR_ORDER_PRICE.Count(p => p.OBU_NO == items.OBU_NO);
+                                       int count = obuDB.REPAIR_ORDER_PRICE.Count(p => p.OBU_NO == price.OBU_NO);
                                        while (count-- > 0)
                                        {
-                                           var item = obuDB.REPAIR_ORDER_PRICE.FirstOrDefault(p => p.OBU_NO == items.OBU_NO);
+                                           var item = obuDB.REPAIR_ORDER_PRICE.FirstOrDefault(p => p.OBU_NO == price.OBU_NO);
                                            obuDB.REPAIR_ORDER_PRICE.Remove(item);
                                            obuDB.SaveChanges();
                                        }
-                                       obuDB.REPAIR_ORDER_PRICE.Add(items);
+                                       obuDB.REPAIR_ORDER_PRICE.Add(price);
                                        }
                                    );
                     obuDB.SaveChanges();
@@ -315,21 +315,21 @@ namespace OBUCare.Core.BL
                     {
                         case TransferType.AgentToRepairCenter:
                             info.TRANSFER_FROM = u.AgentNo;
-                            info.TRANSFER_TO = "11010001";
+                            info.TRANSFER_TO = ConfigMgr.RepairGroupNo;
                             repairOrderStatus = RepairOrderStatus.ReturnedToRepairGroup;
                             break;
                         case TransferType.RepairCenterToSupplier:
-                            info.TRANSFER_FROM = "11010001";
+                            info.TRANSFER_FROM = ConfigMgr.RepairGroupNo;
                             info.TRANSFER_TO = supplierno;
                             repairOrderStatus = RepairOrderStatus.ReturnedToSupplier;
                             break;
                         case TransferType.SupplierToRepairCenter:
                             info.TRANSFER_FROM = supplierno;
-                            info.TRANSFER_TO = "11010001";
+                            info.TRANSFER_TO = ConfigMgr.RepairGroupNo;
                             repairOrderStatus = RepairOrderStatus.RepairedAndReturnedToRepariGroup;
                             break;
                         case TransferType.RepairCenterToAgent:
-                            info.TRANSFER_FROM = "11010001";
+                            info.TRANSFER_FROM = ConfigMgr.RepairGroupNo;
                             info.TRANSFER_TO = agentno;
                             repairOrderStatus = RepairOrderStatus.RepairedAndReturnedToAgent;
                             break;
@@ -585,10 +585,10 @@ namespace OBUCare.Core.BL
                         obuDB.SaveChanges();
                         Utility.Each<long>(logIDs, id =>
                         {
-                            INVOICE_DETAIL id1 = new INVOICE_DETAIL();
-                            id1.INVOICE_ID = f.ID;
-                            id1.SERIAL_ID = id;
-                            obuDB.INVOICE_DETAIL.Add(id1);
+                            INVOICE_DETAIL detail = new INVOICE_DETAIL();
+                            detail.INVOICE_ID = f.ID;
+                            detail.SERIAL_ID = id;
+                            obuDB.INVOICE_DETAIL.Add(detail);
                         });
                         obuDB.SaveChanges();
                     });
@@ -735,7 +735,7 @@ namespace OBUCare.Core.BL
             Utility.Each<TRANSFER_BILLS>(bills,
                 i =>
                 {
-                    i.STATUS = -1;
+                    i.STATUS = Utility.ToInt(TransferStatus.Obsolete).Value;
                     i.MODIFY_BY = u.OPERATOR_NO;
                     i.MODIFY_DATE = DateTime.Now;
                     i.DeleteRemark = remark;
@@ -890,8 +890,7 @@ namespace OBUCare.Core.BL
                                                            ).OrderByDescending(m => m.CREATED_DATE).FirstOrDefault();
                                                    if (firstOrDefault != null) time = firstOrDefault.CREATED_DATE;
                                                    else time = order.MODIFY_DATE;
-                                                   TimeSpan ts = default(TimeSpan);
-                                                   ts = DateTime.Now.Date - time.Date;
+                                                   TimeSpan ts = DateTime.Now.Date - time.Date;
                                                    if (ts.Days > 0)
                                                    {
                                                        RepairOrderStatus os = RepairOrderStatus.ConnectionWithoutCustomers;
@@ -1192,12 +1191,12 @@ namespace OBUCare.Core.BL
                 if (obuNo != "")
                 {
                     strsql = strsql + " AND OBU_NO=@OBUNO";
-                    parameters.Add(new SqlParameter("@OBUNO", (object)obuNo ?? ""));
+                    parameters.Add(new SqlParameter("@OBUNO", obuNo ?? ""));
                 }
                 if (orderNo != "")
                 {
                     strsql = strsql + " AND REPAIR_ORDER_NO=@ORDERNO";
-                    parameters.Add(new SqlParameter("@ORDERNO", (object)orderNo ?? ""));
+                    parameters.Add(new SqlParameter("@ORDERNO", orderNo ?? ""));
                 }
                 string query = "SELECT * FROM REPAIR_ORDERS " + strsql;
                 return this.obuDB.Database.SqlQuery<REPAIR_ORDERS>(query, parameters.ToArray()).FirstOrDefault();
@@ -1608,7 +1607,7 @@ namespace OBUCare.Core.BL
                             //销售记流水单
                             TransactionType transactionType = TransactionType.IssueSpareTape;
                             string remark = "备胶销售";
-                            if (ps.PARTS_ID == 17)
+                            if (ps.PARTS_ID == ConfigMgr.PartBaseID)
                             {
                                 transactionType = TransactionType.IssueBase;
                                 remark = "底座销售：";
@@ -1706,14 +1705,14 @@ namespace OBUCare.Core.BL
         {
             using (TransactionScope ts = new TransactionScope())
             {
-                var box = configMgr.GetCenterAgentNo();
+                var center = configMgr.GetCenterAgentNo();
                 Utility.Each<PARTS_TRANSFER>(items, item =>
                 {
-                    if (item.OWNER.Equals(box.AgentNo))
+                    if (item.OWNER.Equals(center.AgentNo))
                     {
                         item.TRANSFER_KIND = Parts_Transfer_Kind.Transfer.ToInt().Value;
                     }
-                    else if (item.AGENT_NO.Equals(box.AgentNo))
+                    else if (item.AGENT_NO.Equals(center.AgentNo))
                     {
                         item.TRANSFER_KIND = Parts_Transfer_Kind.Return.ToInt().Value;
                     }
@@ -1953,7 +1952,7 @@ namespace OBUCare.Core.BL
         {
             string strSQL = @"SELECT * FROM  View_OBU_INFO_BY " +
             "WHERE OBU_NO=@OBUNO ORDER BY REGISTE_DATE DESC ";
-            IEnumerable<View_OBU_INFO_BY> list = obuDB.Database.SqlQuery<View_OBU_INFO_BY>(strSQL, new SqlParameter("@OBUNO", (object)obu_no ?? "")).ToList();
+            IEnumerable<View_OBU_INFO_BY> list = obuDB.Database.SqlQuery<View_OBU_INFO_BY>(strSQL, new SqlParameter("@OBUNO", obu_no ?? "")).ToList();
             View_OBU_INFO_BY entity = new View_OBU_INFO_BY();
             if (list != null && list.Count() > 0)
             {
@@ -2115,12 +2114,12 @@ WHERE C.OPERATION_KIND IN (3002,3003) AND C.STATUS=1 AND C.OPERATION_ID<>@ID";
 
         public long GetOperationIdByRepairId(long id)
         {
-            return obuDB.OPERATION_CARE_LOGS.Where(o => o.OPERATION_ID == id && (o.OPERATION_KIND == 3001 || o.OPERATION_KIND == 3004 || o.OPERATION_KIND == 3005)).Select(o => o.ID).FirstOrDefault();
+            return obuDB.OPERATION_CARE_LOGS.Where(o => o.OPERATION_ID == id && (o.OPERATION_KIND == (int)TransactionType.RepairObu || o.OPERATION_KIND == (int)TransactionType.CollectsDeposit || o.OPERATION_KIND == (int)TransactionType.RepairServiceFee)).Select(o => o.ID).FirstOrDefault();
         }
 
         public long GetOpertionIdByPartsId(long id)
         {
-            return obuDB.OPERATION_CARE_LOGS.Where(o => o.OPERATION_ID == id && (o.OPERATION_KIND == 3002 || o.OPERATION_KIND == 3003)).Select(o => o.ID).FirstOrDefault();
+            return obuDB.OPERATION_CARE_LOGS.Where(o => o.OPERATION_ID == id && (o.OPERATION_KIND == (int)TransactionType.IssueSpareTape || o.OPERATION_KIND == (int)TransactionType.IssueBase)).Select(o => o.ID).FirstOrDefault();
         }
     }
 }

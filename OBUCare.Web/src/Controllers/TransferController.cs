@@ -69,7 +69,7 @@ namespace OBUCare.Web.Controllers
                     switch (type)
                     {
                         case TransferType.营业厅给维修组:
-                            if (transferstatus == 1)
+                            if (transferstatus == Utility.ToInt(TransferStatus.维修组已确认接收))
                             {
                                 if (Utility.ToInt(RepairOrderStatus.营业厅确认接收) < statusresult.FirstOrDefault()) exists = false;
                             }
@@ -85,7 +85,7 @@ namespace OBUCare.Web.Controllers
                             if (Utility.ToInt(RepairOrderStatus.维修组确认接收) < statusresult.FirstOrDefault()) exists = false;
                             break;
                         case TransferType.维修组给营业厅:
-                            if (transferstatus == 1)
+                            if (transferstatus == Utility.ToInt(TransferStatus.营业厅已确认接收))
                             {
                                 if (Utility.ToInt(RepairOrderStatus.速通报价等待营业厅确认) < statusresult.FirstOrDefault()) exists = false;
                             }

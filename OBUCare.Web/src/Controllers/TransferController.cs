@@ -473,8 +473,7 @@ namespace OBUCare.Web.Controllers
                             exportHandler.ExportAddionalInfomation((excel, ep) =>
                             {
                                 //填充模板抬头
-                                var tmpbll = bill.TRANSFER_TYPE;
-                                switch (tmpbll)
+                                switch (bill.TRANSFER_TYPE)
                                 {
                                     case (int)TransferType.营业厅给维修组:
                                         excel[0, 0] = "KTKF-F-J032";

@@ -508,7 +508,7 @@ namespace OBUCare.Web.Controllers
                 var SpecID = "请选择";
                 var SupplierID = "请选择";
                 var PartTypeID = "请选择";
-                var Stock = new Nullable<int>(0);
+                int? Stock = 0;
                 IList<SelectListItem> specList = null;
                 if (specInfo != null)
                 {
@@ -516,7 +516,7 @@ namespace OBUCare.Web.Controllers
                     var _specInfo = db.PARTS_SPECS.ToList().Where(i => i.ID == specInfo.PARTS_SPEC_ID).FirstOrDefault();
                     SupplierID = _specInfo.SUPPLIER_ID.ToString();
                     PartTypeID = _specInfo.PARTS_ID.ToString();
-                    Stock = Utility.ToInt(Utility.GetValue(getStockNumBy(_specInfo.PARTS_ID, SpecID.ToString()).Data, "StockNum"));
+                    Stock = Utility.ToInt(Utility.GetValue(getStockNumBy(_specInfo.PARTS_ID, SpecID).Data, "StockNum"));
                     specList = getSpecs(Convert.ToInt32(SupplierID), _specInfo.PARTS_ID);
                 }
                 dataObj = new { ObuNo = id, RecordDate = obuInfo.REGISTE_DATE == null ? DateTime.Now.ToShortDateString() : Convert.ToDateTime(obuInfo.REGISTE_DATE).ToShortDateString(), SpecList = specList, StockNum = Stock, SupplierID = SupplierID, SpecID = SpecID, partTypeID = PartTypeID, success = true, message = "" };

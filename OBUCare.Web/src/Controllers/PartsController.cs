@@ -607,8 +607,7 @@ namespace OBUCare.Web.Controllers
                            DateTime.Now.AddDays(1).ToShortDateString() + "' AND " + obuMgr.GetStrWhereByInStockBy("1");
 
 
-            var o = obuMgr.GetPartsStockIn(wheresql);
-            return o;
+            return obuMgr.GetPartsStockIn(wheresql);
         }
 
         /// <summary>

@@ -43,8 +43,7 @@ namespace OBUCare.Web.Filters
                         }
                     }
 
-                    bool autoCreateTables = true;
-                    WebSecurity.InitializeDatabaseConnection("ISSUE_RPTContext", "OPERATOR", "OPERATOR_NO", "OPERATOR_PASSWORD", autoCreateTables: autoCreateTables);
+                    WebSecurity.InitializeDatabaseConnection("ISSUE_RPTContext", "OPERATOR", "OPERATOR_NO", "OPERATOR_PASSWORD", autoCreateTables: true);
                 }
                 catch (Exception ex)
                 {

@@ -1,5 +1,4 @@
 using AutoMapper;
-using AutoMapper.Infrastructure;
 using AutoMapper.Mappers;
 using OBUCare.Core;
 using OBUCare.Core.Interface;

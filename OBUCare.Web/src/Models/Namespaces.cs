@@ -4,4 +4,3 @@
 namespace OBUCare.Core.Utility { }
 namespace OBU.OBUCare.Web.Models { }
 namespace OBUCare.Web.Areas.Sys.Models { }
-namespace AutoMapper.Infrastructure { }

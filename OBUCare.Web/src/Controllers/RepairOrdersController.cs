@@ -183,12 +183,12 @@ namespace OBUCare.Web.Controllers
                 {
                     return Json(new { success = false, msg = "该标签已退回维修组，不允许删除" });
                 }
-                int num;
-                if (int.TryParse(ID, out num))
+                int repairOrderId;
+                if (int.TryParse(ID, out repairOrderId))
                 {
-                    string txtMsg = "", whetherChangeMsg = obuMgr.GetOtherRepair(num);
+                    string txtMsg = "", whetherChangeMsg = obuMgr.GetOtherRepair(repairOrderId);
                     string InvoicMsg;
-                    if (obuMgr.GetOtherInvoice(obuMgr.GetOperationIdByRepairId(num)) == false)
+                    if (obuMgr.GetOtherInvoice(obuMgr.GetOperationIdByRepairId(repairOrderId)) == false)
                     {
                         InvoicMsg = "";
                     }
@@ -196,7 +196,7 @@ namespace OBUCare.Web.Controllers
                     {
                         InvoicMsg = "此维修单的发票涉及其他业务流水，请重新提交其他流水的发票信息";
                     }
-                    if (obuMgr.DeleteRepair(num, Remark, UIUtility.GetCurrentUser().OPERATOR_NO, UIUtility.GetCurrentUser().AgentNo, ref txtMsg))
+                    if (obuMgr.DeleteRepair(repairOrderId, Remark, UIUtility.GetCurrentUser().OPERATOR_NO, UIUtility.GetCurrentUser().AgentNo, ref txtMsg))
                     {
                         return Json(new { success = true, msg = "删除成功" + whetherChangeMsg + InvoicMsg });
                     }
@@ -225,10 +225,10 @@ namespace OBUCare.Web.Controllers
             IEnumerable<View_RepariOrders> repairRongliang = null;
             //状态取自列表页的地址(/RepairOrders/List/状态)，本请求地址末尾是维修单ID
             var url = this.HttpContext.Request.UrlReferrer == null ? "" : this.HttpContext.Request.UrlReferrer.AbsolutePath;
-            int? num = Utility.ToInt(Utility.ToText<string>(url.Substring(url.LastIndexOf("/") + 1)));
-            if (num != null)
+            int? status = Utility.ToInt(Utility.ToText<string>(url.Substring(url.LastIndexOf("/") + 1)));
+            if (status != null)
             {
-                repairRongliang = repairorderList.Where( s => s.STATUS.Equals( num ) ).ToList();
+                repairRongliang = repairorderList.Where( s => s.STATUS.Equals( status ) ).ToList();
             }
             else
             {
@@ -661,9 +661,9 @@ namespace OBUCare.Web.Controllers
                     if (checked1)
                     {
                         var fault = new REPAIR_ORDER_FAULT();
-                        var num = Utility.ToInt( k.Replace("orderFault", "")).Value;
-                        fault.FAULT_TYPE = num;
-                        if (num.ToString().Equals(otherFault.DICT_CODE))
+                        var faultType = Utility.ToInt( k.Replace("orderFault", "")).Value;
+                        fault.FAULT_TYPE = faultType;
+                        if (faultType.ToString().Equals(otherFault.DICT_CODE))
                             fault.REMARK = orderFaultReMark;
                         faults.Add(fault);
                     }

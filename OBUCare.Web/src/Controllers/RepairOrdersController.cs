@@ -225,7 +225,7 @@ namespace OBUCare.Web.Controllers
             IEnumerable<View_RepariOrders> repairRongliang = null;
             //状态取自列表页的地址(/RepairOrders/List/状态)，本请求地址末尾是维修单ID
             var url = this.HttpContext.Request.UrlReferrer == null ? "" : this.HttpContext.Request.UrlReferrer.AbsolutePath;
-            int? status = Utility.ToInt(Utility.ToText<string>(url.Substring(url.LastIndexOf("/") + 1)));
+            int? status = Utility.ToInt(Utility.ToText(url.Substring(url.LastIndexOf("/") + 1)));
             if (status != null)
             {
                 repairRongliang = repairorderList.Where( s => s.STATUS.Equals( status ) ).ToList();
@@ -258,7 +258,7 @@ namespace OBUCare.Web.Controllers
             obuInfo.SUPPLIERS_ID = order.SUPPLIERS_ID;
             obuInfo.USER_NAME = order.OWNER_NAME;
             obuInfo.USER_NO = order.USER_NO;
-            obuInfo.VEHICLE_CLASS = (short)order.VEHICLE_CLASS.Value;
+            obuInfo.VEHICLE_CLASS = order.VEHICLE_CLASS.Value;
             obuInfo.VEHICLE_CLASS_NAME = order.VEHICLE_CLASS_NAME;
             obuInfo.VEHICLE_PLATE_NO = order.VEHICLE_PLATE_NO;
             

@@ -652,7 +652,7 @@ namespace OBUCare.Web.Controllers
         {
             var form = this.Request.Form;
             var faults = new List<REPAIR_ORDER_FAULT>();
-            var otherFault = configMgr.GetTypeValue("FaultType", "6");
+            var otherFault = configMgr.GetTypeValue("FaultType", ConfigMgr.tblFaultType_Other);
             form.AllKeys.Each(k =>
             {
                 if (k.StartsWith("orderFault"))

@@ -140,19 +140,19 @@ namespace OBUCare.Web.Controllers
             var infos = new List<ImportExcelDataViewModel>(); ;
             // Data starts at row 4, the row after the fault name header. Rows without a repair
             // number are skipped silently.
-            for (int i = 4; i <= excel.LastRowIndex; i++)
+            for (int i = ConfigMgr.startRowIndex; i <= excel.LastRowIndex; i++)
             {
                 var info = new ImportExcelDataViewModel();
-                var repairNO = excel[i, 1];
+                var repairNO = excel[i, ConfigMgr.repairNoIndex];
                 if (repairNO.IsNullOrEmpty())
                     continue;
-                var obuNO = excel[i, 2];
+                var obuNO = excel[i, ConfigMgr.OBUIndex];
                 // The disposal opinion in column 19 must be exactly 0, 1 or 2 after trimming.
-                var pdType = excel[i, 19].Trim();
+                var pdType = excel[i, ConfigMgr.DISPOSE_TYPEIndex].Trim();
                 var nameTypeList = new List<string> { "0", "1", "2" };
                 if (!nameTypeList.Contains(pdType))
                     throw new ArgumentException(string.Format("厂商处理意见: {0} 的格式不正确,厂商处理意见仅能为0,1,2", pdType));
-                var remark = excel[i, 21];
+                var remark = excel[i, ConfigMgr.reMarkIndex];
                 if (!repairNO.IsNullOrEmpty())
                 {
                     infos.Add(info);
@@ -180,9 +180,9 @@ namespace OBUCare.Web.Controllers
             var nameList = new List<string>();
             // Columns 3 to 17 inclusive give 15 fault columns. setFaults, ToRepairOrderPrice and
             // the export loop walk the same range in the same order, so they must change together.
-            for (int c = 3; c <= 17; c++)
+            for (int c = ConfigMgr.startFaultIndex; c <= ConfigMgr.endFaultIndex; c++)
             {
-                var name = excel[3, c];
+                var name = excel[ConfigMgr.faultNameRowIndex, c];
                 nameList.Add(name);
             }
             return nameList;
@@ -213,11 +213,11 @@ namespace OBUCare.Web.Controllers
         {
             // The model indexer is 1-based: column 3 is fault 1 and column 17 is fault 15.
             var faultNameindex = 1;
-            for (int cell = 3; cell <= 17; cell++)
+            for (int cell = ConfigMgr.startFaultIndex; cell <= ConfigMgr.endFaultIndex; cell++)
             {
                 var value = excel[rowIndex, cell].CustomizeTrim();
                 // Column 17 is the "其它" fault and holds an amount, which may be empty.
-                if (cell == 17)
+                if (cell == ConfigMgr.OtherPartIndex)
                 {
                     if ( !value.IsNullOrEmpty())
                     {
@@ -250,7 +250,7 @@ namespace OBUCare.Web.Controllers
                 throw new ApplicationException(string.Format("不存{0}对应的维修单号，请确认维修单后重试", m.RepairNo));
             }
             var ci = 1;
-            for (int c = 3; c <= 17; c++, ci++)
+            for (int c = ConfigMgr.startFaultIndex; c <= ConfigMgr.endFaultIndex; c++, ci++)
             {
                 var price = new REPAIR_ORDER_PRICE();
                 var flag = m[ci];
@@ -291,7 +291,7 @@ namespace OBUCare.Web.Controllers
                         price.SUPPLIER_PRICE = d.Value;
                         if (price.SUPPLIER_PRICE > 0)
                         {
-                            price.PRICE = d.Value + 20;
+                            price.PRICE = d.Value + ConfigMgr.OtherPartCost;
                         }
                         else price.PRICE = price.SUPPLIER_PRICE;
                     }

@@ -470,7 +470,7 @@ namespace OBUCare.Web.Controllers
                 // CheckSameSuppliers is the separate check that all orders share it.
                 fileName = string.Format("返厂信息({0}).xls", firstItem.SUPPLIER_ShortName);
                 var sheetIndex = 0;
-                var startRowIndex = 4;
+                var startRowIndex = ConfigMgr.startRowIndex;
                 var index = 1;
                 var allPrices = obuMgr.GetRepairOrderPrices(string.Format(" REPAIR_ORDER_ID in ({0}) ", strIDs)).ToList();
                 ep.ExportAddionalInfomation((excel, helper) =>
@@ -488,7 +488,7 @@ namespace OBUCare.Web.Controllers
                     excel.SetCellValue(rowIndex, colIndex++, index++);
                     excel[rowIndex, colIndex++] = item.REPAIR_ORDER_NO;
                     excel[rowIndex, colIndex++] = item.OBU_NO;
-                    excel[rowIndex, 19] = configMgr.GetTypeValue("DisposeType", item.DISPOSE_TYPE.ToText()).DICT_TITLE;
+                    excel[rowIndex, ConfigMgr.DISPOSE_TYPEIndex] = configMgr.GetTypeValue("DisposeType", item.DISPOSE_TYPE.ToText()).DICT_TITLE;
                     var confirmRepairedStatus = (ConfirmRepairedStatus)item.CONFIRM_REPAIRED;
                     var str = "";
                     if (confirmRepairedStatus == ConfirmRepairedStatus.Y)
@@ -504,13 +504,13 @@ namespace OBUCare.Web.Controllers
                         var track = tracks.Where(i => i.REPAIR_ORDER_Status == RepairOrderStatus.UnRepaired.ToInt() && i.REPAIR_ORDER_ID == item.ID).FirstOrDefault();
                         if (track != null)
                         {
-                            excel[rowIndex, 21] = track.REMARK;
+                            excel[rowIndex, ConfigMgr.reMarkIndex] = track.REMARK;
                         }
                     }
-                    excel[rowIndex, 20] = str;
+                    excel[rowIndex, ConfigMgr.IsRepaired] = str;
                     // Fault columns start at 3 in the order of the template header. The column
                     // advances even when no part type or price is found.
-                    colIndex = 3;
+                    colIndex = ConfigMgr.startFaultIndex;
                     nameList.Each(n =>
                     {
                         var faultType = dictFaultNamePartType.GetValue(n);
@@ -524,8 +524,8 @@ namespace OBUCare.Web.Controllers
                                 excel[rowIndex, colIndex] = price.PRICE_FLAG;
                                 // The price remark fills column 21 only if the tracking remark
                                 // left it empty.
-                                if (excel[rowIndex, 21] == "")
-                                    excel[rowIndex, 21] =price.REMARK;
+                                if (excel[rowIndex, ConfigMgr.reMarkIndex] == "")
+                                    excel[rowIndex, ConfigMgr.reMarkIndex] =price.REMARK;
                             }
                         }
                         colIndex++;
